@@ -1,0 +1,340 @@
+using System;
+using System.Collections.Generic;
+using EvvoDex.Models;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using System.Linq;
+using static EvvoDex.Globals;
+
+namespace EvvoDex
+{
+    internal class BikeBizDecoder
+    {
+		private string CarGetItem(string data, string keyword)
+		{
+			string value = "";
+			var startPos = 0;
+			var endPos = 0;
+
+			startPos = data.IndexOf(keyword);
+			if (startPos > 0)
+			{
+				value = data.Substring(startPos + keyword.Length + 1);
+				endPos = value.IndexOf("\"");
+				if (endPos > 0) 
+				{
+					value = value.Substring(0, endPos);
+				}
+			}
+			endPos = value.IndexOf("?");
+			if (endPos > 0)
+			{
+				value = value.Substring(0, endPos);
+			}
+
+			return value;
+		}
+
+		private string CarGetBadge(string data, string keyword)
+		{
+			string value = "";
+			var startPos = 0;
+			var endPos = 0;
+
+			startPos = data.IndexOf(keyword);
+			if (startPos > 0)
+			{
+				value = data.Substring(startPos + keyword.Length);
+				endPos = value.IndexOf("<");
+				if (endPos > 0)
+				{
+					value = value.Substring(0, endPos);
+				}
+				else
+				{
+					return "UNKNOWN";
+				}
+
+			}
+			string[] result = value.Split(' ');
+
+			if (result.Count() > 1)
+			{
+				value = result[0];
+			}
+
+			return value;
+		}
+
+		public string FirstLetterToUpper(string s)
+		{
+			// Check for empty string.
+			if (string.IsNullOrEmpty(s))
+			{
+				return string.Empty;
+			}
+			// Return char and concat substring.
+			s = s.ToLower();
+			char[] c = s.ToCharArray();
+			c[0] = char.ToUpper(c[0]);
+			return (new string(c));
+		}
+
+		const string carsSeperatorString = "productid=";
+        const string locationSperatorString = "/suburb-";
+
+        const string locationStartString = "seller-location d-flex\">";
+
+        const string catagoryString = "formType\" value=";
+
+		const string makeString = "make\" value=";
+		const string modelString = "model\" value=";
+		const string yearString = "YEAR:\n</dt>\n<dd>\n";
+		const string priceString = "price\">$";
+		const string bodyString = "Category\">";
+		const string colorString = "colour\" value=";
+
+		const string odometerString = "ODOMETER:\n</dt>\n<dd>\n";
+		const string odometerStringEnd = " <";
+		const string urlString = "a href=\"";
+		const string urlStartString = "https://www.bikesales.com.au";
+		const string imageString = "img src=\"";
+		const string titleStartString = "header\"><h4>";
+		const string titleEndString = "<";
+		const string transString = "transmission\" value=";
+
+		const string carCountString = "<div class=\"result-counter\">\nViewing ";
+		const string carCountStartString = " of ";
+		const string carCountEndString = " results";
+
+		private string GetLocation(string html)
+		{
+			string[] states = new string[] { "NSW", "VIC", "QLD", "WA", "NT", "SA", "ACT", "TAS" };
+			int x;
+			for (x = 0; x < states.Length; x++)
+			{
+				if (html.Contains(">" + states[x] + "<"))
+				{
+					return (states[x]);
+				}
+			}
+			return ("");
+		}
+        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, 
+			string badge, string kmMin, string kmMax, string location, string category, string body, 
+			string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+		{
+			string makeResult = "";
+			string suburbResult = "";
+
+            if (make != "" && make != default(string))
+            {
+                makeResult = "&make=" + make;
+            }
+
+			if (make != "" && make != default(string) && model != "" && model != default(string))
+			{
+				makeResult = "&make=" + make + "&model=" + model;
+			}
+
+			if (keyword != "" && keyword != default(string) && keyword.ToLower().Contains("lams"))
+			{
+				if (makeResult == "")
+				{
+					makeResult = "lems_compliant=1";
+				}
+				else
+				{
+					makeResult += "&lems_compliant=1";
+				}
+
+			}
+
+			return "https://www.bikebiz.com.au/used-bikes/all?" + suburbResult + makeResult;
+		}
+
+		private static string CatagoryAdapter(string condition)
+		{
+			switch (condition.ToLower())
+			{
+			case "auction":
+				return "";
+			case "private":
+				return "._.SellerType.Private";
+			case "dealer":
+				return "._.SellerType.Dealer";
+			case "new":
+				return "._.Condition.New";
+			case "demo":
+				return "._.Condition.Demo+and+Near+New";
+		}
+			return "";
+		}
+
+		private static string SateToCarSalesState(string state)
+		{
+			switch (state)
+			{
+				case "NSW":
+					return "._.State.new+south+wales";
+				case "VIC":
+					return "._.State.victoria";
+				case "QLD":
+					return "._.State.queensland";
+				case "WA":
+					return "._.State.western+australia";
+				case "NT":
+					return "._.State.northern+territory";
+				case "SA":
+					return "._.State.south+australia";
+				case "ACT":
+					return "._.State.act";
+				case "TAS":
+					return "._.State.tasmania";
+
+			}
+			return "";
+		}
+
+		public static int GetCarFoundCount(string html)
+		{
+			int startPos = 0;
+			int endPos = 0;
+			string value = "";
+			int result = 0;
+
+			startPos = html.IndexOf(carCountString);
+
+			if (startPos > 0)
+			{
+				value = html.Substring(startPos + carCountString.Length);
+				startPos = value.IndexOf(carCountStartString);
+				if (startPos > 0)
+				{
+					value = value.Substring(startPos + carCountStartString.Length);
+					endPos = value.IndexOf(carCountEndString);
+					if (endPos > 0)
+					{
+						value = value.Substring(0, endPos);
+
+						int.TryParse(value, out result);
+						return (result);
+					}
+				}
+			}
+			return (0);
+		}
+		private string ExtractKeyword(string data, string keyword, string endKeyword)
+		{
+			string value = "";
+			var startPos = 0;
+			var endPos = 0;
+
+			startPos = data.IndexOf(keyword);
+			if (startPos > 0)
+			{
+				value = data.Substring(startPos + keyword.Length);
+				endPos = value.IndexOf(endKeyword);
+				if (endPos > 0)
+				{
+					value = value.Substring(0, endPos);
+					return (value);
+				}
+			}
+			return ("");
+		}
+		public string GetState(string html, string suburbSearch)
+		{
+			string foundSuburb = "";
+
+			string[] suburbs = html.Split(new string[] { locationSperatorString }, StringSplitOptions.None);
+
+			var states = new List<string>();
+			var suburbList = new List<string>();
+			int i = 0;
+
+			for (i = 1; i < suburbs.Length; i++)
+			{
+				string[] values2 = suburbs[i].Split(new string[] { "-" }, StringSplitOptions.None);
+
+				if (values2.Length > 3)
+				{
+					states.Add(values2[0].ToUpper());
+					foundSuburb = ExtractKeyword(values2[1], "> ", " (");
+					suburbList.Add(foundSuburb);
+				}
+			}
+			i = 0;
+			foreach (string suburb in suburbList)
+			{
+				if (suburb.ToLower() == suburbSearch.ToLower())
+				{
+					return (states.ElementAt(i));
+				}
+				i++;
+			}
+
+			return ("");
+		}
+		//This is the start. This is given an HTML string
+		private static bool isFast = false;
+        private static string _quaryUrl = "";
+		public static List<Item> items = new List<Item>();
+		public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        {
+			string[] values = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
+			string[] values2 = null;
+			int number = 0;
+
+			items.Clear();
+			_quaryUrl = quaryUrl;
+			isFast = fast;
+
+			if (values.Length != 0)
+			{
+				// walk through the data adding all the cars to the list
+				for (int i = 1; i < values.Length - 1; i++)
+				{
+					var item = new Item();
+					item.Site = "BikeBiz";
+					string chunk = values[i];
+					item.Location = "NSW";
+					int.TryParse(ExtractKeyword(chunk, priceString, ".").Replace("*", string.Empty).Replace(",", string.Empty), out number);
+					item.PriceInt = number;
+					int.TryParse(ExtractKeyword(chunk, odometerString, odometerStringEnd).Replace(",", string.Empty), out number);
+					item.KmInt = number;
+					item.Url = ExtractKeyword(chunk, urlString, "\"");
+					item.Image = ExtractKeyword(chunk, imageString, "\"");
+					int.TryParse(ExtractKeyword(chunk, yearString, odometerStringEnd).Replace(",", string.Empty), out number);
+					item.YearInt = number;
+					values2 = ExtractKeyword(chunk, titleStartString, "<").Split(' ');
+					if (values2.Length >= 3)
+					{
+						int x = 0;
+						
+						item.Make = values2[x++];
+						item.Model = values2[x++];
+						
+						if (values2.Length >= 4)
+						{
+							item.Badge = values2[x++];
+						}
+					}
+
+					item.Id = "-1";
+
+					if (item.Badge.Length > 20 || item.Model.Length > 20)
+					{
+						return null;
+					}
+
+					if (items.Count <= 12)
+					{
+						items.Add(item);
+					}
+				}
+			}
+			return (items);
+		}
+    }
+}

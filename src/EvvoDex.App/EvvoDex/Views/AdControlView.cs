@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace EvvoDex.Views
+{
+    public class AdControlView : View
+    {
+        public AdControlView()
+        {
+
+        }
+    }
+}

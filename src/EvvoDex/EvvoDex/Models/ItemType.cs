@@ -1,0 +1,11 @@
+namespace EvvoDex.Models
+{
+    public enum ItemType
+    {
+        CarsType,
+        BikesType,
+        BoatsType,
+        CaravanTypes,
+        ShoppingTypes
+    }
+}

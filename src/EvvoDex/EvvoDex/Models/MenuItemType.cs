@@ -1,0 +1,17 @@
+namespace EvvoDex.Models
+{
+    public enum MenuItemType
+    {
+        None,
+        Cars,
+        Bikes,
+        Boats,
+        Caravans,
+        Results,
+        Shopping,
+        Favorites,
+        History,
+        Settings,
+        About
+    }
+}

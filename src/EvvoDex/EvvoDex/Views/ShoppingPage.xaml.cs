@@ -1,0 +1,40 @@
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Collections.ObjectModel;
+
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+
+using EvvoDex.Models;
+using EvvoDex.Controls;
+using EvvoDex.CustomRenders;
+
+using System.Runtime.InteropServices.ComTypes;
+using FFImageLoading;
+using Rg.Plugins.Popup.Services;
+using EvvoDex;
+using EvvoDex.Common;
+using EvvoDex.Helper;
+using Microsoft.AspNet.SignalR.Client;
+
+namespace EvvoDex.Views
+{
+    public partial class ShoppingPage : ContentPage
+    {
+        #region param
+        private static string server_url = "https://stock-server.example";
+        private static string models_url = "/CarModels/GetModelList";
+        private static string badges_url = "/CarModels/GetBadgeList";
+
+        private static string site_logo_url = "/content/images/";
+
+        private static HubConnection hubConnection = null;
+        private static IHubProxy hubProxy = null;
+
+        private static ObservableCollection<Item> items = new ObservableCollection<Item>();
+
+        public static Item tempItem = null;
+        #endregion
+    }
+}
