@@ -125,7 +125,7 @@ namespace EvvoDex
 
         public static string GetCarUrlFromSearch(string yearMin,string yearMax,string make, string model, string badge, string kmMin
                                                 , string kmMax,string location,string category,string body, string priceMin
-                                                , string priceMax, string trans, string seats,string keyword,int page)
+                                                , string priceMax, string trans, string seats,string keyword,int page = 0)
         {
 
             int test = 0;
@@ -330,7 +330,7 @@ namespace EvvoDex
 
         static string _quaryUrl = "";
         static bool isFast = false;
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             var itemsFound = html.Split(new string[] { carsSperatorStart }, StringSplitOptions.None);
             string item = "";

@@ -295,7 +295,7 @@ namespace EvvoDex
 		}
 
 
-		public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+		public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
 		{
 			var carsSplit = html.Split(new string[] { this.carsSplit }, StringSplitOptions.None);
 			var gumTreeUrl = "";
@@ -390,7 +390,7 @@ namespace EvvoDex
 			return items;
 		}
 
-		public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+		public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
 		{
 			string makeString = "";
 			string badgeString = "";

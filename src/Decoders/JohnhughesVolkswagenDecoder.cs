@@ -122,7 +122,7 @@ namespace EvvoDex
 
 		public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model,
 			string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin,
-			string priceMax, string trans, string seats, string keyword, int page)
+			string priceMax, string trans, string seats, string keyword, int page = 0)
 		{
 			int intTemp = 0;
 			int minPrice = 0;
@@ -283,7 +283,7 @@ namespace EvvoDex
 			return item;
 		}
 
-		public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+		public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
 		{
 			string[] carsSeperatorSplit;
 			string[] itemSplit = null;

@@ -25,7 +25,7 @@ namespace EvvoDex
         public static List<Item> cars_temp = new List<Item>();
         public static List<Item> cars = new List<Item>();
 
-        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             string url = "https://autoscanner.com.au/CarModels/sideload?yearMin=" + yearMin + "&yearMax=" + yearMax + "&make=" + make + "&model=" + model + "&badge=" + badge + "&kmMin=" + kmMin + "&kmMax=" + kmMax + "&location=" + location + "&category=" + category + "&body=" + body + "&priceMin=" + priceMin + "&priceMax=" + priceMax + "&trans=" + trans + "&seats=" + seats + "&site=facebook";
 

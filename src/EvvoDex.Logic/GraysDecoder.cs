@@ -108,7 +108,7 @@ namespace EvvoDex
         }
 
         public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge,
-            string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+            string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             int temp = 0;
             int priceMaxInt = 500000;
@@ -254,7 +254,7 @@ namespace EvvoDex
             }
             return item;
         }
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             string[] html_lots_1 = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
             string[] pricesHtml = html.Split(new[] { priceSeperatorString }, StringSplitOptions.None);

@@ -45,7 +45,7 @@ namespace EvvoDex
 
         string quaryUrl = "";
 
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             string[] tokens = html.Split(new string[] { carsSperatorStart }, StringSplitOptions.None);
             items.Clear();
@@ -124,7 +124,7 @@ namespace EvvoDex
             }
         }
 
-        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             var code = 0;
             int priceMinInt = 0;

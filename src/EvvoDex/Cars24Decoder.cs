@@ -91,7 +91,7 @@ namespace EvvoDex
             return "";
         }
 
-        public static string GetCarUrlFromSearch(string yearMin, string yearMax,  string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+        public static string GetCarUrlFromSearch(string yearMin, string yearMax,  string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             var code = 0;
             int priceMinInt = 600;
@@ -232,7 +232,7 @@ namespace EvvoDex
             return newItem;
         }
 
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             string[] tokens = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
             string t = "";

@@ -68,7 +68,7 @@ namespace EvvoDex
             return result;
         }
 
-        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             string any = "";
             string url = "";
@@ -215,7 +215,7 @@ namespace EvvoDex
             return "";
         }
 
-        public List<Item> ExtractCarsAsync(string htmlData, string csvFileLocation, string location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string htmlData, string csvFileLocation, string location, string quaryUrl, bool fast = false)
         {
 
             string[] tokens = htmlData.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);

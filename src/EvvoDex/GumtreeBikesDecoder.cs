@@ -434,7 +434,7 @@ namespace EvvoDex
             return 0;
         }
 
-       public List<Item> ExtractBikesAsync(string html, string fileName, string _location, string quaryUrl,bool fast)
+       public List<Item> ExtractBikesAsync(string html, string fileName, string _location, string quaryUrl,bool fast = false)
         {
             string[] htmlSplit = html.Split(new[] { bikeSplit }, StringSplitOptions.None);
             string[] htmlImageSplit = html.Split(new[] {  bikeImageSplit }, StringSplitOptions.None);

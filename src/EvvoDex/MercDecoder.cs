@@ -17,7 +17,7 @@ namespace EvvoDex
         const string bodyString = "span>Body Type</span>";
         const string carCountStartString = " Mercedes-Benz Cars found";
 
-        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             int n;
             int kmMinInt = 0;
@@ -192,7 +192,7 @@ namespace EvvoDex
             return "";
         }
 
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             string[] carsArray = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
             string[] itemArray = null;

@@ -124,7 +124,7 @@ namespace EvvoDex
             return "";
         }
 
-        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             int n;
             int priceMinInt = 0;
@@ -240,7 +240,7 @@ namespace EvvoDex
             return item;
         }
 
-        public List<Item> ExtractCarsAsync(string html, string fileName,string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName,string _location, string quaryUrl, bool fast = false)
         {
             string[] carsArray = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
             string[] itemArray = null;

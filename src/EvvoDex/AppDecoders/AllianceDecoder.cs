@@ -106,7 +106,7 @@ namespace EvvoDex
             return item;
 
         }
-        public List<Item> ExtractCarsAsync(String html, string fileName,string _location, string quaryUrl, Boolean fast)
+        public List<Item> ExtractCarsAsync(String html, string fileName,string _location, string quaryUrl, Boolean fast = false)
         {
 
             String[] lines = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
@@ -359,7 +359,7 @@ namespace EvvoDex
         }
 
 
-        public static string GetCarUrlFromSearch(String yearMin, String yearMax, String make, String model, String badge, String kmMin, String kmMax, String location, String category, String body, String priceMin, String priceMax, String trans, String seats, String keyword, int page)
+        public static string GetCarUrlFromSearch(String yearMin, String yearMax, String make, String model, String badge, String kmMin, String kmMax, String location, String category, String body, String priceMin, String priceMax, String trans, String seats, String keyword, int page = 0)
         {
             if (page > 0) {
                 return "";

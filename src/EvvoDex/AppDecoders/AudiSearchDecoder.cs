@@ -152,7 +152,7 @@ namespace EvvoDex
             return "";
         }
 
-        public static string GetCarUrlFromSearch(String yearMin, String yearMax, String make, String model, String badge, String kmMin, String kmMax, String location, String category, String body, String priceMin, String priceMax, String trans, String seats, String keyword, int page)
+        public static string GetCarUrlFromSearch(String yearMin, String yearMax, String make, String model, String badge, String kmMin, String kmMax, String location, String category, String body, String priceMin, String priceMax, String trans, String seats, String keyword, int page = 0)
         {
             int temp = 0;
 
@@ -288,7 +288,7 @@ namespace EvvoDex
         }
 
 
-        public List<Item> ExtractCarsAsync(String html, string fileName, string _location, string quaryUrl, Boolean fast)
+        public List<Item> ExtractCarsAsync(String html, string fileName, string _location, string quaryUrl, Boolean fast = false)
         {
 
             String[] itemLines = html.Split(new string[] { itemsSeperatorString }, StringSplitOptions.None);

@@ -129,7 +129,7 @@ namespace EvvoDex
             }
             return "";
         }
-        public static string GetCarUrlFromSearch(string yearMin,string yearMax ,string make,string model,string badge, string kmMin,string kmMax, string location,string category, string body,string priceMin, string priceMax, string trans,string seats, string keyword, int page)
+        public static string GetCarUrlFromSearch(string yearMin,string yearMax ,string make,string model,string badge, string kmMin,string kmMax, string location,string category, string body,string priceMin, string priceMax, string trans,string seats, string keyword, int page = 0)
         {
             int ret = 0;
             int min_ = 600;
@@ -305,7 +305,7 @@ namespace EvvoDex
 
             return itemIn_;
         }
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             string[] lines = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
             string[] lineinfo = null;

@@ -96,7 +96,7 @@ namespace EvvoDex
 
             return itemIn_;
         }
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             string[] lines = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
             string[] lineinfo = null;
@@ -339,7 +339,7 @@ namespace EvvoDex
         private static string priceMax_ = "";
         private static string trans_ = "";
         private static string seats_ = "";
-        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             int ret = 0;
             int min_ = 600;

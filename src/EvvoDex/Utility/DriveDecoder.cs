@@ -131,7 +131,7 @@ namespace EvvoDex
             return "";
         }
 
-        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+        public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
 
             int strTo = 0;
@@ -302,7 +302,7 @@ namespace EvvoDex
         private static string _quaryUrl = "";
         private static bool isFast = false;
 
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             string[] substr = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
             string tmpStr = "";

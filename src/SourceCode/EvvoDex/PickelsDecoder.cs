@@ -286,7 +286,7 @@ namespace EvvoDex
             return "";
         }
         public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax,
-            string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+            string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             int temp = 0;
             int priceMinInt = 0;
@@ -504,7 +504,7 @@ namespace EvvoDex
 
         
 
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             string[] cars = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
             string[] segment = null;

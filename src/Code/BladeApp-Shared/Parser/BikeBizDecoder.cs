@@ -122,7 +122,7 @@ namespace EvvoDex
 		}
         public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, 
 			string badge, string kmMin, string kmMax, string location, string category, string body, 
-			string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+			string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
 		{
 			string makeResult = "";
 			string suburbResult = "";
@@ -280,7 +280,7 @@ namespace EvvoDex
 		private static bool isFast = false;
         private static string _quaryUrl = "";
 		public static List<Item> items = new List<Item>();
-		public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+		public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
 			string[] values = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
 			string[] values2 = null;

@@ -258,7 +258,7 @@ namespace EvvoDex
             return item;
         }
 
-        public List<Item> ExtractCarsAsync(string htmlData, string csvFileLocation, string location, string url, bool fast)
+        public List<Item> ExtractCarsAsync(string htmlData, string csvFileLocation, string location, string url, bool fast = false)
         {
             int Value = 0;
             string[] carsHtmlArray = htmlData.Split(new string[] { carsSperatorStart }, StringSplitOptions.None);
@@ -361,7 +361,7 @@ namespace EvvoDex
         }
         public static string badgeSearch = "";
         static public string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body,
-            string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+            string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             int value = 0;
             string value_seats = "";

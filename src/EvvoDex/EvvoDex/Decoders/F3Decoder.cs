@@ -219,7 +219,7 @@ namespace EvvoDex
         }
 
 
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
        {
             string[] carsHtmlArray = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
 
@@ -336,7 +336,7 @@ namespace EvvoDex
         }
 
         static public string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body,
-            string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+            string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             int value = 0;
             int priceMinInt = 0;

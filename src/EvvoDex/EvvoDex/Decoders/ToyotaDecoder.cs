@@ -145,7 +145,7 @@ namespace EvvoDex
             return item;
         }
 
-        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast)
+        public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             var cars = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
             var stringSplit = new[] { "" };
@@ -281,7 +281,7 @@ namespace EvvoDex
 
         public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model,
                                                  string badge, string kmMin, string kmMax, string location, string category,
-                                                 string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page)
+                                                 string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             var parsed = 0;
 

@@ -259,7 +259,7 @@ namespace EvvoDex
                                                     string trans, 
                                                     string seats, 
                                                     string keyword, 
-                                                    int page)
+                                                    int page = 0)
         {
 
             Int32 num = 600;

@@ -214,7 +214,7 @@ namespace EvvoDex
                                                     string trans,
                                                     string seats,
                                                     string keyword,
-                                                    int page)
+                                                    int page = 0)
         {
             string url = "";
 

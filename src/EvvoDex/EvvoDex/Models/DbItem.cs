@@ -1,0 +1,7 @@
+namespace EvvoDex.Models
+{
+    // a row kept by a UserDataSave store
+    public class DbItem
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvvoDex.Models
+{
+    public class ImageItem
+    {
+        public string Source { get; set; }
+    }
+}

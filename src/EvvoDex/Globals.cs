@@ -1,0 +1,6 @@
+namespace EvvoDex
+{
+    public static class Globals
+    {
+    }
+}
