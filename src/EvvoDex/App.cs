@@ -1,0 +1,44 @@
+using System;
+using EvvoDex.Models;
+using EvvoDex.Views;
+using Xamarin.Forms;
+
+namespace EvvoDex
+{
+    public class App : Application
+    {
+        public App()
+        {
+            Resources = new ResourceDictionary();
+            Resources.Add("LightPrimaryColor", Color.WhiteSmoke);
+            Resources.Add("DarkPrimaryColor", Color.Black);
+            Resources.Add("InputDividerColorFocused", Color.FromHex("#3949AB"));
+            Resources.Add("InputDividerColorDark", Color.FromHex("#212121"));
+            Resources.Add("milnora", Color.FromHex("#1E1E1E"));
+            Style labelStyle = new Style(typeof(Label));
+            labelStyle.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.Black });
+            Resources.Add("LabelStyle", labelStyle);
+
+            Shell shell = new Shell();
+            foreach (MenuItemType type in Enum.GetValues(typeof(MenuItemType)))
+            {
+                Page page = PageFor(type);
+                if (page != null)
+                {
+                    page.Title = type.ToString();
+                    shell.Items.Add(new ShellContent { Title = type.ToString(), Content = page });
+                }
+            }
+            MainPage = shell;
+        }
+
+        static Page PageFor(MenuItemType type)
+        {
+            switch (type)
+            {
+                default:
+                    return null;
+            }
+        }
+    }
+}
