@@ -25,7 +25,6 @@ namespace EvvoDex
                 Page page = PageFor(type);
                 if (page != null)
                 {
-                    page.Title = type.ToString();
                     shell.Items.Add(new ShellContent { Title = type.ToString(), Content = page });
                 }
             }
