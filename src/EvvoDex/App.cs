@@ -1,5 +1,6 @@
 using System;
 using EvvoDex.Models;
+using EvvoDex.ViewModels;
 using EvvoDex.Views;
 using Xamarin.Forms;
 
@@ -35,6 +36,14 @@ namespace EvvoDex
         {
             switch (type)
             {
+                case MenuItemType.Boats:
+                    return new BoatPage(new Data());
+                case MenuItemType.Caravans:
+                    return new CaravanPage(new Data());
+                case MenuItemType.Favorites:
+                    return new FavPage();
+                case MenuItemType.History:
+                    return new HistoryPage();
                 default:
                     return null;
             }

@@ -76,7 +76,7 @@ namespace EvvoDex.Views
             }
             if (items.Count == 0)
             {
-                HistoryFoundLabel.Text = "Favorites list is empty";
+                HistoryFoundLabel.Text = "History list is empty";
             }
 
 

@@ -19,6 +19,7 @@ namespace EvvoDex.Views
         public BoatPage(Data data, AddToFixItem add = null)
         {
             InitializeComponent();
+            _data = data;
 
             DataTemplate = new DataTemplate(() =>
             {
@@ -166,6 +167,8 @@ namespace EvvoDex.Views
 
                 return new ViewCell { View = stack };
             });
+            BoatListView.ItemsSource = _data.Items;
+            BoatListView.ItemTemplate = DataTemplate;
         }
 
         public DataTemplate DataTemplate { get; private set; }

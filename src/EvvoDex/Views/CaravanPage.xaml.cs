@@ -5,9 +5,57 @@ using EvvoDex.Helpers;
 using EvvoDex.Models;
 using EvvoDex.Views;
 using Plugin.Share;
+using EvvoDex.Services;
+using EvvoDex.ViewModels;
 
 namespace EvvoDex.Views {
 	public partial class CaravanPage : global::Xamarin.Forms.ContentPage {
+		public CaravanPage(Data data)
+		{
+			InitializeComponent();
+			foreach (Item item in data.Items)
+			{
+				item.FavSource = Common.starOff;
+				if (DataStore.IsFavorite(item.Url))
+				{
+					item.FavSource = Common.starOn;
+				}
+			}
+			CaravanListView.ItemsSource = data.Items;
+			CaravanListView.ItemTemplate = new DataTemplate(new av { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
+		}
+
+		void ShareBtn_Clicked(object sender, EventArgs e)
+		{
+			Item item = (Item)((ImageButton)sender).BindingContext;
+			var message = new Plugin.Share.Abstractions.ShareMessage();
+			message.Text = "Hi,\nI have found this " + item.Description + " on the EvvoDex App.\ncaravan link:" + item.Url;
+			message.Title = "EvvoDex";
+			CrossShare.Current.Share(message);
+		}
+
+		void FavouriteBtn_Clicked(object sender, EventArgs e)
+		{
+			ImageButton imgBtn = (ImageButton)sender;
+			Item item = (Item)imgBtn.BindingContext;
+			if (imgBtn.Source.ToString().Contains(Common.starOn))
+			{
+				imgBtn.Source = Common.starOff;
+				DataStore.RemoveFavorite(item);
+			}
+			else if (imgBtn.Source.ToString().Contains(Common.starOff))
+			{
+				imgBtn.Source = Common.starOn;
+				DataStore.AddFavorite(item);
+			}
+		}
+
+		private sealed partial class av
+		{
+			internal CaravanPage root;
+			internal object[] parentValues;
+		}
+
 		private sealed partial class av {
 			internal object LoadDataTemplate() {
 				var __property__ = new global::Xamarin.Forms.ViewCell ();
@@ -113,4 +161,9 @@ namespace EvvoDex.Views {
 			}
 		}
 	}
+}
+
+// the page's first lines use this namespace; nothing in it is called
+namespace EvvoDex.Helpers
+{
 }

@@ -1,0 +1,7 @@
+namespace EvvoDex.Interface
+{
+    // BoatPage takes one (optional, never called)
+    public interface AddToFixItem
+    {
+    }
+}
