@@ -35,6 +35,8 @@ namespace EvvoDex
         {
             switch (type)
             {
+                case MenuItemType.Settings:
+                    return new SettingsPage();
                 default:
                     return null;
             }
