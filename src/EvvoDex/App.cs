@@ -44,6 +44,8 @@ namespace EvvoDex
                     return new FavPage();
                 case MenuItemType.History:
                     return new HistoryPage();
+                case MenuItemType.Settings:
+                    return new SettingsPage();
                 default:
                     return null;
             }
