@@ -44,6 +44,11 @@ namespace EvvoDex.Views
                     item.Source = o.Source;
                     item.Description = o.YearInt + " " + o.Make + " " + o.Model + " " + o.Badge;
                     item.Url = o.Url;
+                    item.Year = o.Year;
+                    item.YearInt = o.YearInt;
+                    item.Make = o.Make;
+                    item.Model = o.Model;
+                    item.Badge = o.Badge;
                     item.Location = o.Location;
                     item.Catagory = o.Catagory;
                     item.Km = o.Km;

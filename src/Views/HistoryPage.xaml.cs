@@ -54,6 +54,11 @@ namespace EvvoDex.Views
                     favItem.Source = customItem.Source;
                     favItem.Description = customItem.YearInt.ToString() + " " + customItem.Make + " " + customItem.Model + " " + customItem.Badge;
                     favItem.Url = customItem.Url;
+                    favItem.Year = customItem.Year;
+                    favItem.YearInt = customItem.YearInt;
+                    favItem.Make = customItem.Make;
+                    favItem.Model = customItem.Model;
+                    favItem.Badge = customItem.Badge;
                     favItem.Location = customItem.Location;
                     favItem.Catagory = customItem.Catagory;
                     favItem.Km = customItem.Km;
