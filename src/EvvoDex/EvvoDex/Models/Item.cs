@@ -73,6 +73,11 @@ namespace EvvoDex.Models
             Site = site;
         }
 
+        public string ToStringEmbedded()
+        {
+            return Description + ", " + Price + ", " + Site + "\n" + Url;
+        }
+
         public static bool Check(Models.Item car, String yearMin, String yearMax, String make, String model, String badge, String kmMin, String kmMax, string location,
             string category, string seats, string body, string priceMin, string priceMax, string trans, string keyword)
         {

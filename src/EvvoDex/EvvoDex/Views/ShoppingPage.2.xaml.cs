@@ -7,23 +7,20 @@ using EvvoDex.Models;
 using EvvoDex.Services;
 using EvvoDex.Services.Account_Related_Services;
 using EvvoDex.Services.Session_Related_Services;
+using EvvoDex.Helper;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;
 using Plugin.Settings;
 using Plugin.Share;
+using Plugin.Share.Abstractions;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace EvvoDex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ShoppingPage : ContentPage
     {
-        public ShoppingPage()
-        {
-            InitializeComponent();
-        }
         [ExcludeFromCodeCoverage]
         protected override bool OnBackButtonPressed()
         {
@@ -36,17 +33,17 @@ namespace EvvoDex.Views
         {
             ToggleFavorite toggle = new ToggleFavorite();
             int favouriteCount = CrossSettings.Current.GetValueOrDefault("favourite_count", 0);
-            Item item = (Item)BindingContext;
+            Item item = (Item)((ImageButton)sender).BindingContext;
             string message;
 
-            if (item.Source == "favorite24.png")
+            if (item.FavSource == "favorite24png.png")
             {
                 item.FavSource = "favorite24.png";
-                item.ToStringFavouriteSource();
+                ((ImageButton)sender).Source = item.FavSource;
                 favouriteCount--;
 
                 // Sends to DB
-                toggle.ToggleFavoriteMethod(Global.loggedInUserID, item.ID, false);
+                toggle.ToggleFavoriteMethod(Global.loggedInUserID, item.Id, false);
 
                 message = "Borttagen från favoriter";
                 DependencyService.Get<IToast>().Show(message);
@@ -55,11 +52,11 @@ namespace EvvoDex.Views
             else
             {
                 item.FavSource = "favorite24png.png";
-                item.ToStringFavouriteSource();
+                ((ImageButton)sender).Source = item.FavSource;
                 favouriteCount++;
 
                 // Sends to DB
-                toggle.ToggleFavoriteMethod(Global.loggedInUserID, item.ID, true);
+                toggle.ToggleFavoriteMethod(Global.loggedInUserID, item.Id, true);
 
                 message = "Tillagd i favoriter";
                 DependencyService.Get<IToast>().Show(message);
@@ -76,20 +73,20 @@ namespace EvvoDex.Views
 
         async void ShareBtn_Clicked(object sender, EventArgs e)
         {
-            Item item = (Item)BindingContext;
+            Item item = (Item)((ImageButton)sender).BindingContext;
             await CrossShare.Current.Share(new ShareMessage
             {
-                Title = item.Name + "\u0020" + item.Price,
+                Title = item.Description + "\u0020" + item.Price,
                 Text = item.ToStringEmbedded(),
-                Url = item.URL
+                Url = item.Url
             });
         }
         [ExcludeFromCodeCoverage]
         protected override void OnDisappearing()
         {
-            if (Global.stations[Global.currentStation].OfferList.Count != 0)
+            if (items.Count != 0)
             {
-                Global.stations[Global.currentStation].OfferList.Clear();
+                items.Clear();
             }
             Global.loadNewInForeground = false;
         }

@@ -14,7 +14,6 @@ using System.Runtime.InteropServices.ComTypes;
 using FFImageLoading;
 using Rg.Plugins.Popup.Services;
 using EvvoDex;
-using EvvoDex.Common;
 using EvvoDex.Helper;
 using Microsoft.AspNet.SignalR.Client;
 

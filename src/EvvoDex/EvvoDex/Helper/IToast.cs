@@ -1,0 +1,7 @@
+namespace EvvoDex.Helper
+{
+    public interface IToast
+    {
+        void Show(string message);
+    }
+}
