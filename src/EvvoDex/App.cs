@@ -35,6 +35,7 @@ namespace EvvoDex
         {
             switch (type)
             {
+                case MenuItemType.Shopping: return new ShoppingPage();
                 case MenuItemType.Settings:
                     return new SettingsPage();
                 default:
