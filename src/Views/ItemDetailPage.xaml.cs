@@ -52,13 +52,14 @@ namespace EvvoDex.Views
             Util.OpenUrlBrowser(DataStore.ItemUrl);
         }
 
-        private void SaveButton_Clicked(object sender, EventArgs e)
+        private async void SaveButton_Clicked(object sender, EventArgs e)
         {
             Item item = new Item();
             item = JsonConvert.DeserializeObject<Item>(DataStore.ItemJson);
             if (isSaved){
                 DataStore.AddFavorite(item);
                 SaveButton.Text = "Saved";
+                await Toast.MakeText("Saved successfully.", ToastDuration.Short).Show();
             } else {
                 DataStore.RemoveFavorite(item);
                 SaveButton.Text = "Save";
@@ -80,6 +81,7 @@ namespace EvvoDex.Views
                         "https://gallatec.example/download \n" +
                         "car link: " + item.Url;
             x.Title = "Gallatec";
+            x.Url = item.Url;
             CrossShare.Current.Share(x, null);
         }
     }

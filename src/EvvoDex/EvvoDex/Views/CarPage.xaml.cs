@@ -68,6 +68,10 @@ namespace EvvoDex.Views
 
         private void CarsListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            Item item = e.SelectedItem as Item;
+            DataStore.ItemUrl = item.Url;
+            DataStore.ItemJson = Newtonsoft.Json.JsonConvert.SerializeObject(item);
+            Navigation.PushAsync(new ItemDetailPage(new ViewModels.ItemDetailViewModel(item)));
         }
 
         private void CarsListView_ItemTapped(object sender, ItemTappedEventArgs e)

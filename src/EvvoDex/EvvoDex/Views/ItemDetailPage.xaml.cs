@@ -16,11 +16,6 @@ namespace EvvoDex.Views
         private Button SaveButton;
         private Button ShareButton;
 
-        public ItemDetailPage()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             var lightPrimaryColor = Color.White;
@@ -90,7 +85,7 @@ namespace EvvoDex.Views
             carouselView.SetBinding(PanCardView.CardsView.ItemsSourceProperty, new Binding("Item.Images"));
             carouselView.SetBinding(PanCardView.CardsView.SelectedIndexProperty, new Binding("CurrentIndex"));
             carouselView.BackgroundColor = Color.Black;
-            carouselView.SetValue(PanCardView.CardsView.ItemTemplateProperty, new DataTemplate(LoadImageTemplate));
+            carouselView.SetValue(PanCardView.CardsView.ItemTemplateProperty, CreateImageCardTemplate());
             var indicators = new IndicatorsControl();
             indicators.SetValue(IndicatorsControl.ToFadeDurationProperty, 1500);
             carouselView.Children.Add(indicators);
@@ -287,43 +282,6 @@ namespace EvvoDex.Views
             {
                 return serviceType == typeof(IProvideValueTarget) ? this : null;
             }
-        }
-
-        private async void UrlButton_Clicked(object sender, EventArgs e)
-        {
-            await Browser.OpenAsync((((Xamarin.Forms.Button)sender).BindingContext as Models.Item).Url, BrowserLaunchMode.SystemPreferred);
-        }
-
-        private async void SaveButton_Clicked(object sender, EventArgs e)
-        {
-            var item = ((Xamarin.Forms.Button)sender).BindingContext as Models.Item;
-
-            bool isOK;
-            if (!Plugin.Settings.CrossSettings.Current.Contains(item.Id))
-            {
-                isOK = Plugin.Settings.CrossSettings.Current.AddOrUpdateValue(item.Id, item.Id);
-            }
-            else
-            {
-                Plugin.Settings.CrossSettings.Current.Remove(item.Id);
-                isOK = true;
-            }
-
-            if (isOK)
-            {
-                await Toast.MakeText("Saved successfully.", ToastDuration.Short).Show();
-            }
-        }
-
-        private async void ShareButton_Clicked(object sender, EventArgs e)
-        {
-            var item = ((Xamarin.Forms.Button)sender).BindingContext as Models.Item;
-            await Plugin.Share.CrossShare.Current.Share(new Plugin.Share.Abstractions.ShareMessage
-            {
-                Title = item.Title,
-                Text = item.Description + Environment.NewLine + item.Url,
-                Url = item.Url
-            });
         }
     }
 }
