@@ -122,13 +122,13 @@ namespace EvvoDex.Tests
 
             string output = Run(() => star.SendClicked());
             Assert.Equal("favorite24png.png", items[0].FavSource);
-            Assert.Contains("[toast] Tillagd i favoriter", output);
+            Assert.Contains("Toast: Tillagd i favoriter", output);
             Assert.Contains("[popup] push NotLoggedInPopupView", output);
             PopupNavigation.PopAsync();
 
             output = Run(() => star.SendClicked());
             Assert.Equal("favorite24.png", items[0].FavSource);
-            Assert.Contains("[toast] Borttagen från favoriter", output);
+            Assert.Contains("Toast: Borttagen från favoriter", output);
 
             output = Run(() => share.SendClicked());
             Assert.Contains("[share] title: Bell Qualifier bike $89", output);
