@@ -10,21 +10,15 @@ using Plugin.Settings;
 
 namespace EvvoDex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BikePage : ContentPage
     {
-
-        public BikePage()
-        {
-            InitializeComponent();
-            AdBanner.LoadAd();
-        }
+        AdControlView AdBanner = new AdControlView();
 
         private DataTemplate CreateBikeTemplate()
         {
             return new DataTemplate(() =>
             {
-                var grid = new Grid();
+                var grid = new BikeRow();
                 grid.RowDefinitions.Add(new RowDefinition { Height = new OnIdiom<GridLength> { Tablet = 450, Phone = 150 } });
                 grid.RowDefinitions.Add(new RowDefinition { Height = new OnIdiom<GridLength> { Tablet = 50, Phone = 20 } });
 
@@ -80,7 +74,7 @@ namespace EvvoDex.Views
                     BorderColor = Color.Transparent,
                     BackgroundColor = Color.Transparent
                 };
-                shareButton.Clicked += ShareBtn_Clicked;
+                shareButton.Clicked += grid.ShareBtn_Clicked;
                 actionsLayout.Children.Add(shareButton);
 
                 var favouriteButton = new ImageButton
@@ -92,7 +86,7 @@ namespace EvvoDex.Views
                     WidthRequest = 20
                 };
                 favouriteButton.SetBinding(ImageButton.SourceProperty, "FavSource");
-                favouriteButton.Clicked += FavouriteBtn_Clicked;
+                favouriteButton.Clicked += grid.FavouriteBtn_Clicked;
                 actionsLayout.Children.Add(favouriteButton);
                 grid.Children.Add(actionsLayout);
 
@@ -194,7 +188,21 @@ namespace EvvoDex.Views
             });
         }
 
-        private void ShareBtn_Clicked(object sender, EventArgs e)
+        private async void CachedImage_Error(object sender, FFImageLoading.Forms.CachedImageEvents.ErrorEventArgs e)
+        {
+        }
+    }
+
+    // a bike row of the list: its binding context is the Bike
+    public class BikeRow : Grid
+    {
+        string FavSource
+        {
+            get { return (BindingContext as Bike).FavSource; }
+            set { (BindingContext as Bike).FavSource = value; }
+        }
+
+        internal void ShareBtn_Clicked(object sender, EventArgs e)
         {
             CrossShare.Current.Share(new Plugin.Share.Abstractions.ShareMessage
             {
@@ -204,17 +212,13 @@ namespace EvvoDex.Views
             }) ;
         }
 
-        private async void CachedImage_Error(object sender, FFImageLoading.Forms.CachedImageEvents.ErrorEventArgs e)
-        {
-        }
-
-        private async void FavouriteBtn_Clicked(object sender, EventArgs e)
+        internal async void FavouriteBtn_Clicked(object sender, EventArgs e)
         {
             (BindingContext as Bike).IsFavourite = !(BindingContext as Bike).IsFavourite;
             CrossSettings.Current.AddOrUpdateValue((BindingContext as Bike).FormattedAdId, (BindingContext as Bike).IsFavourite);
-            HomeFeedsPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
-            FavoriteFeedsPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
-            SearchFeedsPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
+            FavPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
+            FavPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
+            FavPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
             var fav = (BindingContext as Bike).IsFavourite ? "favorite.png" : "fav.png";
             (sender as ImageButton).Source = FavSource = fav;
         }

@@ -21,6 +21,8 @@ namespace EvvoDex.Views
         {
             InitializeComponent();
             base.BindingContext = this.viewModel = new SearchViewModel2(FormFactor.Page);
+            AdBanner.LoadAd();
+            listView.ItemTemplate = CreateBikeTemplate();
 
             viewModel.SelectedModel = null;
             viewModel.SelectedTransmission = null;
@@ -295,8 +297,7 @@ namespace EvvoDex.Views
             for (int i = resultadVehicle.Count-1; i >=0 ; i--)
             {
                 var item = resultadVehicle[i];
-                await Task.Run(()=> viewModel.LoadBikeIdData(Int32.Parse(item.vehicleId)));
-                var bike = viewModel.BikeDetail;
+                var bike = await Task.Run(()=> viewModel.LoadBikeIdData(Int32.Parse(item.vehicleId)));
 
                 mintPlayer.AddChecker(()=>  IsCarDetail(item),
                     passCommand: async () => { await Task.Run(() =>
@@ -331,11 +332,11 @@ namespace EvvoDex.Views
                     );
 
                 mintPlayer.AddChecker(()=> IsContainBodyType(item),
-                   passCommand: () => viewModel.SortType = PopAd.eSortType.BodyTypeAsc,
+                   passCommand: () => { if (BodyPicker.SelectedIndex >= 0) viewModel.SortType = PopAd.eSortType.BodyTypeAsc; },
                    failCommand: () => resultadVehicle.Remove(item)
                 );
                 
-                mintPlayer.AddChecker(()=> IsContainBodyType(item),
+                mintPlayer.AddChecker(()=> !IsContainBodyType(item),
                     passCommand: () => resultadVehicle.Remove(item)
                 );
 
@@ -433,6 +434,9 @@ namespace EvvoDex.Views
                 TransPicker.ItemsSource = viewModel.Transmissions;
                 LocationPicker.ItemsSource = viewModel.Locations;
                 TypePicker.ItemsSource = viewModel.Types;
+                YearMinPicker.ItemsSource = YearMaxPicker.ItemsSource = viewModel.Years;
+                PriceMinPicker.ItemsSource = PriceMaxPicker.ItemsSource = viewModel.Pricies;
+                KmMinPicker.ItemsSource = KmMaxPicker.ItemsSource = viewModel.Kilometers;
 
 
             }
@@ -611,6 +615,12 @@ namespace EvvoDex.Views
 
             return bReval;
         }
+        private bool IsContainBodyType(VehicleAdId item)
+        {
+            var sBodyType = BodyPicker.SelectedItem is VehicleBodyType ? ((VehicleBodyType)BodyPicker.SelectedItem).Value : "<Any>";
+            var bodyTypeDetail = viewModel.BikeBodyTypeDetails.Where(a => a.VehicleId == Int32.Parse(item.vehicleId)).FirstOrDefault();
+            return sBodyType == "<Any>" || (bodyTypeDetail != null && bodyTypeDetail.BodyType == sBodyType);
+        }
         private bool IsContainLocation(VehicleAdId item)
         {
             var sLocation = LocationPicker.SelectedItem is VehicleLocation ? ((VehicleLocation)LocationPicker.SelectedItem).Value : "<Any>";
@@ -654,16 +664,16 @@ namespace EvvoDex.Views
                         reval = reval.OrderByDescending(a => a.vehicleYear).ToList();
                         break;
                     case PopAd.eSortType.KmAsc:
-                        reval = reval.OrderBy(a => viewModel.BikeDetail.vehicleMileage).ToList();
+                        reval = reval.OrderBy(a => Int32.Parse(a.vehicleMileage)).ToList();
                         break;
                     case PopAd.eSortType.KmDesc:
-                        reval = reval.OrderByDescending(a => viewModel.BikeDetail.vehicleMileage).ToList();
+                        reval = reval.OrderByDescending(a => Int32.Parse(a.vehicleMileage)).ToList();
                         break;
                     case PopAd.eSortType.PriceAsc:
-                        reval = reval.OrderBy(a => viewModel.BikeDetail.vehiclePrice).ToList();
+                        reval = reval.OrderBy(a => Decimal.Parse(a.vehiclePrice)).ToList();
                         break;
                     case PopAd.eSortType.PriceDesc:
-                        reval = reval.OrderByDescending(a => viewModel.BikeDetail.vehiclePrice).ToList();
+                        reval = reval.OrderByDescending(a => Decimal.Parse(a.vehiclePrice)).ToList();
                         break;
                     case PopAd.eSortType.BodyTypeAsc:
                         reval = reval.OrderBy(a => viewModel.BikeBodyTypeDetails.Where(q => q.VehicleId == Int32.Parse(a.vehicleId)).FirstOrDefault().BodyType).ToList();

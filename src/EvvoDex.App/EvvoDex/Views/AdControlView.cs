@@ -8,5 +8,10 @@ namespace EvvoDex.Views
         {
 
         }
+
+        // ads are not rebuilt: the banner shows nothing
+        public void LoadAd()
+        {
+        }
     }
 }

@@ -1,0 +1,8 @@
+namespace EvvoDex.Services
+{
+    public static class Constants
+    {
+        // analytics are not rebuilt: no key
+        public const string AnalyticsKey = "";
+    }
+}
