@@ -35,6 +35,8 @@ namespace EvvoDex
         {
             switch (type)
             {
+                case MenuItemType.Bikes:
+                    return new BikePage();
                 case MenuItemType.Settings:
                     return new SettingsPage();
                 default:

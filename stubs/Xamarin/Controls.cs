@@ -50,6 +50,7 @@ namespace FFImageLoading.Forms
         public ImageSource LoadingPlaceholder { get; set; }
         public ImageSource ErrorPlaceholder { get; set; }
         public bool DownsampleToViewSize { get; set; }
+        public int RetryCount { get; set; }
         public double DownsampleHeight { get; set; }
         public FFImageLoading.Cache.CacheType? CacheType { get; set; }
         public TimeSpan? CacheDuration { get; set; }

@@ -264,6 +264,7 @@ namespace Xamarin.Forms
 
         public ImageSource Source { get { return (ImageSource)GetValue(SourceProperty); } set { SetValue(SourceProperty, value); } }
         public Thickness Padding { get; set; }
+        public Color BorderColor { get; set; }
 
         public event EventHandler Clicked;
 
@@ -344,6 +345,14 @@ namespace Xamarin.Forms
             get { return items; }
         }
 
+        // the choices shown: ItemsSource when set (shown by ToString), else Items
+        public IList ItemsSource { get; set; }
+
+        private IList Shown
+        {
+            get { return ItemsSource != null ? ItemsSource : items; }
+        }
+
         public event EventHandler SelectedIndexChanged;
 
         public Picker()
@@ -362,7 +371,7 @@ namespace Xamarin.Forms
             get { return selectedIndex; }
             set
             {
-                if (value < -1 || value >= items.Count)
+                if (value < -1 || value >= Shown.Count)
                 {
                     value = -1;
                 }
@@ -381,8 +390,8 @@ namespace Xamarin.Forms
 
         public object SelectedItem
         {
-            get { return selectedIndex >= 0 ? items[selectedIndex] : null; }
-            set { SelectedIndex = items.IndexOf(value as string); }
+            get { return selectedIndex >= 0 && selectedIndex < Shown.Count ? Shown[selectedIndex] : null; }
+            set { SelectedIndex = Shown.IndexOf(value); }
         }
     }
 

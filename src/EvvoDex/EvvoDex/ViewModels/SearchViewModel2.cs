@@ -79,7 +79,6 @@ namespace EvvoDex.ViewModels
             }
         }
 
-        // body types come with each bike from its site
         public List<Bike> BikeBodyTypeDetails
         {
             get
@@ -115,9 +114,9 @@ namespace EvvoDex.ViewModels
             return BikeDetail;
         }
 
+        // the body type comes with each bike from its site: nothing more to load
         public void LoadBikeBodyData(int id)
         {
-            Console.WriteLine("body type of bike " + id + " comes with its ad");
         }
 
         Bike FindBike(int id)

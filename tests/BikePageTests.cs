@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using EvvoDex.Models;
+using EvvoDex.Services;
+using EvvoDex.ViewModels;
+using EvvoDex.Views;
+using Plugin.Settings;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+
+namespace EvvoDex.Tests
+{
+    // the bike page against the sample pages of tests/Pages (bike sites and the stock server)
+    public class BikePageTests : IDisposable
+    {
+        HttpListener sites;
+        string oldSites;
+
+        public BikePageTests()
+        {
+            // the page's async handlers go on the thread pool while a test waits
+            SynchronizationContext.SetSynchronizationContext(null);
+            sites = Sites.Program.Start(Path.Combine(AppContext.BaseDirectory, "Pages"), 8202);
+            oldSites = Environment.GetEnvironmentVariable("EVVODEX_SITES");
+            Environment.SetEnvironmentVariable("EVVODEX_SITES", "http://127.0.0.1:8202");
+            CrossSettings.Current.Remove("SortType");
+        }
+
+        public void Dispose()
+        {
+            sites.Stop();
+            sites.Close();
+            Environment.SetEnvironmentVariable("EVVODEX_SITES", oldSites);
+            CrossSettings.Current.Remove("SortType");
+        }
+
+        static T Field<T>(BikePage page, string name)
+        {
+            return (T)typeof(BikePage).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+        }
+
+        static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+            {
+                Thread.Sleep(50);
+            }
+        }
+
+        static List<Page> ModalStack(Page page)
+        {
+            return (List<Page>)page.Navigation.GetType().GetField("modal", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page.Navigation);
+        }
+
+        static List<string> Titles(SearchViewModel2 vm)
+        {
+            List<string> titles = new List<string>();
+            foreach (Bike bike in vm.cars)
+            {
+                titles.Add(bike.Title);
+            }
+            return titles;
+        }
+
+        // the page as the app holds it, shown with its pickers filled (guide already seen)
+        static BikePage OpenPage()
+        {
+            CrossSettings.Current.AddOrUpdateValue("GuidePageLastPromptTime", DateTime.Now.ToString("o"));
+            BikePage page = (BikePage)AppTests.MenuPages(new App()).Find(p => p is BikePage);
+            page.SendAppearing();
+            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            WaitFor(() => vm.Kilometers.Count > 0);
+            return page;
+        }
+
+        static void PickMake(BikePage page, int index)
+        {
+            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            Field<Picker>(page, "MakePicker").SelectedIndex = index;
+            WaitFor(() => vm.SelectedMake != null);
+        }
+
+        [Fact]
+        public void GuideThenMakeSearchSortStarShareClear()
+        {
+            CrossSettings.Current.Remove("GuidePageLastPromptTime");
+            BikePage page = (BikePage)AppTests.MenuPages(new App()).Find(p => p is BikePage);
+            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            Picker makes = Field<Picker>(page, "MakePicker");
+
+            page.SendAppearing();
+            GuidePage guide = (GuidePage)ModalStack(page)[0];
+            Assert.Null(makes.ItemsSource);
+            ((Button)((StackLayout)guide.Content).Children[1]).SendClicked();
+            Assert.Empty(ModalStack(page));
+            Assert.NotEqual("", CrossSettings.Current.GetValueOrDefault("GuidePageLastPromptTime", ""));
+            WaitFor(() => vm.Kilometers.Count > 0);
+            Assert.Equal(new[] { "Ducati", "KTM" }, new[] { makes.ItemsSource[0].ToString(), makes.ItemsSource[1].ToString() });
+
+            PickMake(page, 0);
+            Button search = Field<Button>(page, "SearchButton");
+            search.SendClicked();
+            WaitFor(() => vm.cars.Count == 5);
+            List<string> found = Titles(vm);
+            Assert.Equal(5, found.Count);
+            Assert.DoesNotContain("2020 KTM Duke", found);
+            Assert.Contains("2015 Ducati Multistrada 1200", found);
+            Assert.Contains("2021 Ducati Panigale", found);
+
+            Field<ToolbarItem>(page, "SortToolItem").SendClicked();
+            PopAd popup = (PopAd)PopupNavigation.PopupStack[0];
+            foreach (View view in ((StackLayout)popup.Content).Children)
+            {
+                if (((Button)view).Text == "PriceDesc")
+                {
+                    ((Button)view).SendClicked();
+                }
+            }
+            Assert.Empty(PopupNavigation.PopupStack);
+            search.SendClicked();
+            WaitFor(() => vm.cars[0].PriceInt == 19990);
+            List<int> prices = new List<int>();
+            foreach (Bike bike in vm.cars)
+            {
+                prices.Add(bike.PriceInt);
+            }
+            Assert.Equal(new List<int> { 19990, 12500, 11000, 9990, 8500 }, prices);
+
+            Grid row = (Grid)Field<CollectionView>(page, "listView").CreateRow(0);
+            StackLayout actions = (StackLayout)row.Children[1];
+            Bike first = vm.cars[0];
+            ((ImageButton)actions.Children[2]).SendClicked();
+            Assert.True(DataStore.IsFavorite(first.Url));
+            Assert.Equal("favorite.png", first.FavSource);
+            ((ImageButton)actions.Children[2]).SendClicked();
+            Assert.False(DataStore.IsFavorite(first.Url));
+
+            StringWriter output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                ((ImageButton)actions.Children[1]).SendClicked();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains("[share] title: 2021 Ducati Panigale", output.ToString());
+            Assert.Contains("url: https://www.bikebiz.com.au/used-bikes/ducati-panigale-v2-501", output.ToString());
+
+            Field<Button>(page, "ClearButton").SendClicked();
+            Assert.Equal(-1, makes.SelectedIndex);
+            Assert.Null(vm.SelectedMake);
+        }
+
+        [Fact]
+        public void SearchKeepsOnlyBikesOfThePickedYearKmPriceAndLocation()
+        {
+            BikePage page = OpenPage();
+            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            PickMake(page, 0);
+            Field<Picker>(page, "LocationPicker").SelectedIndex = 0;
+            WaitFor(() => vm.SelectedLocation == "NSW");
+            Field<Picker>(page, "YearMinPicker").SelectedItem = "2016";
+            Field<Picker>(page, "KmMaxPicker").SelectedIndex = 2;
+            Assert.Equal(2016, vm.YearMin);
+            Assert.Equal(20000, vm.KilometerMax);
+
+            Field<Button>(page, "SearchButton").SendClicked();
+            WaitFor(() => vm.cars.Count == 2);
+            Assert.Equal(new List<string> { "2018 Ducati Monster", "2021 Ducati Panigale" }, Titles(vm));
+
+            Field<Picker>(page, "PriceMaxPicker").SelectedItem = 15000m;
+            Field<Button>(page, "SearchButton").SendClicked();
+            WaitFor(() => vm.cars.Count == 1);
+            Assert.Equal(new List<string> { "2018 Ducati Monster" }, Titles(vm));
+        }
+
+        [Fact]
+        public void SearchKeepsOnlyThePickedModel()
+        {
+            BikePage page = OpenPage();
+            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            Field<Picker>(page, "ModelPicker").SelectedIndex = 1;
+            WaitFor(() => vm.SelectedModel == "Monster");
+            Assert.Equal(5, vm.cars.Count);
+
+            Field<Button>(page, "SearchButton").SendClicked();
+            WaitFor(() => vm.cars.Count == 1);
+            Assert.Equal(new List<string> { "2018 Ducati Monster" }, Titles(vm));
+        }
+    }
+}
