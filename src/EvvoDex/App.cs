@@ -35,7 +35,10 @@ namespace EvvoDex
         {
             switch (type)
             {
-                case MenuItemType.Shopping: return new ShoppingPage();
+                case MenuItemType.Bikes:
+                    return new BikePage();
+                case MenuItemType.Shopping:
+                    return new ShoppingPage();
                 case MenuItemType.Settings:
                     return new SettingsPage();
                 default:
