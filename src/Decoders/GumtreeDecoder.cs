@@ -369,7 +369,7 @@ namespace EvvoDex
 						item.KmInt = year;
 					}
 
-					if (carsSplit[i].Contains(carTransKeyword) && item.Transmission == "-")
+					if (carsSplit[i].Contains(carTransKeyword) && item.Transmission == "")
 					{
 						gumTreeUrl = ExtractKeyword(carsSplit[i], carTransKeyword, "\"}]");
 						if (gumTreeUrl.Contains("Auto"))

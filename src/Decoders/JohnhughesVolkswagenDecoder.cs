@@ -299,6 +299,7 @@ namespace EvvoDex
 			carsSeperatorSplit = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
 			_quaryUrl = quaryUrl;
 			isFast = fast;
+			items.Clear();
 			for (int i = 1; i < carsSeperatorSplit.Length; i++)
 			{
 				Item item = new Item();

@@ -35,6 +35,7 @@ namespace EvvoDex
         {
             switch (type)
             {
+                case MenuItemType.Cars: return new CarPage();
                 default:
                     return null;
             }

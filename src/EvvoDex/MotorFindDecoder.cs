@@ -249,6 +249,7 @@ namespace EvvoDex
 
             _quaryUrl = quaryUrl;
             isFast = fast;
+            items.Clear();
 
             for (int n2 = 1; n2 < carsArray.Length; n2++)
             {

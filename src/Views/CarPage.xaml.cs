@@ -13,11 +13,73 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Linq;
 using Xamarin.Essentials;
+using System.Collections.ObjectModel;
 
 namespace EvvoDex.Views
 {
     public partial class CarPage : ContentPage
     {
+        ObservableCollection<Item> items = new ObservableCollection<Item>();
+        Item tempItem = null;
+
+        string minYear = "", maxYear = "", make = "", model = "", badge = "", minKm = "", maxKm = "", location = "";
+        string type = "", body = "", minPrice = "", maxPrice = "", trans = "", seats = "";
+
+        Services.Common.SortBy sort = Services.Common.SortBy.sortNone;
+        bool isSearchView = false;
+        bool isSearchFinished = true;
+        bool isSorting = false;
+        bool isSortNeeded = false;
+        string result_label = "";
+
+        const string mobile_user_agent = "Mozilla/5.0 (Linux; Android 10; Mobile) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/83.0.4103.106 Mobile Safari/537.36";
+        const string imageNotAvailable = "image_error.png";
+
+        public CarPage()
+        {
+            InitializeComponent();
+            CarsListView.ItemsSource = items;
+            CarsListView.ItemTemplate = new DataTemplate(() => new ViewCell { View = (View)new bk(this).LoadDataTemplate() });
+        }
+
+        void AddItems(Item carItem)
+        {
+            items.Add(carItem);
+        }
+
+        // the picker's choice; the first ("Any ...") means no filter
+        static string PickerValue(Picker picker)
+        {
+            if (picker.SelectedIndex <= 0)
+            {
+                return "";
+            }
+            return picker.Items[picker.SelectedIndex];
+        }
+
+        void UpdateGuiItems()
+        {
+            make = PickerValue(MakePicker);
+            model = PickerValue(ModelPicker);
+            badge = PickerValue(BadgePicker);
+            trans = PickerValue(TransPicker);
+            location = PickerValue(LocationPicker);
+            minYear = PickerValue(YearMinPicker);
+            maxYear = PickerValue(YearMaxPicker);
+            minPrice = PickerValue(PriceMinPicker).Replace("$", "").Replace(".", "").Replace("+", "");
+            maxPrice = PickerValue(PriceMaxPicker).Replace("$", "").Replace(".", "").Replace("+", "");
+            minKm = PickerValue(KmMinPicker).Replace(".", "").Replace("km", "");
+            maxKm = PickerValue(KmMaxPicker).Replace(".", "").Replace("km", "");
+            type = PickerValue(TypePicker);
+            body = PickerValue(BodyPicker);
+            seats = PickerValue(SeatsPicker);
+        }
+
+        async Task ShowNoConnectionErrorMessage()
+        {
+            await DisplayAlert("No connection", "Please check your internet connection and try again.", "OK");
+        }
+
         async Task GetCarsAsync()
         {
             string contents = String.Empty;
@@ -37,7 +99,7 @@ namespace EvvoDex.Views
             }
 
 
-            for (CarSite site = CarSite.Drive; site <= CarSite.AutoTrader; site++)
+            for (CarSite site = CarSite.Drive; site < CarSite.LastSite; site++)
             {
                 List<Item> carsList = new List<Item>();
                 url = String.Empty;
@@ -67,6 +129,17 @@ namespace EvvoDex.Views
                             contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
                             Cars24Decoder decoderCars24 = new Cars24Decoder();
                             carsList = decoderCars24.ExtractCarsAsync(contents, "", "", url);
+                        }
+
+                        break;
+                    case CarSite.Suttons:
+                        {
+                            SiteImage.Source = "_suttons.png";
+                            url = SuttonsDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                            SuttonsDecoder decoderSuttons = new SuttonsDecoder();
+                            carsList = decoderSuttons.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+
                         }
 
                         break;
@@ -205,6 +278,17 @@ namespace EvvoDex.Views
                         }
 
                         break;
+                    case CarSite.Audi:
+                        {
+                            SiteImage.Source = "_audi.png";
+                            url = AudiSearchDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                            AudiSearchDecoder decoderAudi = new AudiSearchDecoder();
+                            carsList = decoderAudi.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+
+                        }
+
+                        break;
                     case CarSite.Alliance:
                         {
                             SiteImage.Source = "_alliance.png";
@@ -249,6 +333,17 @@ namespace EvvoDex.Views
                         }
 
                         break;
+                    case CarSite.Merc:
+                        {
+                            SiteImage.Source = "_merc.png";
+                            url = MercDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                            MercDecoder decoderMerc = new MercDecoder();
+                            carsList = decoderMerc.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+
+                        }
+
+                        break;
                     case CarSite.GumTree:
                         {
                             SiteImage.Source = "_gumtree.png";
@@ -279,6 +374,20 @@ namespace EvvoDex.Views
                             AutotraderDecoder decoderSAutotrader = new AutotraderDecoder();
                             carsList = decoderSAutotrader.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
+                        }
+
+                        break;
+                    case CarSite.Pickles:
+                        {
+                            SiteImage.Source = "_pickles.png";
+                            carsList = PickelsDecoder.GetCarsFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword, 0);
+                        }
+
+                        break;
+                    case CarSite.Manheim:
+                        {
+                            SiteImage.Source = "_manheim.png";
+                            carsList = ManheimDecoder.GetCarsFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword, 0);
                         }
 
                         break;

@@ -9,6 +9,13 @@ namespace EvvoDex.Views
     {
         private sealed partial class bk
         {
+            readonly CarPage root;
+
+            internal bk(CarPage root)
+            {
+                this.root = root;
+            }
+
             internal object LoadDataTemplate()
             {
                 var template_root = new Grid();
@@ -141,6 +148,33 @@ namespace EvvoDex.Views
                 };
                 stackLayout3.Children.Add(label3);
                 template_root.Children.Add(stackLayout3);
+
+                var buttonStack = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    HorizontalOptions = LayoutOptions.EndAndExpand,
+                    VerticalOptions = LayoutOptions.StartAndExpand
+                };
+                Grid.SetRow(buttonStack, 0);
+                var shareButton = new ImageButton
+                {
+                    Source = "share.png",
+                    BackgroundColor = Color.Transparent,
+                    HeightRequest = 40,
+                    WidthRequest = 40
+                };
+                shareButton.Clicked += root.ShareBtn_Clicked;
+                buttonStack.Children.Add(shareButton);
+                var favouriteButton = new ImageButton
+                {
+                    BackgroundColor = Color.Transparent,
+                    HeightRequest = 40,
+                    WidthRequest = 40
+                };
+                favouriteButton.SetBinding(ImageButton.SourceProperty, "FavSource");
+                favouriteButton.Clicked += root.FavouriteBtn_Clicked;
+                buttonStack.Children.Add(favouriteButton);
+                template_root.Children.Add(buttonStack);
                 return template_root;
             }
         }

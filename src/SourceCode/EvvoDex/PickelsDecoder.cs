@@ -514,6 +514,7 @@ namespace EvvoDex
 
             _quaryUrl = quaryUrl;
             isFast = fast;
+            items.Clear();
 
             if (cars.Length != 0)
             {

@@ -240,6 +240,7 @@ namespace EvvoDex
             value = 0;
             int.TryParse(yearMax_, out value);
 
+            items.Clear();
             for (int x = 1; x < carsHtmlArray.Length; x++)
             {
                 Item item = new Item();

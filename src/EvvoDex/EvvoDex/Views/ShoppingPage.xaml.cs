@@ -23,9 +23,9 @@ namespace EvvoDex.Views
     public partial class ShoppingPage : ContentPage
     {
         #region param
-        private static string server_url = "https://stock-server.example";
-        private static string models_url = "/CarModels/GetModelList";
-        private static string badges_url = "/CarModels/GetBadgeList";
+        internal static string server_url = "https://stock-server.example";
+        internal static string models_url = "/CarModels/GetModelList";
+        internal static string badges_url = "/CarModels/GetBadgeList";
 
         private static string site_logo_url = "/content/images/";
 

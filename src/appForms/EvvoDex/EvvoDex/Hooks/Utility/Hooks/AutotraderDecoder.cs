@@ -546,11 +546,12 @@ namespace EvvoDex
         }
 
         public List<Item> ExtractCarsAsync(string html, string fileName, 
-                                               string _location, string quaryUrl, bool fast)
+                                               string _location, string quaryUrl, bool fast = false)
         {
             string[] sr = html.Split(new string[] { carSperator }, StringSplitOptions.None);
             string car = "";
             int number = 0;
+            items.Clear();
             
             for (int i = 1; i < sr.Length-1; i++)
             {

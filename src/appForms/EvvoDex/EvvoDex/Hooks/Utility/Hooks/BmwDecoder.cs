@@ -401,7 +401,7 @@ namespace EvvoDex
         }
 
         public List<Item> ExtractCarsAsync(string html, string fileName,
-                                               string _location, string quaryUrl, bool fast)
+                                               string _location, string quaryUrl, bool fast = false)
         {
             string[] sr = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
             string[] stringArry = null;
