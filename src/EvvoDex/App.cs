@@ -35,7 +35,10 @@ namespace EvvoDex
         {
             switch (type)
             {
-                case MenuItemType.Cars: return new CarPage();
+                case MenuItemType.Cars:
+                    return new CarPage();
+                case MenuItemType.Settings:
+                    return new SettingsPage();
                 default:
                     return null;
             }
