@@ -24,6 +24,12 @@ namespace EvvoDex.Tests
             return Sites.Program.Start(Path.Combine(AppContext.BaseDirectory, "Pages"), 8201);
         }
 
+        // the car page as the app's menu holds it
+        static CarPage NewPage()
+        {
+            return (CarPage)AppTests.MenuPages(new App()).Find(p => p is CarPage);
+        }
+
         static void Choose(CarPage page, string pickerName, string choice)
         {
             Picker picker = page.FindByName<Picker>(pickerName);
@@ -56,7 +62,7 @@ namespace EvvoDex.Tests
             HttpListener sites = StartSites();
             try
             {
-                CarPage page = new CarPage();
+                CarPage page = NewPage();
                 Choose(page, "MakePicker", "Toyota");
                 Choose(page, "YearMinPicker", "2015");
                 Choose(page, "YearMaxPicker", "2019");
@@ -98,7 +104,7 @@ namespace EvvoDex.Tests
             TextWriter stdout = Console.Out;
             try
             {
-                CarPage page = new CarPage();
+                CarPage page = NewPage();
                 Picker models = page.FindByName<Picker>("ModelPicker");
                 Picker badges = page.FindByName<Picker>("BadgePicker");
 
@@ -143,9 +149,10 @@ namespace EvvoDex.Tests
             TextReader stdin = Console.In;
             try
             {
-                CarPage page = new CarPage();
+                CarPage page = NewPage();
                 Choose(page, "MakePicker", "Toyota");
                 Choose(page, "YearMinPicker", "2015");
+                Choose(page, "YearMaxPicker", "2019");
                 Choose(page, "PriceMaxPicker", "$30.000");
                 List<Item> listed = await Search(page);
                 Assert.Equal(3, listed.Count);
