@@ -37,6 +37,7 @@ namespace EvvoDex
             {
                 case MenuItemType.Cars:
                     return new CarPage();
+                case MenuItemType.Shopping: return new ShoppingPage();
                 case MenuItemType.Settings:
                     return new SettingsPage();
                 default:
