@@ -25,7 +25,7 @@ namespace EvvoDex.Tests
         {
             // the page's async handlers go on the thread pool while a test waits
             SynchronizationContext.SetSynchronizationContext(null);
-            sites = Sites.Program.Start(Path.Combine(AppContext.BaseDirectory, "Pages"), 8202);
+            sites = Sites.Program.Start(Path.Combine(AppContext.BaseDirectory, "Pages", "Bike"), 8202);
             oldSites = Environment.GetEnvironmentVariable("EVVODEX_SITES");
             Environment.SetEnvironmentVariable("EVVODEX_SITES", "http://127.0.0.1:8202");
             CrossSettings.Current.Remove("SortType");

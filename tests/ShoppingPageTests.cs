@@ -19,7 +19,7 @@ namespace EvvoDex.Tests
         static HttpListener StartSites()
         {
             Environment.SetEnvironmentVariable("EVVODEX_SITES", "http://127.0.0.1:" + port);
-            return Sites.Program.Start(Path.Combine(AppContext.BaseDirectory, "Pages"), port);
+            return Sites.Program.Start(Path.Combine(AppContext.BaseDirectory, "Pages", "Shopping"), port);
         }
 
         static void Search(ShoppingPage page, string keyword)

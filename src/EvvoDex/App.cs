@@ -35,6 +35,8 @@ namespace EvvoDex
         {
             switch (type)
             {
+                case MenuItemType.Cars:
+                    return new CarPage();
                 case MenuItemType.Bikes:
                     return new BikePage();
                 case MenuItemType.Shopping:
