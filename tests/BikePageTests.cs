@@ -52,11 +52,6 @@ namespace EvvoDex.Tests
             }
         }
 
-        static List<Page> ModalStack(Page page)
-        {
-            return (List<Page>)page.Navigation.GetType().GetField("modal", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page.Navigation);
-        }
-
         static List<string> Titles(SearchViewModel2 vm)
         {
             List<string> titles = new List<string>();
@@ -94,10 +89,10 @@ namespace EvvoDex.Tests
             Picker makes = Field<Picker>(page, "MakePicker");
 
             page.SendAppearing();
-            GuidePage guide = (GuidePage)ModalStack(page)[0];
+            GuidePage guide = (GuidePage)page.Navigation.ModalStack[0];
             Assert.Null(makes.ItemsSource);
             ((Button)((StackLayout)guide.Content).Children[1]).SendClicked();
-            Assert.Empty(ModalStack(page));
+            Assert.Empty(page.Navigation.ModalStack);
             Assert.NotEqual("", CrossSettings.Current.GetValueOrDefault("GuidePageLastPromptTime", ""));
             WaitFor(() => vm.Kilometers.Count > 0);
             Assert.Equal(new[] { "Ducati", "KTM" }, new[] { makes.ItemsSource[0].ToString(), makes.ItemsSource[1].ToString() });

@@ -88,6 +88,8 @@ namespace EvvoDex.Tests
                 Assert.True(DataStore.IsFavorite(corollaUrl));
                 list.NotifyRowTapped(0);
                 Assert.Equal(corollaUrl, DataStore.GetHistoryList()[0].Url);
+                ItemDetailPage detail = (ItemDetailPage)page.Navigation.NavigationStack[page.Navigation.NavigationStack.Count - 1];
+                Assert.Equal(corollaUrl, ((ViewModels.ItemDetailViewModel)detail.BindingContext).Item.Url);
                 star.SendClicked();
                 Assert.False(DataStore.IsFavorite(corollaUrl));
             }

@@ -1,6 +1,7 @@
 // The shortest host: it does the phone's part only. It inits Forms, creates the App, starts it
 // and prints the title of each page reached from the main page.
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 
 namespace Host
@@ -9,6 +10,9 @@ namespace Host
     {
         public static void Main(string[] args)
         {
+            // the phone's locale: prices show as $12,345
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-AU");
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture;
             Forms.Init();
             EvvoDex.App app = new EvvoDex.App();
             app.SendStart();

@@ -11,6 +11,7 @@ namespace Xamarin.Forms
     public interface INavigation
     {
         IReadOnlyList<Page> NavigationStack { get; }
+        IReadOnlyList<Page> ModalStack { get; }
         Task PushAsync(Page page);
         Task PushModalAsync(Page page);
         Task<Page> PopAsync();
@@ -31,6 +32,11 @@ namespace Xamarin.Forms
         public IReadOnlyList<Page> NavigationStack
         {
             get { return stack.AsReadOnly(); }
+        }
+
+        public IReadOnlyList<Page> ModalStack
+        {
+            get { return modal.AsReadOnly(); }
         }
 
         private Page Top()
