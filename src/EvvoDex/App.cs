@@ -36,10 +36,16 @@ namespace EvvoDex
         {
             switch (type)
             {
+                case MenuItemType.Cars:
+                    return new CarPage();
+                case MenuItemType.Bikes:
+                    return new BikePage();
                 case MenuItemType.Boats:
                     return new BoatPage(new Data());
                 case MenuItemType.Caravans:
                     return new CaravanPage(new Data());
+                case MenuItemType.Shopping:
+                    return new ShoppingPage();
                 case MenuItemType.Favorites:
                     return new FavPage();
                 case MenuItemType.History:

@@ -14,7 +14,6 @@ using System.Runtime.InteropServices.ComTypes;
 using FFImageLoading;
 using Rg.Plugins.Popup.Services;
 using EvvoDex;
-using EvvoDex.Common;
 using EvvoDex.Helper;
 using Microsoft.AspNet.SignalR.Client;
 
@@ -23,9 +22,9 @@ namespace EvvoDex.Views
     public partial class ShoppingPage : ContentPage
     {
         #region param
-        private static string server_url = "https://stock-server.example";
-        private static string models_url = "/CarModels/GetModelList";
-        private static string badges_url = "/CarModels/GetBadgeList";
+        internal static string server_url = "https://stock-server.example";
+        internal static string models_url = "/CarModels/GetModelList";
+        internal static string badges_url = "/CarModels/GetBadgeList";
 
         private static string site_logo_url = "/content/images/";
 
