@@ -35,7 +35,15 @@ namespace EvvoDex.Tests
             app.SendStart();
 
             List<Page> pages = MenuPages(app);
-            Assert.Contains(pages, p => p is SettingsPage);
+            Assert.Equal(8, pages.Count);
+            Assert.IsType<CarPage>(pages[0]);
+            Assert.IsType<BikePage>(pages[1]);
+            Assert.IsType<BoatPage>(pages[2]);
+            Assert.IsType<CaravanPage>(pages[3]);
+            Assert.IsType<ShoppingPage>(pages[4]);
+            Assert.IsType<FavPage>(pages[5]);
+            Assert.IsType<HistoryPage>(pages[6]);
+            Assert.IsType<SettingsPage>(pages[7]);
         }
 
         [Fact]
