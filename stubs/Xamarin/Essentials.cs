@@ -43,11 +43,6 @@ namespace Xamarin.Essentials
             return OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
         }
 
-        public static Task OpenAsync(Uri uri)
-        {
-            return OpenAsync(uri.ToString(), BrowserLaunchMode.SystemPreferred);
-        }
-
         public static Task<bool> OpenAsync(string uri, BrowserLaunchMode launchMode)
         {
             Console.WriteLine("[browser] open " + uri);
@@ -55,45 +50,11 @@ namespace Xamarin.Essentials
         }
     }
 
-    public class ShareTextRequest
-    {
-        public string Title { get; set; }
-        public string Subject { get; set; }
-        public string Text { get; set; }
-        public string Uri { get; set; }
-
-        public ShareTextRequest()
-        {
-        }
-
-        public ShareTextRequest(string text)
-        {
-            Text = text;
-        }
-
-        public ShareTextRequest(string text, string title)
-        {
-            Text = text;
-            Title = title;
-        }
-    }
-
     public static class Share
     {
         public static Task RequestAsync(string text)
         {
-            return RequestAsync(new ShareTextRequest(text));
-        }
-
-        public static Task RequestAsync(string text, string title)
-        {
-            return RequestAsync(new ShareTextRequest(text, title));
-        }
-
-        public static Task RequestAsync(ShareTextRequest request)
-        {
-            Console.WriteLine("[share] title: " + request.Title + (request.Subject != null ? "; subject: " + request.Subject : ""));
-            Console.WriteLine("[share] text: " + request.Text + (request.Uri != null ? "; uri: " + request.Uri : ""));
+            Console.WriteLine("[share] text: " + text);
             return Task.CompletedTask;
         }
     }
