@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Threading;
@@ -99,13 +100,18 @@ namespace EvvoDex.Tests
 
             PickMake(page, 0);
             Button search = Field<Button>(page, "SearchButton");
+            ActivityIndicator busy = Field<ActivityIndicator>(page, "BikeBusyIndicator");
             search.SendClicked();
-            WaitFor(() => vm.cars.Count == 5);
+            WaitFor(() => vm.cars.Count == 6 && !busy.IsVisible);
+            Assert.True(Field<StackLayout>(page, "BikeResultsStack").IsVisible);
             List<string> found = Titles(vm);
-            Assert.Equal(5, found.Count);
+            Assert.Equal(6, found.Count);
             Assert.DoesNotContain("2020 KTM Duke", found);
             Assert.Contains("2015 Ducati Multistrada 1200", found);
             Assert.Contains("2021 Ducati Panigale", found);
+            // eBay gives neither km nor, here, a price
+            Bike scrambler = vm.cars.First(b => b.Title == "2014 Ducati Scrambler Icon");
+            Assert.Equal(new[] { "  -", "" }, new[] { scrambler.Km, scrambler.Price });
 
             Field<ToolbarItem>(page, "SortToolItem").SendClicked();
             PopAd popup = (PopAd)PopupNavigation.PopupStack[0];
@@ -124,7 +130,7 @@ namespace EvvoDex.Tests
             {
                 prices.Add(bike.PriceInt);
             }
-            Assert.Equal(new List<int> { 19990, 12500, 11000, 9990, 8500 }, prices);
+            Assert.Equal(new List<int> { 19990, 12500, 11000, 9990, 8500, -1 }, prices);
 
             Grid row = (Grid)Field<CollectionView>(page, "listView").CreateRow(0);
             StackLayout actions = (StackLayout)row.Children[1];
@@ -184,7 +190,7 @@ namespace EvvoDex.Tests
             SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
             Field<Picker>(page, "ModelPicker").SelectedIndex = 1;
             WaitFor(() => vm.SelectedModel == "Monster");
-            Assert.Equal(5, vm.cars.Count);
+            Assert.Equal(6, vm.cars.Count);
 
             Field<Button>(page, "SearchButton").SendClicked();
             WaitFor(() => vm.cars.Count == 1);

@@ -107,7 +107,7 @@ namespace EvvoDex.Tests
 
         static Item Listing(string url, string model)
         {
-            return new Item { Url = url, YearInt = 2015, Year = "2015", Make = "Toyota", Model = model, Price = "$15,990", Km = "80,000 km", Location = "VIC", Image = "https://img.example/" + model + ".jpg", Source = "_carsales.png" };
+            return new Item { Url = url, YearInt = 2015, Make = "Toyota", Model = model, Price = "$15,990", Km = "80,000 km", Location = "VIC", Image = "https://img.example/" + model + ".jpg", Source = "_carsales.png" };
         }
 
         static void WithSettingsAndConsole(Action<StringWriter> job)
@@ -146,7 +146,9 @@ namespace EvvoDex.Tests
                 Assert.Equal("History list is empty", Page<HistoryPage>(pages).FindByName<Label>("HistoryFoundLabel").Text);
 
                 // what the car page's star and tap store
-                DataStore.AddFavorite(Listing(corolla, "Corolla"));
+                Item yearless = Listing(corolla, "Corolla");
+                yearless.YearInt = -1;
+                DataStore.AddFavorite(yearless);
                 DataStore.AddFavorite(Listing(camry, "Camry"));
                 DataStore.AddHistory(Listing(corolla, "Corolla"));
                 ListView favList = Page<FavPage>(pages).FindByName<ListView>("FavListView");
@@ -160,6 +162,12 @@ namespace EvvoDex.Tests
                 Assert.Equal("2 items in Favorites", fav.FindByName<Label>("FavFoundLabel").Text);
                 Assert.Equal("1 items in History", hist.FindByName<Label>("HistoryFoundLabel").Text);
                 Assert.Contains(InRow<Label>(favList, RowOf(favList, camry)), l => l.Text == "2015 Toyota Camry ");
+
+                // share: the year a decoder set (YearInt), an unknown one left out
+                InRow<ImageButton>(favList, RowOf(favList, corolla))[0].SendClicked();
+                Assert.Contains("I have found this Toyota Corolla on", output.ToString());
+                InRow<ImageButton>(histList, 0)[0].SendClicked();
+                Assert.Contains("I have found this 2015 Toyota Corolla on", output.ToString());
 
                 // History: the star is on; off and on again changes the favourites
                 ImageButton histStar = InRow<ImageButton>(histList, 0)[1];

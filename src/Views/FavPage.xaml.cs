@@ -44,7 +44,7 @@ namespace EvvoDex.Views
                     item.Source = o.Source;
                     item.Description = o.YearInt + " " + o.Make + " " + o.Model + " " + o.Badge;
                     item.Url = o.Url;
-                    item.Year = o.Year;
+                    item.Year = o.YearInt.ToString();
                     item.YearInt = o.YearInt;
                     item.Make = o.Make;
                     item.Model = o.Model;

@@ -54,7 +54,7 @@ namespace EvvoDex.Views
                     favItem.Source = customItem.Source;
                     favItem.Description = customItem.YearInt.ToString() + " " + customItem.Make + " " + customItem.Model + " " + customItem.Badge;
                     favItem.Url = customItem.Url;
-                    favItem.Year = customItem.Year;
+                    favItem.Year = customItem.YearInt.ToString();
                     favItem.YearInt = customItem.YearInt;
                     favItem.Make = customItem.Make;
                     favItem.Model = customItem.Model;

@@ -584,7 +584,7 @@ namespace EvvoDex.Views
             if (!BikeResultsStack.IsVisible)
                 BikeResultsStack.IsVisible = true;
             else
-                BikeResultsStack.IsVisible = false;
+                BikeResultsStack.IsVisible = true;
         }
         private bool IsContainMake(VehicleAdId item)
         {

@@ -162,8 +162,8 @@ namespace EvvoDex.ViewModels
                 bike.vehiclePrice = bike.PriceInt.ToString();
                 bike.Title = (bike.YearInt + " " + bike.Make + " " + bike.Model + " " + bike.Badge).Trim();
                 bike.Description = bike.Title;
-                bike.Price = "$" + bike.PriceInt.ToString("N0");
-                bike.Km = bike.KmInt.ToString("N0") + " km";
+                bike.Price = bike.PriceInt == -1 ? "" : "$" + bike.PriceInt.ToString("N0");
+                bike.Km = bike.KmInt > 0 ? bike.KmInt.ToString("N0") + " km" : "  -";
                 bike.IsFavourite = DataStore.IsFavorite(bike.Url);
                 bike.FavSource = bike.IsFavourite ? "favorite.png" : "fav.png";
                 bikes.Add(bike);
