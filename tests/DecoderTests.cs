@@ -15,11 +15,15 @@ namespace EvvoDex.Tests
                 "<a href=\"https://www.cars24.com/au/buy/1\"><span class=\"a\">$12,500</span><ul class=\"b\"><li>85,000 km</li></ul></a></div>" +
                 "<div><img itemProp=\"image\" alt=\"2019 Mazda CX-5 Maxx\" src=\"https://img.cars24.example/2.jpg\"/>" +
                 "<a href=\"https://www.cars24.com/au/buy/2\"><span class=\"a\">$27,990</span><ul class=\"b\"><li>40,210 km</li></ul></a></div>" +
+                "<div><img itemProp=\"image\" alt=\"2012 Honda Jazz VTi\" src=\"https://img.cars24.example/3.jpg\"/>" +
+                "<a href=\"https://www.cars24.com/au/buy/3\"><span class=\"a\">$9,990</span></a></div>" +
+                "<div><img itemProp=\"image\" alt=\"Kia Rio S Hatch\" src=\"https://img.cars24.example/4.jpg\"/>" +
+                "<a href=\"https://www.cars24.com/au/buy/4\"><span class=\"a\">$11,990</span><ul class=\"b\"><li>61,000 km</li></ul></a></div>" +
                 "</body></html>";
 
             List<Item> items = new Cars24Decoder().ExtractCarsAsync(html, "", "", "");
 
-            Assert.Equal(2, items.Count);
+            Assert.Equal(4, items.Count);
             Assert.Equal("Toyota", items[0].Make);
             Assert.Equal("Corolla", items[0].Model);
             Assert.Equal(2015, items[0].YearInt);
@@ -28,6 +32,67 @@ namespace EvvoDex.Tests
             Assert.Equal("https://www.cars24.com/au/buy/1", items[0].Url);
             Assert.Equal("CX-5", items[1].Model);
             Assert.Equal(27990, items[1].PriceInt);
+            // a year without a km value, and a km value without a year
+            Assert.Equal(2012, items[2].YearInt);
+            Assert.Equal("Honda", items[2].Make);
+            Assert.Equal(-1, items[3].YearInt);
+            Assert.Equal("Kia", items[3].Make);
+            Assert.Equal("Rio", items[3].Model);
+
+            // no make: the query still starts with '?'
+            Assert.StartsWith("https://www.cars24.com/au/buy-used-cars-australia?rf=quotedPrice:600;200000&",
+                Cars24Decoder.GetCarUrlFromSearch("", "", "", "", "", "", "", "", "", "", "", "", "", "", ""));
+        }
+
+        [Fact]
+        public void TradingPostLinksKeepTheSlashAfterTheHost()
+        {
+            string html = "<ul><li data-an-sellertype=\"dealer\"><a href=\"https://www.tradingpost.com.au/Cars-For-Sale/2015-Toyota-Corolla/100234?ref=1\">" +
+                "</a></li><li data-an-sellertype=\"private\"></li></ul>";
+
+            List<string> links = new TradingPostDecoder().ExtractLinks(html);
+
+            Assert.Equal(new List<string> { "http://www.tradingpost.com.au/Cars-For-Sale/2015-Toyota-Corolla/100234" }, links);
+        }
+
+        [Fact]
+        public void GumtreeSearchUrls()
+        {
+            string url = GumtreeDecoder.GetCarUrlFromSearch("2015", "2019", "Mercedes-Benz", "C-Class", "", "", "", "", "", "", "", "", "", "", "");
+
+            Assert.Contains("/carmake-mercedes/", url);
+            Assert.Contains("/carmodel-mercedes_CClass/", url);
+            Assert.Equal("https://www.gumtree.com.au/s-hilux/k0", GumtreeDecoder.GetCarUrlFromSearch("", "", "", "", "", "", "", "", "", "", "", "", "", "", "hilux"));
+        }
+
+        [Fact]
+        public void ItemPagesWithoutAGalleryKeepTheListingImage()
+        {
+            string html = "<html><head><title>2016 Toyota Corolla | site</title></head><body></body></html>";
+
+            Assert.Equal("https://img.example/1.jpg", GumtreeDecoder.ExtractItem(html, "", new Item { Image = "https://img.example/1.jpg" }).Images[0].Source);
+            Assert.Equal("https://img.example/2.jpg", CarsGuideDecoder.ExtractItem(html, "", new Item { Image = "https://img.example/2.jpg" }).Images[0].Source);
+            Assert.Equal("https://img.example/3.jpg", EbayDecoder.ExtractItem(html, "", new Item { Image = "https://img.example/3.jpg" }).Images[0].Source);
+        }
+
+        [Fact]
+        public void CarsGuideKilometreRangeIsOneBracketedPair()
+        {
+            string url = CarsGuideDecoder.GetCarUrlFromSearch("", "", "Toyota", "", "", "10,000 km", "100,000 km", "", "", "", "", "", "", "", "");
+
+            Assert.EndsWith("&kilometers=%5B10000%2C100000%5D&transmissions=", url);
+        }
+
+        [Fact]
+        public void EbayLinksHoldOnlyTheLastPage()
+        {
+            string first = "<p><div class=s-item__image-section><a href=https://www.ebay.com.au/itm/111><div></a></p>";
+            string second = "<p><div class=s-item__image-section><a href=https://www.ebay.com.au/itm/222><div></a></p>";
+            EbayDecoder decoder = new EbayDecoder();
+
+            decoder.ExtractLinks(first, "", "");
+
+            Assert.Equal(new List<string> { "https://www.ebay.com.au/itm/222" }, decoder.ExtractLinks(second, "", ""));
         }
     }
 }

@@ -58,7 +58,7 @@ namespace EvvoDex
             index = data.IndexOf(keyword);
             if (index > 0)
             {
-                answer = data.Substring(index + keyword.Length + 1);
+                answer = data.Substring(index + keyword.Length);
                 test = answer.IndexOf("\"");
                 if (test > 0)
                 {
@@ -298,7 +298,7 @@ namespace EvvoDex
             var itemsFound = html.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
 
 
-            if (itemsFound.Length == 0)
+            if (itemsFound.Length == 1)
             {
                 ImageItem imageItem = new ImageItem();
                 imageItem.Source = item.Image;
@@ -341,7 +341,7 @@ namespace EvvoDex
                 items.Clear();
 
                 //first is always bad data
-                for (int x = 1; x < itemsFound.Length-1; x++)
+                for (int x = 1; x < itemsFound.Length; x++)
                 {
                     Item item2 = new Item();
                     item2.Site = "TradingPost";

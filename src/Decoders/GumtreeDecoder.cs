@@ -267,7 +267,7 @@ namespace EvvoDex
 			item.Description = ExtractKeyword(html, itemTitle, "|").Replace("Used ", string.Empty).Replace("-", " ");
 
 			var imagesHtml = html.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
-			if (imagesHtml.Length == 0)
+			if (imagesHtml.Length == 1)
 			{
 				ImageItem newImage = new ImageItem();
 				newImage.Source = item.Image;
@@ -438,11 +438,6 @@ namespace EvvoDex
 			}
 			if (yearMax == "" && yearMax != null) yearMax = "2020";
 			if (yearMin == "" && yearMin != null) yearMin = "0";
-			if (model != "" && model != null && make != "" && make != null)
-			{
-				model = model.Replace("-", string.Empty);
-				model = "carmodel-" + make + "_" + model + "/";
-			}
 			if (make != "" && make != null)
 			{
 				if (make.ToLower().Contains("mercedes")) make = "mercedes";
@@ -457,6 +452,11 @@ namespace EvvoDex
 					}
 				}
 				makeString = "carmake-" + make + "/";
+			}
+			if (model != "" && model != null && make != "" && make != null)
+			{
+				model = model.Replace("-", string.Empty);
+				model = "carmodel-" + make + "_" + model + "/";
 			}
 
 			if (badge != null && badge != "")
@@ -481,7 +481,7 @@ namespace EvvoDex
 			}
 			if (keyword != "" && keyword != null)
 			{
-				return "https://www.gumtree.com.au/" + keyword + "/k0";
+				return "https://www.gumtree.com.au/s-" + keyword + "/k0";
 			}
 			var url = "https://www.gumtree.com.au/s-cars-vans-utes/"+ seatsString + keyword + badgeString + gearBoxString
 					+ TypeToGumTree(category) + BodyToGumTree(body) + makeString + "carmileageinkms-"

@@ -192,7 +192,7 @@ namespace EvvoDex
             }
             if (keyword != "" && keyword != null)
             {
-                keywordString = "._.CarAll.keyword(" + keyword + ")";
+                keywordString = "._.CarAll.keyword(" + Uri.EscapeDataString(keyword) + ")";
             }
             if (make != "" && make != null)
             {
@@ -203,13 +203,13 @@ namespace EvvoDex
             {
                 makeString = "._.Make." + make;
                 makeEndString = ".)";
-                keywordString = "._.CarAll.keyword(" + model + ")";
+                keywordString = "._.CarAll.keyword(" + Uri.EscapeDataString(model) + ")";
             }
             if (make != "" && make != null && model != "" && model != null && badge != "" && badge != null)
             {
                 makeString = "._.Make." + make;
                 makeEndString = ".)";
-                keywordString = "._.CarAll.keyword(" + model +" " + badge + ")";
+                keywordString = "._.CarAll.keyword(" + Uri.EscapeDataString(model +" " + badge) + ")";
             }
             return "https://www.carsales.com.au/cars/?q=(And.Year.range(" + yearMinInt.ToString() + ".." + yearMaxInt.ToString() + ")._.Price.range(" + priceMinInt.ToString() + ".." + priceMaxInt.ToString() + ")._.Odometer.range(" + kmMinInt.ToString() + ".." + kmMaxInt.ToString() + ")" + keywordString  + CatagoryAdapter(category) + SateToCarSalesState(location) + transmission + makeString + makeEndString + "";
         }

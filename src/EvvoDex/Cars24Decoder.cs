@@ -146,13 +146,13 @@ namespace EvvoDex
             }
             if (make != "" && make != null)
             {
-                makeFilter = "?sf=make:" + make.ToUpper();
+                makeFilter = "sf=make:" + make.ToUpper() + "&";
             }
             if (make != "" && make != null && model != "" && model != null)
             {
-                makeFilter = "?sf=make:" + make.ToUpper() + "-sub-model:" + model.ToUpper();
+                makeFilter = "sf=make:" + make.ToUpper() + "-sub-model:" + model.ToUpper() + "&";
             }
-            return "https://www.cars24.com/au/buy-used-cars-australia" + makeFilter+ "&rf=quotedPrice:" + priceMinInt.ToString() + ";" + priceMaxInt.ToString() + "&rf=odometerReading:" + kmMinInt.ToString() + ";" + kmMaxInt.ToString()+ "&rf=year:" + yearMin+";"+ yearMax + "&sf=city:BNE100";
+            return "https://www.cars24.com/au/buy-used-cars-australia?" + makeFilter+ "rf=quotedPrice:" + priceMinInt.ToString() + ";" + priceMaxInt.ToString() + "&rf=odometerReading:" + kmMinInt.ToString() + ";" + kmMaxInt.ToString()+ "&rf=year:" + yearMin+";"+ yearMax + "&sf=city:BNE100";
         }
 
         const string carsSeperatorString = "itemProp=\"image\" alt=\"";
@@ -270,7 +270,7 @@ namespace EvvoDex
                     int id = 0;
                     int.TryParse(words[ids], out id);
 
-                    if(number != 0)
+                    if(id != 0)
                     {
                         car.YearInt = id;
                         ids++;

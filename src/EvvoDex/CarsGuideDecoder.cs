@@ -157,7 +157,7 @@ namespace EvvoDex
             }
             else
             {
-                kmsUrl = "&kilometers=%5B" + kmMin + " % 2C1" + kmMax;
+                kmsUrl = "&kilometers=%5B" + kmMin + "%2C" + kmMax + "%5D";
             }
 
             if (body != "" && body != null)
@@ -343,7 +343,7 @@ namespace EvvoDex
             newItem.Description = token;
 
             string[] tokens = html.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
-            if (tokens.Length == 0)
+            if (tokens.Length == 1)
             {
                 ImageItem newImageItem = new ImageItem();
                 newImageItem.Source = newItem.Image;

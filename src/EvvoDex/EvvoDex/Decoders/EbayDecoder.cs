@@ -232,7 +232,7 @@ namespace EvvoDex
 
             //Images
             string[] imagesHtmlArray = html.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
-            if(imagesHtmlArray.Length == 0)
+            if(imagesHtmlArray.Length == 1)
             {
                 ImageItem image = new ImageItem();
 
@@ -478,6 +478,7 @@ namespace EvvoDex
             if (htmlData == null)
 
                 return null;
+            links.Clear();
             string[] carsHtmlArray = htmlData.Split(new string[] { carsSperatorStart }, StringSplitOptions.None);
 
             int index = 0;
