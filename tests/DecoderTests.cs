@@ -29,5 +29,90 @@ namespace EvvoDex.Tests
             Assert.Equal("CX-5", items[1].Model);
             Assert.Equal(27990, items[1].PriceInt);
         }
+    
+
+        [Fact]
+        public void MotorFindTitlesOfThreePartsAndLongModelsKeepTheOtherCars()
+        {
+            string html = "<html><div class=\"half left\"><span class=\"item_year\">2015</span>" +
+                "<h4><a href=\"/detail/2015_Toyota_Corolla.html\">x</a></h4>" +
+                "<div class=\"half left\"><h4><a href=\"/detail/2015_Mercedes_Benz.html\">x</a></h4>" +
+                "<div class=\"half left\"><h4><a href=\"/detail/Ford_AVeryLongModelNameIndeed_XR6-1.html\">x</a></h4></html>";
+
+            List<Item> items = new MotorFindDecoder().ExtractCarsAsync(html, "", "", "");
+
+            Assert.Equal(2, items.Count);
+            Assert.Equal("Toyota", items[0].Make);
+            Assert.Equal("Corolla", items[0].Model);
+            Assert.Equal("Mercedes-Benz", items[1].Make);
+            Assert.Equal("", items[1].Model);
+        }
+
+        [Fact]
+        public void CountryCarsYearWithoutKmAndSearchFiltersAndItemUrl()
+        {
+            string html = "<html><div class=\"advert_row \"><a href=\"/used-car/2015/toyota/corolla/1?x=1\">x</a></div></html>";
+
+            List<Item> items = new CountryCarsDecoder().ExtractCarsAsync(html, "", "NSW", "");
+
+            Assert.Single(items);
+            Assert.Equal(2015, items[0].YearInt);
+            Assert.Equal("toyota", items[0].Make);
+            Assert.Equal("corolla", items[0].Model);
+
+            string url = CountryCarsDecoder.GetCarUrlFromSearch("2010", "2016", "Toyota", "", "", "10,000", "90,000", "NSW", "", "", "", "", "", "", "ascent");
+            Assert.Contains("keyword=ascent&", url);
+            Assert.Contains("&minyear=2010&maxyear=2016&minkm=10000&maxkm=90000", url);
+
+            string itemUrl = "https://www.countrycars.com.au/used-car/2015/toyota/corolla/1";
+            Assert.Equal(itemUrl, CountryCarsDecoder.ExtractItem("<html><a href=\"/other\">x</a></html>", itemUrl, new Item()).Url);
+        }
+
+        [Fact]
+        public void DriveYearIsSkippedWhenTheKmIsZero()
+        {
+            string html = "<html><div class=\"variant-card\"><img alt=\"2015 Toyota Corolla Ascent\" src=\"https://img/1.jpg\"/>" +
+                "<a href=\"/cars/1\"><span>$12,500</span><span>0 km</span></a></div></html>";
+
+            List<Item> items = new DriveDecoder().ExtractCarsAsync(html, "", "", "");
+
+            Assert.Single(items);
+            Assert.Equal(2015, items[0].YearInt);
+            Assert.Equal("Toyota", items[0].Make);
+            Assert.Equal("Corolla", items[0].Model);
+            Assert.Equal("Ascent", items[0].Badge);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AutotraderShortLinesMakeModelAndLinks()
+        {
+            string page = "<html>\n  odometer:52000,\n<tr><td>Transmission</td> <td class=\"v\">Automatic</td></tr>\n</html>";
+            await new AutotraderDecoder().ExtractCarAsync(page, "", "", "https://www.autotrader.com.au/car/1", false);
+            Assert.Equal(52000, AutotraderDecoder.items[0].KmInt);
+            Assert.Equal("Automatic", AutotraderDecoder.items[0].Transmission);
+
+            string list = "<html><section class=\"row\"><a href=\"/car/1\"><strong class=\"mmv\">Toyota Corolla <span>Ascent</span></strong>" +
+                "<section class=\"row\"></html>";
+            List<Item> items = new AutotraderDecoder().ExtractCarsAsync(list, "", "", "");
+            Assert.Equal("Toyota", items[0].Make);
+            Assert.Equal("Corolla", items[0].Model);
+
+            string links = "<html>ListItem {\"a\":1} \"url\":\"https://www.autotrader.com.au/car/2\"}</html>";
+            Assert.Equal(new List<string> { "https://www.autotrader.com.au/car/2" }, new AutotraderDecoder().ExtractLinks(links, "", "", ""));
+        }
+
+        [Fact]
+        public void CarnetKeepsCarsAtTheChosenYearAndKm()
+        {
+            string html = "<html><div class=\"car-list\"><h1 title=\"2015 Toyota Corolla Ascent Auto\"><a href=\"/cars/1\">x</a>" +
+                "</use></svg>a</use></svg></span> 85000 kms</use></svg>b</use></svg>Adelaide</use></svg>c</use></svg>d</div></html>";
+
+            CarnetDecoder.GetCarUrlFromSearch("2015", "2015", "", "", "", "85000", "85000", "", "", "", "", "", "", "", "");
+            List<Item> items = new CarnetDecoder().ExtractCarsAsync(html, "", "", "");
+
+            Assert.Single(items);
+            Assert.Equal(2015, items[0].YearInt);
+            Assert.Equal(85000, items[0].KmInt);
+        }
     }
 }

@@ -293,9 +293,9 @@ namespace EvvoDex
                         index++;
                     }
 
-                    item.Model = itemArray[index++];
+                    item.Model = index < itemArray.Length ? itemArray[index++] : "";
 
-                    string[] temp2 = itemArray[index++].Split(new[] { "-" }, StringSplitOptions.None);
+                    string[] temp2 = (index < itemArray.Length ? itemArray[index++] : "").Split(new[] { "-" }, StringSplitOptions.None);
                     if (temp2.Length > 1)
                     {
                         item.Badge = temp2[0];
@@ -306,7 +306,7 @@ namespace EvvoDex
                 item.Id = "-1";
                 if (item.Badge.Length > 20 || item.Model.Length > 20)
                 {
-                    return null;
+                    continue;
                 }
                 if (items.Count <= 12)
                 {

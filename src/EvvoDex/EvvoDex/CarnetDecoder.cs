@@ -175,19 +175,19 @@ namespace EvvoDex
             }
             if (yearMin_ != "" && yearMin_ != null)
             {
-                items = items.Where(p => p.YearInt > yearMinInt).ToList();
+                items = items.Where(p => p.YearInt >= yearMinInt).ToList();
             }
             if (yearMax_ != "" && yearMax_ != null)
             {
-                items = items.Where(p => p.YearInt < yearMaxInt).ToList();
+                items = items.Where(p => p.YearInt <= yearMaxInt).ToList();
             }
             if (kmMin_ != "" && kmMin_ != null)
             {
-                items = items.Where(p => p.KmInt > kmMinInt).ToList();
+                items = items.Where(p => p.KmInt >= kmMinInt).ToList();
             }
             if (kmMax_ != "" && kmMax_ != null)
             {
-                items = items.Where(p => p.KmInt < kmMaxInt).ToList();
+                items = items.Where(p => p.KmInt <= kmMaxInt).ToList();
             }
             if (location_ != "" && location_ != null)
             {

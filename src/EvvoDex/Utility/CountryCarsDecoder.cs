@@ -222,7 +222,7 @@ namespace EvvoDex
 
             if (yearMax == "" && yearMax != null)
             {
-                yearMax = "2021";
+                yearMax = DateTime.Now.Year.ToString();
             }
 
             if (yearMin == "" && yearMin != null)
@@ -255,7 +255,7 @@ namespace EvvoDex
                 stringQuery = "&makesel=" + make.ToUpper() + "&modelsel=" + model.ToUpper();
             }
 
-            return "https://www.countrycars.com.au/" + GetLocation(location) + "/search.php?keyword=" + stringQuery + "&location=" + GetLocationNumber(location) + "&minprice=" + priceFrom + "&maxprice=" + priceTo+"&body=" + body+ "&srch=Search+Cars" + transStr + "&seller=&neworused=ANY&order=T&pcode=C&lbopt=l";
+            return "https://www.countrycars.com.au/" + GetLocation(location) + "/search.php?keyword=" + keyword + stringQuery + "&location=" + GetLocationNumber(location) + "&minprice=" + priceFrom + "&maxprice=" + priceTo + "&minyear=" + yearMin + "&maxyear=" + yearMax + "&minkm=" + kmMin + "&maxkm=" + kmMax + "&body=" + body+ "&srch=Search+Cars" + transStr + "&seller=&neworused=ANY&order=T&pcode=C&lbopt=l";
 
         }
 
@@ -352,7 +352,7 @@ namespace EvvoDex
                     myCar.Images.Add(imageitem);
                 }
             }
-            myCar.Url = siteBaseUrl + ExtractKeyword(tmpStr, urlString, "\"");
+            myCar.Url = url;
             return myCar;
         }
 
@@ -407,7 +407,7 @@ namespace EvvoDex
                     int j = 0;
                     int x = 0;
                     int.TryParse(substr2[j],out x);
-                    if (tmpLng != 0)
+                    if (x != 0)
                     {
                         myCar.YearInt = x; 
                         j++;

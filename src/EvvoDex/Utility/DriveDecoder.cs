@@ -268,7 +268,7 @@ namespace EvvoDex
             myCar.Comments = ExtractKeyword(html, itemComments, "\"").Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty).Replace("<ol><li>", string.Empty).Replace("</li></ol>", string.Empty).Replace("\n\n", string.Empty);
             myCar.Description = ExtractKeyword(html, itemTitle, "|").Replace("Used ", string.Empty).Replace("-", " ");
 
-            string[] substr = ExtractKeyword(html, itemImagesStart, itemImagesEnd).Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
+            string[] substr = ExtractKeyword(html, itemImagesStart, itemImagesEnd).Split(new string[] { itemImagesSeprator }, StringSplitOptions.RemoveEmptyEntries);
 
             if (substr.Length == 0)
             {
@@ -356,7 +356,7 @@ namespace EvvoDex
                     int j = 0;
                     int x = 0;
                     int.TryParse(substr2[j], out x);
-                    if (tmpLng != 0)
+                    if (x != 0)
                     {
                         myCar.YearInt = x;
                         j++;

@@ -82,7 +82,7 @@ namespace EvvoDex
                     j = data.IndexOf(odometerString);
                     if (j > 0)
                     {
-                        data = data.Substring(j + odometerString.Length, 10);
+                        data = data.Substring(j + odometerString.Length, Math.Min(10, data.Length - j - odometerString.Length));
                         i = data.IndexOf(",");
                         if (i > 0)
                         {
@@ -101,7 +101,7 @@ namespace EvvoDex
                     j = data.IndexOf(transString);
                     if (j > 0)
                     {
-                        data = data.Substring(j, 200);
+                        data = data.Substring(j, Math.Min(200, data.Length - j));
                         if (data.Contains(type1Trans))
                         {
                             itemAt.Transmission = type1Trans;
@@ -235,7 +235,7 @@ namespace EvvoDex
             string urlOut = "";
 
             i = url.IndexOf("https://www.");
-            j = url.IndexOf("}");
+            j = url.IndexOf("}", i + 1);
             if ((i > 0) && (j > 0))
             {
                 urlOut = url.Substring(i, j - i - 1);
@@ -461,7 +461,7 @@ namespace EvvoDex
 
             // LOCATION - URL
             i = data.IndexOf(keyword);
-            if (i > 0)
+            if (i >= 0)
             {
                 car = data.Substring(i + keyword.Length);
 
