@@ -128,7 +128,7 @@ namespace EvvoDex
 			int minPrice = 0;
 			int minPendingMax = 500000;
 			int minYear = 1980;
-			int maxYear = 2020;
+			int maxYear = DateTime.Now.Year;
 			int kmMin1 = 0;
 			int kmMax1 = 500000;
 			string makeParam = "";
@@ -257,7 +257,7 @@ namespace EvvoDex
 			item.Description = ExtractKeyword(html, itemTitle, "<").Replace("Used ", string.Empty).Replace("-", " ");
 
 			var imagesHtml = html.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
-			if (imagesHtml.Length == 0)
+			if (imagesHtml.Length <= 5)
 			{
 				ImageItem newImage = new ImageItem();
 				newImage.Source = item.Image;
@@ -328,8 +328,8 @@ namespace EvvoDex
 						item.Make = "Mercedes-Benz";
 						tempCount++;
 					}
-					item.Model = itemSplit[tempCount++];
-					item.Badge = itemSplit[tempCount++];
+					item.Model = tempCount < itemSplit.Length ? itemSplit[tempCount++] : string.Empty;
+					item.Badge = tempCount < itemSplit.Length ? itemSplit[tempCount++] : string.Empty;
 				}
 				if(value.Contains("Automatic"))
 				{
@@ -343,7 +343,7 @@ namespace EvvoDex
 
 				if ((item.Badge.Length > 20) || item.Model.Length > 20)
 				{
-					return null;
+					continue;
 				}
 				if (items.Count <= 12)
 				{

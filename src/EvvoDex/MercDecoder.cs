@@ -75,7 +75,7 @@ namespace EvvoDex
             
             if (location != "" && location != null)
             {
-                location = "&state = " + location;
+                location = "&state=" + location;
             }
 
             string type = "listing";
@@ -126,11 +126,11 @@ namespace EvvoDex
             startIndex = html.IndexOf(carCountStartString);
             if (startIndex > 0)
             {
-                startString = html.Substring(startIndex - 4);
-                endIndex = startString.IndexOf(" ");
-                if (endIndex > 0)
+                startString = html.Substring(0, startIndex);
+                endIndex = startString.LastIndexOfAny(new[] { ' ', '>', '\n', '\t' });
+                if (endIndex < startString.Length - 1)
                 {
-                    startString = startString.Substring(0, endIndex);
+                    startString = startString.Substring(endIndex + 1).Replace(",", string.Empty);
 
                     Int32.TryParse(startString, out n);
 
@@ -145,7 +145,7 @@ namespace EvvoDex
             string[] states = { "NSW", "VIC", "QLD", "TAS", "WA", "SA", "ACT" };
             string output = "";
 
-            branch = branch.Replace(" ", string.Empty);
+            branch = branch.Trim();
 
             for (int n = 0; n < branches.Length; n++)
             {

@@ -159,10 +159,11 @@ namespace EvvoDex
             int priceMinInt = 0;
             int priceMaxInt = 500000;
             int yearMinInt = 1980;
-            int yearMaxInt = 2020;
+            int yearMaxInt = DateTime.Now.Year;
             String modelStr = "";
             String yearStr = "";
             String bodyStr = "";
+            String badgeStr = "";
             if (make.ToLower() != "audi" && make != "")
             {
                 return "";
@@ -199,12 +200,14 @@ namespace EvvoDex
                 temp = 0;
                 kmMin = kmMin.Replace(",", string.Empty).Replace(" km", string.Empty);
                 int.TryParse(kmMin, out temp);
+                kmMin = "&kmsfrom=" + temp.ToString();
             }
             if (kmMax != "" && kmMax != null)
             {
                 temp = 0;
                 kmMax = kmMax.Replace(",", string.Empty).Replace(" km", string.Empty);
                 int.TryParse(kmMax, out temp);
+                kmMax = "&kmsto=" + temp.ToString();
             }
 
             if (model != "" && model != null)
@@ -213,11 +216,11 @@ namespace EvvoDex
             }
             if (model != "" && model != null && badge != "" && badge != null)
             {
-                modelStr = "/" + model + "?badge=" + badge;
+                badgeStr = "&badge=" + badge;
             }
             if (location != "" && location != null)
             {
-                location = "&state=nsw";
+                location = "&state=" + location.ToLower();
             }
             if (body != "" && body != null)
             {
@@ -229,7 +232,7 @@ namespace EvvoDex
             {
                 keyword = "&keywords=" + keyword;
             }
-            return "https://audisearch.com.au/listing" + modelStr + "?pricefrom=" + priceMinInt.ToString()+"&priceto="+priceMaxInt.ToString()+ yearStr+ bodyStr+ location+keyword;
+            return "https://audisearch.com.au/listing" + modelStr + "?pricefrom=" + priceMinInt.ToString()+"&priceto="+priceMaxInt.ToString()+ yearStr+ kmMin+ kmMax+ bodyStr+ badgeStr+ location+keyword;
 
         }
 
@@ -347,7 +350,7 @@ namespace EvvoDex
 
                     item.Make = temps[i++];
                     item.Model = temps[i++];
-                    item.Badge = temps[i++];
+                    item.Badge = i < temps.Length ? temps[i++] : string.Empty;
 
                 }
 
@@ -356,7 +359,7 @@ namespace EvvoDex
                 item.Id = "-1";
                 if (item.Badge.Length > 20 || item.Model.Length > 20)
                 {
-                    return null;
+                    continue;
 
                 }
                 if (items.Count < 12)

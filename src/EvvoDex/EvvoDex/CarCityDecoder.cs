@@ -135,7 +135,7 @@ namespace EvvoDex
             int min_ = 600;
             int max_ = 100000;
             int yearMin_ = 1980;
-            int yearMax_ = 2020;
+            int yearMax_ = DateTime.Now.Year;
             int kmMin_ = 0;
             int kmMax_ = 500000;
             string mmodel = "";
@@ -279,7 +279,7 @@ namespace EvvoDex
             itemIn_.Comments = ExtractKeyword(html, itemCommentsStart, "\"").Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty).Replace("<ol><li>", string.Empty).Replace("</li></ol>", string.Empty).Replace("<p>", string.Empty);
             itemIn_.Description = ExtractKeyword(html, itemTitle, itemCommentsEnd).Replace("Used ", string.Empty).Replace("\r\n"," ");
             string[] images = html.Split(new[] { itemImagesSeprator }, StringSplitOptions.None);
-            if (images.Length == 0)
+            if (images.Length <= 3)
             {
                 ImageItem ImageObj1 = new ImageItem();
                 ImageObj1.Source = itemIn_.Image;
@@ -358,7 +358,7 @@ namespace EvvoDex
                     }
                     itm.Make = lineinfo[numm++];
                     itm.Model = lineinfo[numm++];
-                    itm.Badge = lineinfo[numm++];
+                    itm.Badge = numm < lineinfo.Length ? lineinfo[numm++] : string.Empty;
 
                 }
                 if (line.Contains("Automatic") || line1.Contains("CVT"))
@@ -371,7 +371,7 @@ namespace EvvoDex
                 itm.Id = "-1";
                 if ((itm.Badge.Length > 20) || (itm.Model.Length > 20))
                 {
-                    return null;
+                    continue;
                 }
                 items.Add(itm);
             }

@@ -205,7 +205,7 @@ namespace EvvoDex
             var priceIntMin = 0;
             var priceIntMax = 100000;
 
-            var yearIntMax = 2020;
+            var yearIntMax = DateTime.Now.Year;
             var kmIntMax = 200000;
 
             var makeUrl = "";
@@ -352,7 +352,7 @@ namespace EvvoDex
             Item item = new Item();
 
             item = itemIn;
-            item.Site = "ebay";
+            item.Site = "Suttons";
 
             output = ExtractKeyword(html, itemKm, "<");
             item.Km = output;
@@ -364,7 +364,7 @@ namespace EvvoDex
             item.Description = output;
             var images = html.Split(new[] { itemImagesSeprator }, StringSplitOptions.None);
 
-            if (images.Length == 0)
+            if (images.Length <= 3)
             {
                 var img = new ImageItem();
                 img.Source = item.Image;
@@ -468,7 +468,7 @@ namespace EvvoDex
                 if (item.Badge.Length > 20 || item.Model.Length > 20)
                 {
                     //not a real vehicle
-                    return null;
+                    continue;
                 }
                 if (item.YearInt != -1 && items.Count <= 12)
                 {

@@ -314,6 +314,7 @@ namespace EvvoDex
                 }
 
                 urlSeats = "&seats=" + parsed.ToString();
+                seats = parsed.ToString();
             }
 
             if (body != "" && body != null)
@@ -360,7 +361,7 @@ namespace EvvoDex
 
             if (yearMax == "" && yearMax != null)
             {
-                yearMax = "2020";
+                yearMax = DateTime.Now.Year.ToString();
             }
 
             if (yearMin == "" && yearMin != null)
@@ -394,7 +395,10 @@ namespace EvvoDex
                 {
                     category = "&IsToyotaCertified=true";
                 }
-                
+                else
+                {
+                    category = "";
+                }
             }
 
             if(keyword != "" && keyword != null)
@@ -422,7 +426,7 @@ namespace EvvoDex
                   "&seats.Minimum=" + seats +
                   "&seats.Maximum=" + seats +
                   "&body=" + body +
-                  "&keywords=" +
+                  keyword +
                   "&transmission=" + trans +
                   "&engineSize.Minimum=" +
                   "&engineSize.Maximum=" +
@@ -430,7 +434,6 @@ namespace EvvoDex
                   "&cylinders.Maximum=" +
                   "&fuelType=" +
                   "&driveType=" +
-                  "&keywords=" + keyword +
                   resultsPage;
           
             return url;

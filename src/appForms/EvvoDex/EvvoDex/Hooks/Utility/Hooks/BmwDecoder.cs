@@ -231,6 +231,7 @@ namespace EvvoDex
                 intValue = 0;
                 priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
                 Int32.TryParse(priceMin, out intValue);
+                url += "&priceMin=" + intValue.ToString();
             }
 
             if (priceMax != "" && priceMax != null)
@@ -238,18 +239,21 @@ namespace EvvoDex
                 intValue = 0;
                 priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
                 Int32.TryParse(priceMax, out intValue);
+                url += "&priceMax=" + intValue.ToString();
             }
 
             if (yearMin != "" && yearMin != null)
             {
                 intValue = 0;
                 Int32.TryParse(yearMin, out intValue);
+                url += "&yearMin=" + intValue.ToString();
             }
 
             if (yearMax != "" && yearMax != null)
             {
                 intValue = 0;
                 Int32.TryParse(yearMax, out intValue);
+                url += "&yearMax=" + intValue.ToString();
             }
 
             if (kmMin != "" && kmMin != null)
@@ -257,6 +261,7 @@ namespace EvvoDex
                 intValue = 0;
                 kmMin = kmMin.Replace(",", string.Empty).Replace(" km", string.Empty);
                 Int32.TryParse(kmMin, out intValue);
+                url += "&kmMin=" + intValue.ToString();
             }
 
             if (kmMax != "" && kmMax != null)
@@ -264,6 +269,7 @@ namespace EvvoDex
                 intValue = 0;
                 kmMax = kmMax.Replace(",", string.Empty).Replace(" km", string.Empty);
                 Int32.TryParse(kmMax, out intValue);
+                url += "&kmMax=" + intValue.ToString();
             }
 
             string bodyQ = "";
@@ -294,7 +300,7 @@ namespace EvvoDex
             }
 
             // Eg. https://usedcars.bmw.com.au/listing?keywords=X1&priceMax=10000
-            url = "https://usedcars.bmw.com.au/listing" + keyword;
+            url = "https://usedcars.bmw.com.au/listing" + keyword + url + bodyQ + transQ + seatsQ;
 
             return url;
         }
@@ -371,7 +377,7 @@ namespace EvvoDex
 
             string[] imageStr = html.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
 
-            if (imageStr.Length == 0)
+            if (imageStr.Length <= 1)
             {
                 ImageItem ii = new ImageItem();
                 ii.Source = item.Image;
@@ -456,7 +462,7 @@ namespace EvvoDex
 
                     item.Make = stringArry[index++];
                     item.Model = stringArry[index++];
-                    item.Badge = stringArry[index++];
+                    item.Badge = index < stringArry.Length ? stringArry[index++] : string.Empty;
                 }
 
                 // TRANS
@@ -472,11 +478,11 @@ namespace EvvoDex
                 item.Id = "-1";
                 if (item.Badge.Length > 20)
                 {
-                    return null;
+                    continue;
                 }
                 if (item.Model.Length > 20)
                 {
-                    return null;
+                    continue;
                 }
 
                 if (items.Count <= 12)
