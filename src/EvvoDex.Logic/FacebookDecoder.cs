@@ -150,6 +150,7 @@ namespace EvvoDex
                     tempList.AddRange(items3);
                 }
                 cars.Clear();
+                tempList = tempList.Distinct().ToList();
                 if (tempList.Count > MAX_CARS)
                 {
                     for (int j = 0; j < MAX_CARS; j++)

@@ -123,26 +123,27 @@ namespace EvvoDex
                 temp = 0;
                 priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
                 int.TryParse(priceMin, out temp);
+                minMaxPage = "&min-price=" + temp.ToString();
             }
             if (priceMax != "" && priceMax != null)
             {
                 temp = 0;
                 priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
-                int.TryParse(priceMax, out temp);
-                priceMaxInt = temp;
+                if (int.TryParse(priceMax, out temp))
+                    priceMaxInt = temp;
             }
 
             if (yearMin != "" && yearMin != null)
             {
                 temp = 0;
-                int.TryParse(yearMin, out temp);
-                priceMinInt = temp;
+                if (int.TryParse(yearMin, out temp))
+                    priceMinInt = temp;
             }
             if (yearMax != "" && yearMax != null)
             {
                 temp = 0;
-                int.TryParse(yearMax, out temp);
-                priceYearInt = temp;
+                if (int.TryParse(yearMax, out temp))
+                    priceYearInt = temp;
             }
             if (kmMin != "" && kmMin != null)
             {
@@ -177,7 +178,7 @@ namespace EvvoDex
                 location = "?location=";
             }
 
-            minMaxPage = "&max-price=" + priceMaxInt.ToString();
+            minMaxPage = minMaxPage + "&max-price=" + priceMaxInt.ToString();
 
             yearPage = "&year=" + priceMinInt.ToString();
             for (int i = priceMinInt + 1; i <= priceYearInt; i++)
@@ -282,7 +283,7 @@ namespace EvvoDex
 
                 html_lots = html_lots_1[i];
                 item.Location = _locationTemp;
-                title1 = ExtractKeyword(pricesHtml[i], priceString, "<").Replace(",",string.Empty);
+                title1 = i < pricesHtml.Length ? ExtractKeyword(pricesHtml[i], priceString, "<").Replace(",",string.Empty) : "";
                
                 int.TryParse(title1, out price);
                 item.PriceInt = price;
@@ -306,7 +307,8 @@ namespace EvvoDex
 
                     item.Make = title[j++];
                     item.Model = title[j++];
-                    item.Badge =  title[j++];
+                    if (j < title.Length)
+                        item.Badge =  title[j++];
                 }
                 if(title1.Contains("Automatic") || title1.Contains("CVT"))
                 {
@@ -320,7 +322,7 @@ namespace EvvoDex
                 item.Id = "-1";
                 if (item.Badge.Length > 20 || item.Model.Length > 20)
                 {
-                    return null;
+                    continue;
                 }
                 else
                 {

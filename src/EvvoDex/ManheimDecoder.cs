@@ -98,6 +98,10 @@ namespace EvvoDex
                     {
                         getCars_year = items_temp.Where(c => c.YearInt == number).ToList();
                     }
+                    else
+                    {
+                        getCars_year = new List<Item>();
+                    }
                     
                     getCars_make = items_temp.Where(c => c.Make.ToLower() == quary.ToLower()).ToList();
                     getCars_model = items_temp.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
@@ -111,7 +115,7 @@ namespace EvvoDex
                     
                 }
 
-                items = getCars;
+                items = getCars.Distinct().Take(MAX_CARS).ToList();
             }
             else
             {

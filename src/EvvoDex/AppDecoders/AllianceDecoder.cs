@@ -77,7 +77,7 @@ namespace EvvoDex
             item.Description = ExtractKeyword(html, itemTitle, "<").Replace("Used ", string.Empty).Replace("-", " ");
 
             String[] imageLines = html.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
-            if (imageLines.Length == 0)
+            if (imageLines.Length <= 1)
             {
                 ImageItem image = new ImageItem();
                 image.Source = item.Image;
@@ -205,22 +205,22 @@ namespace EvvoDex
             }
             if (yearMin_ != "" && yearMin_ != null)
             {
-                items = items.Where(p => p.YearInt > yearMinInt).ToList();
+                items = items.Where(p => p.YearInt >= yearMinInt).ToList();
             }
             if (yearMax_ != "" && yearMax_ != null)
             {
-                items = items.Where(p => p.YearInt < yearMaxInt).ToList();
+                items = items.Where(p => p.YearInt <= yearMaxInt).ToList();
             }
             
  
 
             if (kmMin_ != "" && kmMin_ != null)
             {
-                items = items.Where(p => p.KmInt > kmMinInt).ToList();
+                items = items.Where(p => p.KmInt >= kmMinInt).ToList();
             }
             if (kmMax_ != "" && kmMax_ != null)
             {
-                items = items.Where(p => p.KmInt < kmMaxInt).ToList();
+                items = items.Where(p => p.KmInt <= kmMaxInt).ToList();
             }
             if (location_ != "" && location_ != null)
             {
@@ -247,6 +247,10 @@ namespace EvvoDex
                     {
                         yearItems = items.Where(c => c.YearInt == temp).ToList();
                     }
+                    else
+                    {
+                        yearItems = new List<Item>();
+                    }
                     makeItems = items.Where(c => c.Make.ToLower() == quary.ToLower()).ToList();
                     modelItems = items.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
                     badgeItems = items.Where(c => c.Badge.ToLower().Contains(quary.ToLower())).ToList();
@@ -256,7 +260,7 @@ namespace EvvoDex
                     itemss.AddRange(modelItems);
                     itemss.AddRange(badgeItems);
                 }
-                items = itemss;
+                items = itemss.Distinct().Take(MAX_CARS).ToList();
             }
             else
             { 

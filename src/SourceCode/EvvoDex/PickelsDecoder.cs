@@ -99,6 +99,10 @@ namespace EvvoDex
                     {
                         t2 = items_temp.Where(c => c.YearInt == year).ToList();
                     }
+                    else
+                    {
+                        t2 = new List<Item>();
+                    }
                     t3 = items_temp.Where(c => c.Make.ToLower() == quary.ToLower()).ToList();
                     t4 = items_temp.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
                     t5 = items_temp.Where(c => c.Badge.ToLower() == quary.ToLower()).ToList();
@@ -110,7 +114,7 @@ namespace EvvoDex
 
                 }
 
-                items = t;
+                items = t.Distinct().Take(MAX_CARS).ToList();
             }
             else
             {
@@ -475,7 +479,7 @@ namespace EvvoDex
 
 
             string[] images = html.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
-            if (images.Length == 0)
+            if (images.Length <= 1)
             {
                 ImageItem img = new ImageItem();
                 img.Source = item.Image;
@@ -577,7 +581,7 @@ namespace EvvoDex
 
                     if (item.Badge.Length > 20 || item.Model.Length > 20)
                     {
-                        return null;
+                        continue;
                     }
 
                     if (items.Count <= 12)

@@ -192,7 +192,7 @@ namespace EvvoDex
 
             //Images
             string[] imagesHtmlArray = html.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
-            if (imagesHtmlArray.Length == 0)
+            if (imagesHtmlArray.Length <= 3)
             {
                 ImageItem image = new ImageItem();
 
@@ -292,7 +292,7 @@ namespace EvvoDex
             index = line.IndexOf(kmEndString);
             if (index > 0)
             {
-                value = line.Substring(index - 20);
+                value = line.Substring(Math.Max(0, index - 20));
                 index = value.IndexOf(kmStartString);
                 if (index > 0)
                 {
@@ -401,10 +401,10 @@ namespace EvvoDex
 
             if ((keyword != "") && (keyword != null))
             {
-                keyword = "/" + keyword + "-keyword";
+                keyword = keyword.Replace(" ", "+");
             }
 
-            return "https://f3motorauctions.com.au/search_results.aspx?sitekey=F3A" + make_ + model_ + "&keyword=&fromyear=" + yearBuiltMin.ToString() + "&toyear=" + yearBuiltMax.ToString() + "&body=" + body + "&trans=&fromprice=" + priceMinInt.ToString() + "&toprice=" + priceMaxInt.ToString() + "&fromklm=From+Any&toklm=To+Any&fuel=";
+            return "https://f3motorauctions.com.au/search_results.aspx?sitekey=F3A" + make_ + model_ + "&keyword=" + keyword + "&fromyear=" + yearBuiltMin.ToString() + "&toyear=" + yearBuiltMax.ToString() + "&body=" + body + "&trans=&fromprice=" + priceMinInt.ToString() + "&toprice=" + priceMaxInt.ToString() + "&fromklm=From+Any&toklm=To+Any&fuel=";
         }
     }
 }
