@@ -49,7 +49,7 @@ namespace EvvoDex
        
         private string TrimString(string line)
         {
-            line.Replace(" ", string.Empty);
+            line = line.Replace(" ", string.Empty);
             int i = line.IndexOf("<");
             if (line.Length> 15)
             {
@@ -324,10 +324,20 @@ namespace EvvoDex
             string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword,int makeIndex)
         {
             int priceValue = 0;
+            int priceMinValue = 600;
+            int priceMaxValue = 500000;
+            int kmMinValue = 0;
+            int kmMaxValue = 500000;
+            string kmRange = "";
+            string yearRange = "";
+            // the ranges go into the url only when the user set them
+            bool anyKm = (kmMin == "" || kmMin == null) && (kmMax == "" || kmMax == null);
+            bool anyYear = (yearMin == "" || yearMin == null) && (yearMax == "" || yearMax == null);
 
             if(makeIndex < makeArray.Length)
             {
-                make = makeArray[makeIndex].ToLower();
+                // the first entry is "Any make"
+                make = makeIndex == 0 ? "" : makeArray[makeIndex].ToLower();
             }
             
             if (location != "" && location != null)
@@ -346,33 +356,46 @@ namespace EvvoDex
                 priceValue = 0;
                 priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
                 int.TryParse(priceMin, out priceValue);
+                priceMinValue = priceValue;
             }
             if (priceMax != "" && priceMax != null)
             {
                 priceValue = 0;
                 priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
                 int.TryParse(priceMax, out priceValue);
+                priceMaxValue = priceValue;
             }
             if (kmMin != "" && kmMin != null)
             {
                 priceValue = 0;
                 kmMin = kmMin.Replace(",", string.Empty).Replace(" km", string.Empty);
                 int.TryParse(kmMin, out priceValue);
+                kmMinValue = priceValue;
             }
             if (kmMax != "" && kmMax != null)
             {
                 priceValue = 0;
                 kmMax = kmMax.Replace(",", string.Empty).Replace(" km", string.Empty);
                 int.TryParse(kmMax, out priceValue);
+                kmMaxValue = priceValue;
             }
 
             if (yearMax == "" && yearMax != null)
             {
-                yearMax="2020";
+                // next year's models are sold from late this year
+                yearMax = (DateTime.Now.Year + 1).ToString();
             }
             if (yearMin == "" && yearMin != null)
             {
                 yearMin = "0";
+            }
+            if (!anyKm)
+            {
+                kmRange = "motorcyclesmileageinkms-" + kmMinValue + "__" + kmMaxValue + "/";
+            }
+            if (!anyYear)
+            {
+                yearRange = "motorcyclesyear-" + yearMin + "__" + yearMax + "/";
             }
 
             string goodMake = "";
@@ -408,7 +431,9 @@ namespace EvvoDex
                 return "https://www.gumtree.com.au/" + keyword + "/k0";
             }
             else {
-                return "https://www.gumtree.com.au/s-motorcycles/" + goodMake +  "c18626?price=600.00__500000.00";
+                // the state key starts with its own "/"
+                return "https://www.gumtree.com.au/s-motorcycles/" + TypeToGumTree(category) + BodyToGumTree(body) + goodMake + trans + kmRange + yearRange
+                    + SateToGumtreeKey(location, "").Substring(1) + "?price=" + priceMinValue + ".00__" + priceMaxValue + ".00";
             }
         }
 
@@ -501,7 +526,7 @@ namespace EvvoDex
 
                     if(item.Badge.Length >20 || item.Model.Length >20)
                     {
-                        return null;
+                        continue;
                     }
                 if(items.Count<= 12)
                 {

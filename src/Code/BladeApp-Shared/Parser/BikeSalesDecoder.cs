@@ -129,7 +129,8 @@ namespace EvvoDex
 			int minOdo = 0;
 			int maxOdo = 500000;
 			int minYear = 1960;
-			int maxYear = 2020;
+			// next year's models are sold from late this year
+			int maxYear = DateTime.Now.Year + 1;
 			string transResult = "";
 			string idResult = "";
 			string endResult = ".)";
@@ -383,7 +384,7 @@ namespace EvvoDex
 
 					if (item.Badge.Length > 20 || item.Model.Length > 20)
 					{
-						return null;
+						continue;
 					}
 
 					if (items.Count <= 12)
