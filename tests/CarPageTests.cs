@@ -13,7 +13,8 @@ using Xunit;
 namespace EvvoDex.Tests
 {
     // The car page against pages served by stubs/Sites on port 8201 (tests/Pages):
-    // Gumtree, Suttons and Mercedes-Benz listings and the stock server's model and badge lists.
+    // Gumtree, Suttons and Mercedes-Benz listings and the stock server's model and badge lists;
+    // the Facebook feed answers a maintenance page, not JSON, and the search goes on past it.
     public class CarPageTests
     {
         const string corollaUrl = "https://www.gumtree.com.au/s-ad/parramatta/cars-vans-utes/2016-toyota-corolla/1001";
@@ -90,6 +91,7 @@ namespace EvvoDex.Tests
                 Assert.Equal(corollaUrl, DataStore.GetHistoryList()[0].Url);
                 ItemDetailPage detail = (ItemDetailPage)page.Navigation.NavigationStack[page.Navigation.NavigationStack.Count - 1];
                 Assert.Equal(corollaUrl, ((ViewModels.ItemDetailViewModel)detail.BindingContext).Item.Url);
+                list.SelectedItem = null; // the selection cleared: nothing to open
                 star.SendClicked();
                 Assert.False(DataStore.IsFavorite(corollaUrl));
             }
@@ -179,6 +181,14 @@ namespace EvvoDex.Tests
                 Console.SetIn(stdin);
                 sites.Stop();
             }
+        }
+
+        [Fact]
+        public void CheckKeepsTheCarsThatHoldEveryKeyword()
+        {
+            Item car = new Item { YearInt = 2016, Make = "Toyota", Model = "Corolla", Description = "2016 Toyota Corolla Ascent", Url = corollaUrl, Image = "https://img.example/1001.jpg" };
+            Assert.True(Item.Check(car, "", "", "", "", "", "", "", "", "", "", "", "", "", "", "corolla+Ascent"));
+            Assert.False(Item.Check(car, "", "", "", "", "", "", "", "", "", "", "", "", "", "", "corolla+camry"));
         }
 
         [Fact]

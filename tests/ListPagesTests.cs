@@ -197,6 +197,9 @@ namespace EvvoDex.Tests
                 Assert.Contains("[browser] open " + camry, output.ToString());
                 WaitFor(() => Count(histList) == 2);
                 Assert.Equal(0, RowOf(histList, camry));
+                // viewed again: first again, though the count stays
+                DataStore.AddHistory(Listing(corolla, "Corolla"));
+                WaitFor(() => RowOf(histList, corolla) == 0);
 
                 pages = Restart();
                 fav = Page<FavPage>(pages);

@@ -5,6 +5,7 @@ using System.Net;
 using System.Threading;
 using EvvoDex.Controls;
 using EvvoDex.Models;
+using EvvoDex.Services.Session_Related_Services;
 using EvvoDex.Views;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -120,15 +121,27 @@ namespace EvvoDex.Tests
             ImageButton share = (ImageButton)actions.Children[1];
             ImageButton star = (ImageButton)actions.Children[2];
 
+            // a guest gets the sign-in popup and no favourite; a signed-in user stars and unstars
             string output = Run(() => star.SendClicked());
-            Assert.Equal("favorite24png.png", items[0].FavSource);
-            Assert.Contains("Toast: Tillagd i favoriter", output);
+            Assert.Equal("favorite24.png", items[0].FavSource);
             Assert.Contains("[popup] push NotLoggedInPopupView", output);
             PopupNavigation.PopAsync();
 
-            output = Run(() => star.SendClicked());
-            Assert.Equal("favorite24.png", items[0].FavSource);
-            Assert.Contains("Toast: Borttagen från favoriter", output);
+            Global.loggedInUserID = 7;
+            try
+            {
+                output = Run(() => star.SendClicked());
+                Assert.Equal("favorite24png.png", items[0].FavSource);
+                Assert.Contains("Toast: Tillagd i favoriter", output);
+
+                output = Run(() => star.SendClicked());
+                Assert.Equal("favorite24.png", items[0].FavSource);
+                Assert.Contains("Toast: Borttagen från favoriter", output);
+            }
+            finally
+            {
+                Global.loggedInUserID = 0;
+            }
 
             output = Run(() => share.SendClicked());
             Assert.Contains("[share] title: Bell Qualifier bike $89", output);

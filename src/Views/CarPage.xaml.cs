@@ -109,292 +109,301 @@ namespace EvvoDex.Views
                 trans = trans.ToLower();
 
 
-                switch (site)
+                try
                 {
-                    case CarSite.CountryCars:                      
-                        {
-                            SiteImage.Source = "_countrycars.png";
-                            url = CountryCarsDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            CountryCarsDecoder decoderCountryCars = new CountryCarsDecoder();
-                            carsList = decoderCountryCars.ExtractCarsAsync(contents, String.Empty, location, url);
-                        }
-
-                        break;
-
-                    case CarSite.Cars24:
-                        {
-                            SiteImage.Source = "_cars24.png";
-                            url = Cars24Decoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            Cars24Decoder decoderCars24 = new Cars24Decoder();
-                            carsList = decoderCars24.ExtractCarsAsync(contents, "", "", url);
-                        }
-
-                        break;
-                    case CarSite.Suttons:
-                        {
-                            SiteImage.Source = "_suttons.png";
-                            url = SuttonsDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            SuttonsDecoder decoderSuttons = new SuttonsDecoder();
-                            carsList = decoderSuttons.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
-
-                        }
-
-                        break;
-                    case CarSite.Facebook:
-                        {
-                            SiteImage.Source = "_facebook.png";
-                            url = FacebookDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlGzip(url);
-
-                            if (contents != "")
+                    switch (site)
+                    {
+                        case CarSite.CountryCars:                      
                             {
-                                carsList = JsonConvert.DeserializeObject<List<Item>>(contents);
+                                SiteImage.Source = "_countrycars.png";
+                                url = CountryCarsDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                CountryCarsDecoder decoderCountryCars = new CountryCarsDecoder();
+                                carsList = decoderCountryCars.ExtractCarsAsync(contents, String.Empty, location, url);
+                            }
 
+                            break;
 
-                                foreach (Item x in carsList)
+                        case CarSite.Cars24:
+                            {
+                                SiteImage.Source = "_cars24.png";
+                                url = Cars24Decoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                Cars24Decoder decoderCars24 = new Cars24Decoder();
+                                carsList = decoderCars24.ExtractCarsAsync(contents, "", "", url);
+                            }
+
+                            break;
+                        case CarSite.Suttons:
+                            {
+                                SiteImage.Source = "_suttons.png";
+                                url = SuttonsDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                SuttonsDecoder decoderSuttons = new SuttonsDecoder();
+                                carsList = decoderSuttons.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+
+                            }
+
+                            break;
+                        case CarSite.Facebook:
+                            {
+                                SiteImage.Source = "_facebook.png";
+                                url = FacebookDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlGzip(url);
+
+                                if (contents != "")
                                 {
-                                    x.Source = "_facebook.png";
-                                    ImageItem y = new ImageItem();
-                                    y.Source = x.Image;
-                                    x.Images.Add(y);
+                                    carsList = JsonConvert.DeserializeObject<List<Item>>(contents);
+
+
+                                    foreach (Item x in carsList)
+                                    {
+                                        x.Source = "_facebook.png";
+                                        ImageItem y = new ImageItem();
+                                        y.Source = x.Image;
+                                        x.Images.Add(y);
+                                    }
                                 }
                             }
-                        }
-                        break;
+                            break;
 
 
-                    case CarSite.TradingPost:
-                        {
-                            SiteImage.Source = "_tradingpost.png";
-                            url = TradingPostDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            TradingPostDecoder decoderTradingPost = new TradingPostDecoder();
-                            carsList = decoderTradingPost.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
-                        }
+                        case CarSite.TradingPost:
+                            {
+                                SiteImage.Source = "_tradingpost.png";
+                                url = TradingPostDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                TradingPostDecoder decoderTradingPost = new TradingPostDecoder();
+                                carsList = decoderTradingPost.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            }
 
-                        break;
+                            break;
 
-                    case CarSite.eBay:
-                        {
-                            SiteImage.Source = "_ebay.png";
-                            url = EbayDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            EbayDecoder decoderEbay = new EbayDecoder();
-                            carsList = decoderEbay.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
-                        }
+                        case CarSite.eBay:
+                            {
+                                SiteImage.Source = "_ebay.png";
+                                url = EbayDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                EbayDecoder decoderEbay = new EbayDecoder();
+                                carsList = decoderEbay.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            }
 
-                        break;
-                    case CarSite.CarSales:
-                        {
-                            SiteImage.Source = "_carsales.png";
-                            url = CarSalesDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            CarSalesDecoder decoderCarSales = new CarSalesDecoder();
-                            carsList = decoderCarSales.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
-                        }
+                            break;
+                        case CarSite.CarSales:
+                            {
+                                SiteImage.Source = "_carsales.png";
+                                url = CarSalesDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                CarSalesDecoder decoderCarSales = new CarSalesDecoder();
+                                carsList = decoderCarSales.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            }
 
-                        break;
-
-
-                    case CarSite.Drive:
-                        {
-                            SiteImage.Source = "_drive.png";
-                            url = DriveDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            DriveDecoder decoderDrive = new DriveDecoder();
-                            carsList = decoderDrive.ExtractCarsAsync(contents, String.Empty, location, url);
-                        }
-
-                        break;
-
-                    case CarSite.Graysonline:
-                        {
-                            SiteImage.Source = "_graysonline.png";
-                            url = GraysDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            GraysDecoder decoderGrays = new GraysDecoder();
-                            carsList = decoderGrays.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
-                        }
-
-                        break;
-
-                    case CarSite.CarCity:
-                        {
-                            SiteImage.Source = "_carcity.png";
-                            url = CarCityDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            CarCityDecoder decoderCarCity = new CarCityDecoder();
-                            carsList = decoderCarCity.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
-
-                        }
-
-                        break;
+                            break;
 
 
-                    case CarSite.Toyota:
-                        {
-                            SiteImage.Source = "_toyota.png";
-                            url = ToyotaDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            ToyotaDecoder decoderToyota = new ToyotaDecoder();
-                            carsList = decoderToyota.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                        case CarSite.Drive:
+                            {
+                                SiteImage.Source = "_drive.png";
+                                url = DriveDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                DriveDecoder decoderDrive = new DriveDecoder();
+                                carsList = decoderDrive.ExtractCarsAsync(contents, String.Empty, location, url);
+                            }
 
-                        }
+                            break;
 
-                        break;
-                    case CarSite.MotorFind:
-                        {
-                            SiteImage.Source = "_motorfind.png";
-                            url = MotorFindDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            MotorFindDecoder decoderMotorFind = new MotorFindDecoder();
-                            carsList = decoderMotorFind.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                        case CarSite.Graysonline:
+                            {
+                                SiteImage.Source = "_graysonline.png";
+                                url = GraysDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                GraysDecoder decoderGrays = new GraysDecoder();
+                                carsList = decoderGrays.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            }
 
-                        }
+                            break;
 
-                        break;
-                    case CarSite.BMW:
-                        {
-                            SiteImage.Source = "_bmw.png";
-                            url = BmwDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            BmwDecoder decoderBmw = new BmwDecoder();
-                            carsList = decoderBmw.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                        case CarSite.CarCity:
+                            {
+                                SiteImage.Source = "_carcity.png";
+                                url = CarCityDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                CarCityDecoder decoderCarCity = new CarCityDecoder();
+                                carsList = decoderCarCity.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        }
+                            }
 
-                        break;
-                    case CarSite.JohnhughesVolkswagen:
-                        {
-                            SiteImage.Source = "_vw.png";
-                            url = JohnhughesVolkswagenDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            JohnhughesVolkswagenDecoder decoderVolkswage = new JohnhughesVolkswagenDecoder();
-                            carsList = decoderVolkswage.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            break;
 
-                        }
 
-                        break;
-                    case CarSite.Audi:
-                        {
-                            SiteImage.Source = "_audi.png";
-                            url = AudiSearchDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            AudiSearchDecoder decoderAudi = new AudiSearchDecoder();
-                            carsList = decoderAudi.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                        case CarSite.Toyota:
+                            {
+                                SiteImage.Source = "_toyota.png";
+                                url = ToyotaDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                ToyotaDecoder decoderToyota = new ToyotaDecoder();
+                                carsList = decoderToyota.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        }
+                            }
 
-                        break;
-                    case CarSite.Alliance:
-                        {
-                            SiteImage.Source = "_alliance.png";
-                            url = AllianceDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            AllianceDecoder decoderAlliance = new AllianceDecoder();
-                            carsList = decoderAlliance.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            break;
+                        case CarSite.MotorFind:
+                            {
+                                SiteImage.Source = "_motorfind.png";
+                                url = MotorFindDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                MotorFindDecoder decoderMotorFind = new MotorFindDecoder();
+                                carsList = decoderMotorFind.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        }
+                            }
 
-                        break;
-                    case CarSite.ShopForCars:
-                        {
-                            SiteImage.Source = "_shopforcars.png";
-                            url = ShopforcarsDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            ShopforcarsDecoder decoderShopforcars = new ShopforcarsDecoder();
-                            carsList = decoderShopforcars.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            break;
+                        case CarSite.BMW:
+                            {
+                                SiteImage.Source = "_bmw.png";
+                                url = BmwDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                BmwDecoder decoderBmw = new BmwDecoder();
+                                carsList = decoderBmw.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        }
+                            }
 
-                        break;
-                    case CarSite.F3:
-                        {
-                            SiteImage.Source = "_f3.png";
-                            url = F3Decoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            F3Decoder decoderF3 = new F3Decoder();
-                            carsList = decoderF3.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            break;
+                        case CarSite.JohnhughesVolkswagen:
+                            {
+                                SiteImage.Source = "_vw.png";
+                                url = JohnhughesVolkswagenDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                JohnhughesVolkswagenDecoder decoderVolkswage = new JohnhughesVolkswagenDecoder();
+                                carsList = decoderVolkswage.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        }
+                            }
 
-                        break;
-                    case CarSite.CarNet:
-                        {
-                            SiteImage.Source = "_carnet.png";
-                            url = CarnetDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            CarnetDecoder decoderCarnet = new CarnetDecoder();
-                            carsList = decoderCarnet.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            break;
+                        case CarSite.Audi:
+                            {
+                                SiteImage.Source = "_audi.png";
+                                url = AudiSearchDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                AudiSearchDecoder decoderAudi = new AudiSearchDecoder();
+                                carsList = decoderAudi.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        }
+                            }
 
-                        break;
-                    case CarSite.Merc:
-                        {
-                            SiteImage.Source = "_merc.png";
-                            url = MercDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            MercDecoder decoderMerc = new MercDecoder();
-                            carsList = decoderMerc.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            break;
+                        case CarSite.Alliance:
+                            {
+                                SiteImage.Source = "_alliance.png";
+                                url = AllianceDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                AllianceDecoder decoderAlliance = new AllianceDecoder();
+                                carsList = decoderAlliance.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        }
+                            }
 
-                        break;
-                    case CarSite.GumTree:
-                        {
-                            SiteImage.Source = "_gumtree.png";
-                            url = GumtreeDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            GumtreeDecoder decoderGumtree = new GumtreeDecoder();
-                            carsList = decoderGumtree.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            break;
+                        case CarSite.ShopForCars:
+                            {
+                                SiteImage.Source = "_shopforcars.png";
+                                url = ShopforcarsDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                ShopforcarsDecoder decoderShopforcars = new ShopforcarsDecoder();
+                                carsList = decoderShopforcars.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        }
+                            }
 
-                        break;
-                    case CarSite.CarsGuide:
-                        {
-                            SiteImage.Source = "_carsguide.png";
-                            url = CarsGuideDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            CarsGuideDecoder decoderCarsguide = new CarsGuideDecoder();
-                            carsList = decoderCarsguide.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            break;
+                        case CarSite.F3:
+                            {
+                                SiteImage.Source = "_f3.png";
+                                url = F3Decoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                F3Decoder decoderF3 = new F3Decoder();
+                                carsList = decoderF3.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        }
+                            }
 
-                        break;
-                    case CarSite.AutoTrader:
-                        {
-                            SiteImage.Source = "_autotrader.png";
-                            url = AutotraderDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
-                            contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
-                            AutotraderDecoder decoderSAutotrader = new AutotraderDecoder();
-                            carsList = decoderSAutotrader.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+                            break;
+                        case CarSite.CarNet:
+                            {
+                                SiteImage.Source = "_carnet.png";
+                                url = CarnetDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                CarnetDecoder decoderCarnet = new CarnetDecoder();
+                                carsList = decoderCarnet.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        }
+                            }
 
-                        break;
-                    case CarSite.Pickles:
-                        {
-                            SiteImage.Source = "_pickles.png";
-                            carsList = PickelsDecoder.GetCarsFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword, 0);
-                        }
+                            break;
+                        case CarSite.Merc:
+                            {
+                                SiteImage.Source = "_merc.png";
+                                url = MercDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                MercDecoder decoderMerc = new MercDecoder();
+                                carsList = decoderMerc.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                        break;
-                    case CarSite.Manheim:
-                        {
-                            SiteImage.Source = "_manheim.png";
-                            carsList = ManheimDecoder.GetCarsFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword, 0);
-                        }
+                            }
 
-                        break;
+                            break;
+                        case CarSite.GumTree:
+                            {
+                                SiteImage.Source = "_gumtree.png";
+                                url = GumtreeDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                GumtreeDecoder decoderGumtree = new GumtreeDecoder();
+                                carsList = decoderGumtree.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
 
-                    default:
-                        continue;
+                            }
 
+                            break;
+                        case CarSite.CarsGuide:
+                            {
+                                SiteImage.Source = "_carsguide.png";
+                                url = CarsGuideDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                CarsGuideDecoder decoderCarsguide = new CarsGuideDecoder();
+                                carsList = decoderCarsguide.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+
+                            }
+
+                            break;
+                        case CarSite.AutoTrader:
+                            {
+                                SiteImage.Source = "_autotrader.png";
+                                url = AutotraderDecoder.GetCarUrlFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword);
+                                contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, true, mobile_user_agent);
+                                AutotraderDecoder decoderSAutotrader = new AutotraderDecoder();
+                                carsList = decoderSAutotrader.ExtractCarsAsync(contents, String.Empty, String.Empty, url);
+
+                            }
+
+                            break;
+                        case CarSite.Pickles:
+                            {
+                                SiteImage.Source = "_pickles.png";
+                                carsList = PickelsDecoder.GetCarsFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword, 0);
+                            }
+
+                            break;
+                        case CarSite.Manheim:
+                            {
+                                SiteImage.Source = "_manheim.png";
+                                carsList = ManheimDecoder.GetCarsFromSearch(minYear, maxYear, make, model, badge, minKm, maxKm, location, type, body, minPrice, maxPrice, trans, seats, keyword, 0);
+                            }
+
+                            break;
+
+                        default:
+                            continue;
+
+                    }
+                }
+                catch (Exception ex)
+                {
+                    //a site whose request or page fails is skipped; the other sites are still searched
+                    Console.WriteLine(ex.Message);
+                    continue;
                 }
 
 
@@ -506,7 +515,7 @@ namespace EvvoDex.Views
 
             ShowHideGuiItems(false);
 
-            lock (new Object())
+            lock (items)
             {
                 items.Clear();
             }
@@ -661,6 +670,11 @@ namespace EvvoDex.Views
 
             html = await Connection.GetHtmlGzip(url);
 
+            //another make was picked meanwhile: its own models fill the picker
+            if (MakePicker.SelectedIndex > 0 && MakePicker.Items[MakePicker.SelectedIndex] != make)
+            {
+                return;
+            }
 
             //parse html and get all cat from *carModels list
             List<string> models = new List<string>();

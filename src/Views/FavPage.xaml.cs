@@ -16,6 +16,7 @@ namespace EvvoDex.Views
         static ObservableCollection<Item> items = new ObservableCollection<Item>();
         public static Item tempItem= null;
         public static int favCount = 0;
+        int timerRun = 0; // the refresh timer that may run; disappearing stops it, appearing starts a new one
 
         public FavPage()
         {
@@ -23,17 +24,45 @@ namespace EvvoDex.Views
             FavListView.ItemsSource = items;
             UpdateList();
 
+            StartUpdateTimer();
+        }
+
+        void StartUpdateTimer()
+        {
+            int run = ++timerRun;
             Device.StartTimer(TimeSpan.FromSeconds(2), () =>
             {
+                if (run != timerRun)
+                {
+                    return false;
+                }
                 UpdateList();
                 return true;
             });
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            StartUpdateTimer();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            timerRun++;
         }
         void UpdateList()
         {
             List<Item> tempList = new List<Item>();
             tempList = DataStore.GetFavsList();
-            if (tempList != null && tempList.Count != items.Count)
+            // rebuilt when an entry or its place differs from the list shown, not only the count
+            bool changed = tempList != null && tempList.Count != items.Count;
+            for (int i = 0; tempList != null && !changed && i < tempList.Count; i++)
+            {
+                changed = tempList[i].Url != items[i].Url;
+            }
+            if (changed)
             {
                 items.Clear();
                 foreach (Item o in tempList)

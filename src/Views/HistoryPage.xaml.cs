@@ -18,6 +18,7 @@ namespace EvvoDex.Views
         static ObservableCollection<Item> items = new ObservableCollection<Item>();
         public static Item tempItem = null;
         public static int favCount = 0;
+        int timerRun = 0; // the refresh timer that may run; disappearing stops it, appearing starts a new one
 
 
         public HistoryPage()
@@ -27,15 +28,37 @@ namespace EvvoDex.Views
 
             UpdateList();
 
+            StartUpdateTimer();
+
+        }
+
+        void StartUpdateTimer()
+        {
+            int run = ++timerRun;
             Device.StartTimer(TimeSpan.FromSeconds(2), () =>
             {
+                if (run != timerRun)
+                {
+                    return false;
+                }
                 UpdateList();
 
                 // Return true to continue the timer or false to stop the timer
                 return true;
 
             });
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            StartUpdateTimer();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            timerRun++;
         }
 
         void UpdateList()
@@ -43,7 +66,15 @@ namespace EvvoDex.Views
             var tempList = new List<Item>();
             tempList = DataStore.GetHistoryList();
 
-            if (tempList != null && tempList.Count != items.Count)
+            // rebuilt when an entry, its place, view time or star differs from the list shown, not only the count
+            bool changed = tempList != null && tempList.Count != items.Count;
+            for (int i = 0; tempList != null && !changed && i < tempList.Count; i++)
+            {
+                changed = tempList[i].Url != items[i].Url || "Viewed " + tempList[i].TimeViewed != items[i].TimeViewed
+                    || DataStore.IsFavorite(tempList[i].Url) != (items[i].FavSource == "star_on.png");
+            }
+
+            if (changed)
             {
                 items.Clear();
 

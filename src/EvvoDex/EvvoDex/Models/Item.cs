@@ -219,7 +219,7 @@ namespace EvvoDex.Models
 
                 foreach (String a in arrOfStr)
                 {
-                    if (!car.ToString().ToLower().Contains(a.ToLower()))
+                    if (!car.ToStringEmbedded().ToLower().Contains(a.ToLower()))
                     {
                         Console.WriteLine("Rejected because of:does not match keyword");
                         return false;

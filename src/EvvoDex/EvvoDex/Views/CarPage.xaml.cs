@@ -47,7 +47,7 @@ namespace EvvoDex.Views
                         break;
                 }
                 // Clear
-                lock (new object())
+                lock (items)
                 {
                     if (sorted != null && items!=null)
                     {
@@ -69,6 +69,7 @@ namespace EvvoDex.Views
         private void CarsListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             Item item = e.SelectedItem as Item;
+            if (item == null) { return; }
             DataStore.ItemUrl = item.Url;
             DataStore.ItemJson = Newtonsoft.Json.JsonConvert.SerializeObject(item);
             Navigation.PushAsync(new ItemDetailPage(new ViewModels.ItemDetailViewModel(item)));

@@ -51,6 +51,13 @@ namespace EvvoDex.Views
             }
             else
             {
+                if (Global.loggedInUserID == 0)
+                {
+                    var notLoggedInView = new NotLoggedInPopupView();
+                    await Navigation.PushPopupAsync(notLoggedInView);
+                    return;
+                }
+
                 item.FavSource = "favorite24png.png";
                 ((ImageButton)sender).Source = item.FavSource;
                 favouriteCount++;
@@ -60,12 +67,6 @@ namespace EvvoDex.Views
 
                 message = "Tillagd i favoriter";
                 DependencyService.Get<IToast>().Show(message);
-
-                if (Global.loggedInUserID == 0)
-                {
-                    var notLoggedInView = new NotLoggedInPopupView();
-                    await Navigation.PushPopupAsync(notLoggedInView);
-                }
             }
 
             CrossSettings.Current.AddOrUpdateValue("favourite_count", favouriteCount);

@@ -19,6 +19,7 @@ namespace EvvoDex.Views
     public partial class ShoppingPage : ContentPage
     {
         private double _previousCardMovement;
+        private int searchRun = 0; // the latest search; an older one adds nothing once a newer one started
 
         public ShoppingPage()
         {
@@ -72,6 +73,7 @@ namespace EvvoDex.Views
         async void SearchButton_Clicked(object sender, EventArgs e)
         {
             string keyword = (KeywordEntry.Text ?? "").Trim().Replace(" ", "+");
+            int run = ++searchRun;
 
             items.Clear();
             resultStack.IsVisible = true;
@@ -79,10 +81,18 @@ namespace EvvoDex.Views
 
             string url = GumtreeDecoder.GetStuffUrlFromSearch("", "", "", keyword, 0);
             string contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, false, "");
+            if (run != searchRun)
+            {
+                return;
+            }
             AddItems(new GumtreeDecoder().ExtractCarsAsync(contents, String.Empty, String.Empty, url));
 
             url = EbayDecoder.GetStuffUrlFromSearch("", "", "", keyword, 0);
             contents = await Connection.GetHtmlStringAsync(url, HttpMethod.Get, false, "");
+            if (run != searchRun)
+            {
+                return;
+            }
             AddItems(new EbayDecoder().ExtractCarsAsync(contents, String.Empty, String.Empty, url));
 
             foundLabel.Text = items.Count.ToString() + " items found";
