@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -74,6 +75,47 @@ namespace EvvoDex.Tests
             return page;
         }
 
+        // the phone's main thread: what is posted to it runs there, in turn
+        class MainThread : SynchronizationContext
+        {
+            BlockingCollection<Action> posted = new BlockingCollection<Action>();
+            public Thread Thread;
+            public Exception Failure;
+
+            public MainThread()
+            {
+                Thread = new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (Action action in posted.GetConsumingEnumerable())
+                    {
+                        try
+                        {
+                            action();
+                        }
+                        catch (Exception ex)
+                        {
+                            Failure = ex;
+                        }
+                    }
+                });
+                Thread.IsBackground = true;
+                Thread.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                posted.Add(() => d(state));
+            }
+
+            public void Run(Action action)
+            {
+                ManualResetEventSlim done = new ManualResetEventSlim();
+                posted.Add(() => { try { action(); } finally { done.Set(); } });
+                done.Wait();
+            }
+        }
+
         static void PickMake(BikePage page, int index)
         {
             SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
@@ -131,6 +173,15 @@ namespace EvvoDex.Tests
                 prices.Add(bike.PriceInt);
             }
             Assert.Equal(new List<int> { 19990, 12500, 11000, 9990, 8500, -1 }, prices);
+            // the make's bikes loaded afresh, searched with the same sort
+            Field<Picker>(page, "MakePicker").SelectedIndex = 1;
+            WaitFor(() => vm.SelectedMake == "KTM");
+            Field<Picker>(page, "MakePicker").SelectedIndex = 0;
+            WaitFor(() => vm.SelectedMake == "Ducati" && !busy.IsVisible);
+            search.SendClicked();
+            WaitFor(() => vm.cars.Count == 6 && !busy.IsVisible);
+            Assert.Equal(19990, vm.cars[0].PriceInt);
+            Assert.Equal(-1, vm.cars[5].PriceInt);
 
             Grid row = (Grid)Field<CollectionView>(page, "listView").CreateRow(0);
             StackLayout actions = (StackLayout)row.Children[1];
@@ -158,6 +209,39 @@ namespace EvvoDex.Tests
             Field<Button>(page, "ClearButton").SendClicked();
             Assert.Equal(-1, makes.SelectedIndex);
             Assert.Null(vm.SelectedMake);
+        }
+
+        [Fact]
+        public void LoadersChangeThePageOnTheMainThreadFillEachListOnceAndOpenTheModels()
+        {
+            CrossSettings.Current.AddOrUpdateValue("GuidePageLastPromptTime", DateTime.Now.ToString("o"));
+            MainThread main = new MainThread();
+            BikePage page = null;
+            main.Run(() => page = (BikePage)AppTests.MenuPages(new App()).Find(p => p is BikePage));
+            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            ActivityIndicator busy = Field<ActivityIndicator>(page, "BikeBusyIndicator");
+            Picker models = Field<Picker>(page, "ModelPicker");
+            bool offMain = false;
+            busy.PropertyChanged += (s, e) => offMain |= Thread.CurrentThread != main.Thread;
+            vm.Kilometers.CollectionChanged += (s, e) => offMain |= Thread.CurrentThread != main.Thread;
+            vm.cars.CollectionChanged += (s, e) => offMain |= Thread.CurrentThread != main.Thread;
+
+            main.Run(page.SendAppearing);
+            WaitFor(() => vm.Kilometers.Count > 0 && !busy.IsVisible);
+            int[] counts = { vm.Models.Count, vm.Years.Count, vm.Pricies.Count, vm.Kilometers.Count };
+            // back from another page: the lists are filled afresh
+            main.Run(page.SendAppearing);
+            WaitFor(() => !busy.IsVisible);
+            Assert.Equal(counts, new[] { vm.Models.Count, vm.Years.Count, vm.Pricies.Count, vm.Kilometers.Count });
+
+            Assert.False(models.IsEnabled);
+            main.Run(() => Field<Picker>(page, "MakePicker").SelectedIndex = 0);
+            WaitFor(() => vm.SelectedMake != null && !busy.IsVisible);
+            Assert.NotEmpty(vm.cars);
+            Assert.True(models.IsEnabled);
+            Assert.Equal("Monster", models.ItemsSource[1].ToString());
+            Assert.False(offMain);
+            Assert.Null(main.Failure);
         }
 
         [Fact]

@@ -235,8 +235,11 @@ namespace EvvoDex.Tests
                 Assert.Contains("[share] text: Boats found on EvvoDex", output.ToString());
                 boatButtons[1].SendClicked();
                 Assert.Equal("File: filled_star.png", boatButtons[1].Source.ToString());
+                Assert.True(DataStore.IsFavorite("https://www.boatsales.com.au/q420"));
+                Assert.Equal("File: filled_star.png", InRow<ImageButton>(boatList, 0)[1].Source.ToString());
                 boatButtons[1].SendClicked();
                 Assert.Equal("File: star.png", boatButtons[1].Source.ToString());
+                Assert.False(DataStore.IsFavorite("https://www.boatsales.com.au/q420"));
 
                 Data caravans = new Data();
                 caravans.Items.Add(new Item { Type = ItemType.CaravanTypes, Description = "2019 Jayco Journey", Price = "$59,000", Location = "NSW", Catagory = "Caravan", Url = "https://www.caravancampingsales.com.au/jayco", Image = "https://img.example/jayco.jpg" });
@@ -249,6 +252,10 @@ namespace EvvoDex.Tests
                 caravanButtons[1].SendClicked();
                 Assert.Equal("File: star_on.png", caravanButtons[1].Source.ToString());
                 Assert.True(DataStore.IsFavorite("https://www.caravancampingsales.com.au/jayco"));
+                // the row made again, and the star's row given another listing, show each its own star
+                Assert.Equal("File: star_on.png", InRow<ImageButton>(caravanList, 0)[1].Source.ToString());
+                caravanButtons[1].BindingContext = new Item { FavSource = "star_off.png" };
+                Assert.Equal("File: star_off.png", caravanButtons[1].Source.ToString());
 
                 // built again, the row shows the favourite it is
                 caravanList = new CaravanPage(caravans).FindByName<ListView>("CaravanListView");

@@ -220,7 +220,8 @@ namespace EvvoDex.Views
             FavPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
             FavPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
             var fav = (BindingContext as Bike).IsFavourite ? "favorite.png" : "fav.png";
-            (sender as ImageButton).Source = FavSource = fav;
+            FavSource = fav;
+            (sender as ImageButton).SetBinding(ImageButton.SourceProperty, "FavSource");
         }
     }
 }

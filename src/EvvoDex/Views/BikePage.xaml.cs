@@ -54,7 +54,7 @@ namespace EvvoDex.Views
             }
             if (!hasShownDialog)
             {
-                await Task.Run(() => LoadVehicleData());
+                await LoadVehicleData();
             }
         }
         private void FilterToolItem_Clicked(object sender, EventArgs e)
@@ -82,7 +82,7 @@ namespace EvvoDex.Views
                 viewModel.Models.Clear();
                 viewModel.SelectedTransmission = null;
                 viewModel.Transmissions.Clear();
-                await Task.Run(() => LoadMakeData(selectedMake.Value));
+                await LoadMakeData(selectedMake.Value);
                 viewModel.SelectedMake = selectedMake.Value;
             }
             else
@@ -90,6 +90,7 @@ namespace EvvoDex.Views
                 viewModel.SelectedModel = null;
                 viewModel.SelectedTransmission = null;
                 viewModel.Models.Clear();
+                ModelPicker.IsEnabled = false;
             }
             viewModel.LoadBikes();
         }
@@ -102,7 +103,7 @@ namespace EvvoDex.Views
                 viewModel.SelectedModel = null;
                 viewModel.SelectedTransmission = null;
                 viewModel.Transmissions.Clear();
-                await Task.Run(() => LoadModelData(selectedModel.Value));
+                await LoadModelData(selectedModel.Value);
                 viewModel.SelectedModel = selectedModel.Value;
             }
             else
@@ -133,7 +134,7 @@ namespace EvvoDex.Views
             var selectedLocation = (VehicleLocation)picker.SelectedItem;
             if (selectedLocation != null)
             {
-                await Task.Run(() => LoadLocationData(selectedLocation.Value));
+                await LoadLocationData(selectedLocation.Value);
                 viewModel.SelectedLocation = selectedLocation.Value;
 
             }
@@ -178,14 +179,14 @@ namespace EvvoDex.Views
         private void PriceMinPicker_SelectedIndexChanged(object sender, EventArgs e)
         {
             var picker = (Picker)sender;
-            var selectedPrice = (decimal)picker.SelectedItem;
+            var selectedPrice = (decimal)(picker.SelectedItem ?? 0m);
             viewModel.PriceMin = selectedPrice;
             viewModel.LoadBikes();
         }
         private void PriceMaxPicker_SelectedIndexChanged(object sender, EventArgs e)
         {
             var picker = (Picker)sender;
-            var selectedPrice = (decimal)picker.SelectedItem;
+            var selectedPrice = (decimal)(picker.SelectedItem ?? 0m);
             viewModel.PriceMax = selectedPrice;
             viewModel.LoadBikes();
         }
@@ -238,7 +239,7 @@ namespace EvvoDex.Views
             if (selectedBodyType != null)
             {
                 viewModel.SelectedBodyType = selectedBodyType.Value;
-                await Task.Run(() => LoadBodyTypeData(selectedBodyType.Value));
+                await LoadBodyTypeData(selectedBodyType.Value);
             }
             else
             {
@@ -366,12 +367,12 @@ namespace EvvoDex.Views
         }
         void LoadCarDetailt(VehicleAdId item)
         {
-            TaskBikeIsBusyIndicator();
+            Device.BeginInvokeOnMainThread(TaskBikeIsBusyIndicator);
             viewModel.LoadBikeIdData(Int32.Parse(item.vehicleId));
             var bikeDetail = viewModel.Bikes.Where(a => a.VehicleId == Int32.Parse(item.vehicleId)).ToList().FirstOrDefault();
             if (bikeDetail != null && bikeDetail.VehicleId > 0)
                 viewModel.BikeDetail = bikeDetail;
-            TaskBikeIsBusyIndicator();
+            Device.BeginInvokeOnMainThread(TaskBikeIsBusyIndicator);
         }
         bool IsBodyTypeDetails(VehicleAdId item)
         {
@@ -382,14 +383,14 @@ namespace EvvoDex.Views
         }
         void LoadCarBodyDetailt(VehicleAdId item)
         {
-            TaskBikeIsBusyIndicator();
+            Device.BeginInvokeOnMainThread(TaskBikeIsBusyIndicator);
             viewModel.LoadBikeBodyData(Int32.Parse(item.vehicleId));
             var bikeDetail = viewModel.Bikes.Where(a => a.VehicleId == Int32.Parse(item.vehicleId)).ToList().FirstOrDefault();
             var bodyTypeDetail = viewModel.BikeBodyTypeDetails.Where(a => a.VehicleId == Int32.Parse(item.vehicleId)).ToList().FirstOrDefault();
 
             if (bikeDetail != null && bikeDetail.VehicleId > 0 || bodyTypeDetail != null && bodyTypeDetail.VehicleId == Int32.Parse(item.vehicleId))
                 viewModel.SortType = PopAd.eSortType.Yearasc;
-            TaskBikeIsBusyIndicator();
+            Device.BeginInvokeOnMainThread(TaskBikeIsBusyIndicator);
         }
         #endregion
 
@@ -397,19 +398,26 @@ namespace EvvoDex.Views
         private async Task LoadVehicleData()
         {
             TaskBikeIsBusyIndicator();
-            var bikes = (await Task.FromResult(viewModel.RetreiveBikeMakes(VehicleType.Bikes)))?.Vehicles;
-            var models = (await Task.FromResult(viewModel.RetreiveModels(VehicleType.Bikes)))?.Vehicles;
-            var transMission = (await Task.FromResult(viewModel.RetreiveTransmissions()))?.Vehicles;
-            var types = (await Task.FromResult(viewModel.RetreiveTypes()))?.Vehicles;
-            var years = (await Task.FromResult(viewModel.RetreiveYears()))?.ad_years;
-            var prices = (await Task.FromResult(viewModel.RetreivePrice()))?.ad_price;
-            var kilometers = (await Task.FromResult(viewModel.RetreiveKilometer()))?.ad_mileage;
-            var locations = (await Task.FromResult(viewModel.RetreiveLocations()))?.Vehicles;
+            var bikes = (await Task.Run(() => viewModel.RetreiveBikeMakes(VehicleType.Bikes)))?.Vehicles;
+            var models = (await Task.Run(() => viewModel.RetreiveModels(VehicleType.Bikes)))?.Vehicles;
+            var transMission = (await Task.Run(() => viewModel.RetreiveTransmissions()))?.Vehicles;
+            var types = (await Task.Run(() => viewModel.RetreiveTypes()))?.Vehicles;
+            var years = (await Task.Run(() => viewModel.RetreiveYears()))?.ad_years;
+            var prices = (await Task.Run(() => viewModel.RetreivePrice()))?.ad_price;
+            var kilometers = (await Task.Run(() => viewModel.RetreiveKilometer()))?.ad_mileage;
+            var locations = (await Task.Run(() => viewModel.RetreiveLocations()))?.Vehicles;
 
             if (viewModel.Bikes != null && viewModel.Bikes.Any())
             {
                 viewModel.Bikes.Clear();
             }
+            viewModel.Models.Clear();
+            viewModel.Transmissions.Clear();
+            viewModel.Locations.Clear();
+            viewModel.Types.Clear();
+            viewModel.Years.Clear();
+            viewModel.Pricies.Clear();
+            viewModel.Kilometers.Clear();
             if (bikes != null)
             {
                 var listMake = bikes.ToList();
@@ -526,17 +534,26 @@ namespace EvvoDex.Views
         private async Task LoadMakeData(string make)
         {
             TaskBikeIsBusyIndicator();
-            var resultadVehicle = (await Task.FromResult(viewModel.RetreiveSearchBikes(make, VehicleType.Bikes, 0)))?.AdsList;
+            var resultadVehicle = (await Task.Run(() => viewModel.RetreiveSearchBikes(make, VehicleType.Bikes, 0)))?.AdsList;
+            var models = (await Task.Run(() => viewModel.RetreiveModels(VehicleType.Bikes)))?.Vehicles;
             if (resultadVehicle != null)
             {
                 viewModel.BikesSearch = resultadVehicle;
+            }
+            if (models != null)
+            {
+                foreach (var oModel in models)
+                {
+                    viewModel.Models.Add(new VehicleModel { Value = oModel.camp_cod, Label = oModel.camp_desc });
+                }
+                ModelPicker.IsEnabled = true;
             }
             TaskBikeIsBusyIndicator();
         }
         private async Task LoadModelData(string model)
         {
             TaskBikeIsBusyIndicator();
-            var resultadVehicle = (await Task.FromResult(viewModel.RetreiveSearchBikes(model, VehicleType.Bikes, 0)))?.AdsList;
+            var resultadVehicle = (await Task.Run(() => viewModel.RetreiveSearchBikes(model, VehicleType.Bikes, 0)))?.AdsList;
             if (resultadVehicle != null)
             {
                 viewModel.BikesSearch = resultadVehicle;
@@ -546,7 +563,7 @@ namespace EvvoDex.Views
         private async Task LoadLocationData(string location)
         {
             TaskBikeIsBusyIndicator();
-            var resultadVehicle = (await Task.FromResult(viewModel.RetreiveSearchBikes(location, VehicleType.Bikes, 1)))?.AdsList;
+            var resultadVehicle = (await Task.Run(() => viewModel.RetreiveSearchBikes(location, VehicleType.Bikes, 1)))?.AdsList;
             if (resultadVehicle != null)
             {
                 viewModel.BikesSearch = resultadVehicle;
@@ -556,8 +573,8 @@ namespace EvvoDex.Views
         private async Task LoadBodyTypeData(string bodyYype)
         {
             TaskBikeIsBusyIndicator();
-            var resultadBodyType = (await Task.FromResult(viewModel.RetreiveBikeDoors(bodyYype)))?.Vehicles;
-            var resultadSeat = (await Task.FromResult(viewModel.RetreiveBikeSeats(bodyYype)))?.Vehicles;
+            var resultadBodyType = (await Task.Run(() => viewModel.RetreiveBikeDoors(bodyYype)))?.Vehicles;
+            var resultadSeat = (await Task.Run(() => viewModel.RetreiveBikeSeats(bodyYype)))?.Vehicles;
             if (resultadBodyType != null)
             {
                 viewModel.DoorsSource = resultadBodyType;
@@ -652,35 +669,32 @@ namespace EvvoDex.Views
         }
         private void SortCars(ref List<VehicleAdId> reval)
         {
-            if (viewModel.SortType != selectedSortType)
+            selectedSortType = viewModel.SortType;
+            switch (selectedSortType)
             {
-                selectedSortType = viewModel.SortType;
-                switch (selectedSortType)
-                {
-                    case PopAd.eSortType.Yearasc:
-                        reval = reval.OrderBy(a => a.vehicleYear).ToList();
-                        break;
-                    case PopAd.eSortType.YearDesc:
-                        reval = reval.OrderByDescending(a => a.vehicleYear).ToList();
-                        break;
-                    case PopAd.eSortType.KmAsc:
-                        reval = reval.OrderBy(a => Int32.Parse(a.vehicleMileage)).ToList();
-                        break;
-                    case PopAd.eSortType.KmDesc:
-                        reval = reval.OrderByDescending(a => Int32.Parse(a.vehicleMileage)).ToList();
-                        break;
-                    case PopAd.eSortType.PriceAsc:
-                        reval = reval.OrderBy(a => Decimal.Parse(a.vehiclePrice)).ToList();
-                        break;
-                    case PopAd.eSortType.PriceDesc:
-                        reval = reval.OrderByDescending(a => Decimal.Parse(a.vehiclePrice)).ToList();
-                        break;
-                    case PopAd.eSortType.BodyTypeAsc:
-                        reval = reval.OrderBy(a => viewModel.BikeBodyTypeDetails.Where(q => q.VehicleId == Int32.Parse(a.vehicleId)).FirstOrDefault().BodyType).ToList();
-                        break;
-                    default:
-                        break;
-                }
+                case PopAd.eSortType.Yearasc:
+                    reval = reval.OrderBy(a => a.vehicleYear).ToList();
+                    break;
+                case PopAd.eSortType.YearDesc:
+                    reval = reval.OrderByDescending(a => a.vehicleYear).ToList();
+                    break;
+                case PopAd.eSortType.KmAsc:
+                    reval = reval.OrderBy(a => Int32.Parse(a.vehicleMileage)).ToList();
+                    break;
+                case PopAd.eSortType.KmDesc:
+                    reval = reval.OrderByDescending(a => Int32.Parse(a.vehicleMileage)).ToList();
+                    break;
+                case PopAd.eSortType.PriceAsc:
+                    reval = reval.OrderBy(a => Decimal.Parse(a.vehiclePrice)).ToList();
+                    break;
+                case PopAd.eSortType.PriceDesc:
+                    reval = reval.OrderByDescending(a => Decimal.Parse(a.vehiclePrice)).ToList();
+                    break;
+                case PopAd.eSortType.BodyTypeAsc:
+                    reval = reval.OrderBy(a => viewModel.BikeBodyTypeDetails.Where(q => q.VehicleId == Int32.Parse(a.vehicleId)).FirstOrDefault().BodyType).ToList();
+                    break;
+                default:
+                    break;
             }
         }
         #endregion

@@ -181,16 +181,20 @@ namespace EvvoDex.Views
         private void FavouriteBtn_Clicked(object sender, EventArgs e)
         {
             ImageButton image = sender as ImageButton;
+            Item item = (Item)image.BindingContext;
             if (string.Equals(image.Source.ToString(), "File: filled_star.png"))
             {
-                image.Source = "star.png";
+                item.FavSource = "star.png";
+                DataStore.RemoveFavorite(item);
                 image.WidthRequest = 40;
             }
             else
             {
-                image.Source = "filled_star.png";
+                item.FavSource = "filled_star.png";
+                DataStore.AddFavorite(item);
                 image.WidthRequest = 45;
             }
+            image.SetBinding(ImageButton.SourceProperty, "FavSource");
         }
     }
 }

@@ -40,14 +40,15 @@ namespace EvvoDex.Views {
 			Item item = (Item)imgBtn.BindingContext;
 			if (imgBtn.Source.ToString().Contains(Common.starOn))
 			{
-				imgBtn.Source = Common.starOff;
+				item.FavSource = Common.starOff;
 				DataStore.RemoveFavorite(item);
 			}
 			else if (imgBtn.Source.ToString().Contains(Common.starOff))
 			{
-				imgBtn.Source = Common.starOn;
+				item.FavSource = Common.starOn;
 				DataStore.AddFavorite(item);
 			}
+			imgBtn.SetBinding(ImageButton.SourceProperty, "FavSource");
 		}
 
 		private sealed partial class av

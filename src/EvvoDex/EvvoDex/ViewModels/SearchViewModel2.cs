@@ -251,12 +251,12 @@ namespace EvvoDex.ViewModels
 
         public VehicleResponse RetreiveBikeDoors(string bodyType)
         {
-            return Retreive("GetDoorList/" + bodyType);
+            return Retreive("GetDoorList/" + Uri.EscapeDataString(bodyType));
         }
 
         public VehicleResponse RetreiveBikeSeats(string bodyType)
         {
-            return Retreive("GetSeatList/" + bodyType);
+            return Retreive("GetSeatList/" + Uri.EscapeDataString(bodyType));
         }
     }
 }
