@@ -84,10 +84,10 @@ namespace EvvoDex
 					return "UNKNOWN";
 				}
 			}
-			var items = value.Split(' ');
-			if(items.Count() > 1)
+			var words = value.Split(' ');
+			if(words.Count() > 1)
 			{
-				value = items[0];
+				value = words[0];
 			}
 			return value;
 		}
@@ -126,11 +126,11 @@ namespace EvvoDex
 		{
 			int intTemp = 0;
 			int minPrice = 0;
-			int minPendingMax = 500000;
+			int maxPrice = 500000;
 			int minYear = 1980;
 			int maxYear = DateTime.Now.Year;
-			int kmMin1 = 0;
-			int kmMax1 = 500000;
+			int minKm = 0;
+			int maxKm = 500000;
 			string makeParam = "";
 
 			if (location != "WA" && location != "") return "";
@@ -146,7 +146,7 @@ namespace EvvoDex
 				intTemp = 0;
 				priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
 				int.TryParse(priceMax, out intTemp);
-				minPendingMax = intTemp;
+				maxPrice = intTemp;
 			}
 
 			if (yearMin != "" && yearMin != null)
@@ -166,14 +166,14 @@ namespace EvvoDex
 				intTemp = 0;
 				kmMin = kmMin.Replace(",", string.Empty).Replace(" km", string.Empty);
 				int.TryParse(kmMin, out intTemp);
-				kmMin1 = intTemp;
+				minKm = intTemp;
 			}
 			if (kmMax != "" && kmMax != null)
 			{
 				intTemp = 0;
 				kmMax = kmMax.Replace(",", string.Empty).Replace(" km", string.Empty);
 				int.TryParse(kmMax, out intTemp);
-				kmMax1 = intTemp;
+				maxKm = intTemp;
 			}
 			if (make != "" && make != null)
 			{
@@ -191,9 +191,9 @@ namespace EvvoDex
 			{
 				makeParam = "freetext:"+keyword;
 			}
-			return "https://www.johnhughesvolkswagen.com.au/used-volkswagen-victoria-park/list?q="+ makeParam + ",price:" + minPrice.ToString() + "-" + minPendingMax.ToString() 
+			return "https://www.johnhughesvolkswagen.com.au/used-volkswagen-victoria-park/list?q="+ makeParam + ",price:" + minPrice.ToString() + "-" + maxPrice.ToString() 
 					+ ",year:" + minYear.ToString() + "-" + maxYear.ToString() + ",price:" + minPrice.ToString() 
-					+ "-" + minPendingMax.ToString() + ",odometer%3A"+ kmMin1.ToString()+"-"+kmMax1.ToString()
+					+ "-" + maxPrice.ToString() + ",odometer%3A"+ minKm.ToString()+"-"+maxKm.ToString()
 					+ ",transmission%3A"+ trans;
 		}
 
@@ -247,8 +247,7 @@ namespace EvvoDex
 		public static Item ExtractItem(string html, string url, Item itemIn)
 		{
 			string value = "";
-			Item item = new Item();
-			item = itemIn;
+			Item item = itemIn;
 			item.Site = "John Hughes";
 			value = ExtractKeyword(html, itemKm, "]");
 			item.Km = value;
