@@ -240,23 +240,23 @@ namespace EvvoDex
 
         public static int GetItemFoundCount(string html)
         {
-            int temp = 0;
-            int temp2 = 0;
+            int startIndex = 0;
+            int endIndex = 0;
             String line = "";
             int carCount = 0;
 
-            temp = html.IndexOf(carCountString);
-            if (temp > 0)
+            startIndex = html.IndexOf(carCountString);
+            if (startIndex > 0)
             {
-                line = html.Substring(temp + carCountString.Length);
-                temp = line.IndexOf(carCountStartString);
-                if (temp > 0)
+                line = html.Substring(startIndex + carCountString.Length);
+                startIndex = line.IndexOf(carCountStartString);
+                if (startIndex > 0)
                 {
-                    line = line.Substring(temp + carCountStartString.Length);
-                    temp2 = line.IndexOf(carCountEndString);
-                    if (temp2 > 0)
+                    line = line.Substring(startIndex + carCountStartString.Length);
+                    endIndex = line.IndexOf(carCountEndString);
+                    if (endIndex > 0)
                     {
-                        line = line.Substring(0, temp2);
+                        line = line.Substring(0, endIndex);
                         int.TryParse(line, out carCount);
                         return carCount;
                     }
@@ -295,11 +295,11 @@ namespace EvvoDex
         {
 
             String[] itemLines = html.Split(new string[] { itemsSeperatorString }, StringSplitOptions.None);
-            String[] temps = null;
+            String[] words = null;
 
             String line = "";
             String temp = "";
-            int temp2 = 0;
+            int parsed = 0;
             int i = 0;
 
             items.Clear();
@@ -322,14 +322,14 @@ namespace EvvoDex
                 }
                 item.Location = GetState(temp);
                 temp = ExtractKeyword(line, yearString, "</li>");
-                int.TryParse(temp, out temp2);
-                item.YearInt = temp2;
+                int.TryParse(temp, out parsed);
+                item.YearInt = parsed;
                 temp = ExtractKeyword(line, priceString, "</span>").Replace(",", string.Empty);
-                int.TryParse(temp, out temp2);
-                item.PriceInt  = temp2;
+                int.TryParse(temp, out parsed);
+                item.PriceInt  = parsed;
                 temp = ExtractKeyword(line, odometerString, "<").Replace(",", string.Empty);
-                int.TryParse(temp, out temp2);
-                item.KmInt = temp2;
+                int.TryParse(temp, out parsed);
+                item.KmInt = parsed;
 
                 item.Url = ExtractKeyword(line, urlString, "\"");
                 item.Image = imageString + ExtractKeyword(line, imageString, "\" ");
@@ -337,20 +337,20 @@ namespace EvvoDex
                 item.FuelType = ExtractKeyword(line, fuelString, "</li>");
                 temp = ExtractKeyword(line, titleStartString, "\"");
 
-                temps = temp.Split(' ');
-                if (temps.Length >= 3)
+                words = temp.Split(' ');
+                if (words.Length >= 3)
                 {
                    
                     i = 0;
-                    int.TryParse(temps[i], out temp2);
-                    if (temp2 != 0)
+                    int.TryParse(words[i], out parsed);
+                    if (parsed != 0)
                     {
                         i++;
                     }
 
-                    item.Make = temps[i++];
-                    item.Model = temps[i++];
-                    item.Badge = i < temps.Length ? temps[i++] : string.Empty;
+                    item.Make = words[i++];
+                    item.Model = words[i++];
+                    item.Badge = i < words.Length ? words[i++] : string.Empty;
 
                 }
 
