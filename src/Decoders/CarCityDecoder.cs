@@ -88,10 +88,10 @@ namespace EvvoDex
                     return "UNKNOWN";
                 }
             }
-            string[] sr = ret.Split(' ');
-            if (sr.Count() > 1)
+            string[] words = ret.Split(' ');
+            if (words.Count() > 1)
             {
-                ret = sr[0];
+                ret = words[0];
             }
             return ret;
 
@@ -138,8 +138,8 @@ namespace EvvoDex
             int yearMax_ = DateTime.Now.Year;
             int kmMin_ = 0;
             int kmMax_ = 500000;
-            string mmodel = "";
-            string badge_ = "";
+            string makeModel = "";
+            string body_ = "";
             string seltrans_ = "";
             #region prepare input values
             if (priceMin != "" && priceMin != null)
@@ -188,15 +188,15 @@ namespace EvvoDex
             }
             if (make != "" && make != null)
             {
-                mmodel = "/" + make;
+                makeModel = "/" + make;
             }
             if (make != "" && make != null && model != "" && model != null)
             {
-                mmodel = "/" + make + "/" + model;
+                makeModel = "/" + make + "/" + model;
             }
             if (make != "" && make != null && model != "" && model != null && badge != "" && badge != null)
             {
-                mmodel = "/" + make + "/" + model;
+                makeModel = "/" + make + "/" + model;
                 seltrans_ = "&keywords=" + badge + "%20" + trans;
             }
             if (location != "" && location != null)
@@ -215,14 +215,14 @@ namespace EvvoDex
             }
             if (body != "" && body != null)
             {
-                badge_ = "&body=" + body;
+                body_ = "&body=" + body;
             }
             if (keyword != "" && keyword != null)
             {
                 keyword = "&keywords=" + keyword;
             }
             #endregion
-            return ("https://www.carcity.com.au/stock" + mmodel + "?pricefrom=" + min_ + "&priceto=" + max_ + "&yearfrom=" + yearMin_ + "&yearto=" + yearMax_ + "&kmsfrom=" + kmMin_ + "&kmsto=" + kmMax_ + location + seltrans_ + badge_ + keyword);
+            return ("https://www.carcity.com.au/stock" + makeModel + "?pricefrom=" + min_ + "&priceto=" + max_ + "&yearfrom=" + yearMin_ + "&yearto=" + yearMax_ + "&kmsfrom=" + kmMin_ + "&kmsto=" + kmMax_ + location + seltrans_ + body_ + keyword);
         }
         public static int GetCarFoundCount(string html)
         {
@@ -270,8 +270,7 @@ namespace EvvoDex
         }
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            Item itemIn_ = new Item();
-            itemIn_ = itemIn;
+            Item itemIn_ = itemIn;
             itemIn_.Site = "CarCity";
             itemIn_.Km = ExtractKeyword(html, itemKm, "\"");
             itemIn_.FuelType = ExtractKeyword(html, itemFuel,"<").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
@@ -281,9 +280,9 @@ namespace EvvoDex
             string[] images = html.Split(new[] { itemImagesSeprator }, StringSplitOptions.None);
             if (images.Length <= 3)
             {
-                ImageItem ImageObj1 = new ImageItem();
-                ImageObj1.Source = itemIn_.Image;
-                itemIn_.Images.Add(ImageObj1);
+                ImageItem ImageObj = new ImageItem();
+                ImageObj.Source = itemIn_.Image;
+                itemIn_.Images.Add(ImageObj);
             }
             for (int n = 3; n < images.Length; n++)
             {
@@ -310,7 +309,7 @@ namespace EvvoDex
             string[] lines = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
             string[] lineinfo = null;
             string line = "";
-            string line1 = "";
+            string value = "";
             int num = 0;
             items.Clear();
             Item itm;
@@ -327,11 +326,11 @@ namespace EvvoDex
                 {
                     itm.Location = "NSW";
                 }
-                line1 = ExtractKeyword(line, priceString, "</span>").Replace(",", string.Empty);
-                Int32.TryParse(line1, out num);
+                value = ExtractKeyword(line, priceString, "</span>").Replace(",", string.Empty);
+                Int32.TryParse(value, out num);
                 itm.PriceInt = num;
-                line1 = ExtractKeyword(line, odometerStartString, odometerEndString).Replace(",", string.Empty);
-                Int32.TryParse(line1, out num);
+                value = ExtractKeyword(line, odometerStartString, odometerEndString).Replace(",", string.Empty);
+                Int32.TryParse(value, out num);
                 itm.KmInt = num;
                 itm.Url = ExtractKeyword(line, urlStartString, urlEndString);
                 itm.Image = ExtractKeyword(line, imageStartString, "?");
@@ -345,23 +344,23 @@ namespace EvvoDex
                         itm.Id += "*" + itm.Image.Replace(imagesEndString, "")+"_"+m.ToString()+".jpg";
                     }
                 }
-                line1 = ExtractKeyword(line, titleStartString, "\"");
-                lineinfo = line1.Split(new[] { " " }, StringSplitOptions.None);
+                value = ExtractKeyword(line, titleStartString, "\"");
+                lineinfo = value.Split(new[] { " " }, StringSplitOptions.None);
                 if (lineinfo.Length >= 3)
                 {
-                    int numm = 0;
-                    Int32.TryParse(lineinfo[numm], out num);
+                    int index = 0;
+                    Int32.TryParse(lineinfo[index], out num);
                     if (num != 0)
                     {
                         itm.YearInt = num;
-                        numm++;
+                        index++;
                     }
-                    itm.Make = lineinfo[numm++];
-                    itm.Model = lineinfo[numm++];
-                    itm.Badge = numm < lineinfo.Length ? lineinfo[numm++] : string.Empty;
+                    itm.Make = lineinfo[index++];
+                    itm.Model = lineinfo[index++];
+                    itm.Badge = index < lineinfo.Length ? lineinfo[index++] : string.Empty;
 
                 }
-                if (line.Contains("Automatic") || line1.Contains("CVT"))
+                if (line.Contains("Automatic") || value.Contains("CVT"))
                 {
                     itm.Transmission = "Automatic";
                 } else if (line.Contains("Manual"))
