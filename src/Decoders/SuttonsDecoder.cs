@@ -202,7 +202,7 @@ namespace EvvoDex
                                                  string badge, string kmMin, string kmMax, string location, string category,
                                                  string body, string priceMin, string priceMax, string trans, string seats, string keyword,int page = 0)
         {
-            var priceIntMin = 0;
+            var parsed = 0;
             var priceIntMax = 100000;
 
             var yearIntMax = DateTime.Now.Year;
@@ -215,48 +215,48 @@ namespace EvvoDex
 
             if (priceMin != "" && priceMin != null)
             {
-                priceIntMin = 0;
+                parsed = 0;
                 priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
-                Int32.TryParse(priceMin, out priceIntMin);
+                Int32.TryParse(priceMin, out parsed);
             }
 
             if (priceMax != "" && priceMax != null)
             {
-                priceIntMin = 0;
+                parsed = 0;
                 priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
-                Int32.TryParse(priceMax, out priceIntMin);
+                Int32.TryParse(priceMax, out parsed);
 
-                priceIntMax = priceIntMin;
+                priceIntMax = parsed;
             }
 
             if (yearMin != "" && yearMin != null)
             {
-                priceIntMin = 0;
-                Int32.TryParse(yearMin, out priceIntMin);
+                parsed = 0;
+                Int32.TryParse(yearMin, out parsed);
             }
 
             if (yearMax != "" && yearMax != null)
             {
-                priceIntMin = 0;
-                Int32.TryParse(yearMax, out priceIntMin);
+                parsed = 0;
+                Int32.TryParse(yearMax, out parsed);
 
-                yearIntMax = priceIntMin;
+                yearIntMax = parsed;
             }
 
             if (kmMin != "" && kmMin != null)
             {
-                priceIntMin = 0;
+                parsed = 0;
                 kmMin = kmMin.Replace(",", string.Empty).Replace(" km", string.Empty);
-                Int32.TryParse(kmMin, out priceIntMin);
+                Int32.TryParse(kmMin, out parsed);
             }
 
             if (kmMax != "" && kmMax != null)
             {
-                priceIntMin = 0;
+                parsed = 0;
                 kmMax = kmMax.Replace(",", string.Empty).Replace(" km", string.Empty);
-                Int32.TryParse(kmMax, out priceIntMin);
+                Int32.TryParse(kmMax, out parsed);
 
-                kmIntMax = priceIntMin;
+                kmIntMax = parsed;
             }
 
             if (make != "" && make != null)
@@ -349,9 +349,8 @@ namespace EvvoDex
         public static Item ExtractItem(string html, string url,Item itemIn)
         {
             var output = "";
-            Item item = new Item();
 
-            item = itemIn;
+            Item item = itemIn;
             item.Site = "Suttons";
 
             output = ExtractKeyword(html, itemKm, "<");
@@ -399,7 +398,7 @@ namespace EvvoDex
             var cars = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
             var stringSplit = new[] { "" };
             var data = "";
-            var priceInt = 0;
+            var parsed = 0;
             var endIndex = 0;
             items.Clear();
 
@@ -412,22 +411,22 @@ namespace EvvoDex
                 data = cars[i];
                 item.Location = "NSW";
 
-                Int32.TryParse(ExtractKeyword(data, priceString, "</span>").Replace(",", string.Empty), out priceInt);
-                if (priceInt == 0)
+                Int32.TryParse(ExtractKeyword(data, priceString, "</span>").Replace(",", string.Empty), out parsed);
+                if (parsed == 0)
                 {
                     item.PriceInt = -1;
                 }
                 else
                 {
-                    item.PriceInt = priceInt;
+                    item.PriceInt = parsed;
                 }
 
                 endIndex = data.IndexOf(odometerEndString);
 
                 if (endIndex > 0)
                 {
-                    Int32.TryParse(ExtractKeyword(data.Substring(endIndex - 50), odometerStartString, odometerEndString).Replace(",", string.Empty), out priceInt);
-                    item.KmInt = priceInt;
+                    Int32.TryParse(ExtractKeyword(data.Substring(endIndex - 50), odometerStartString, odometerEndString).Replace(",", string.Empty), out parsed);
+                    item.KmInt = parsed;
                 }
 
                 item.Url = urlStartString + ExtractKeyword(data, urlString, "\"");
@@ -441,10 +440,10 @@ namespace EvvoDex
                 if (stringSplit.Length >= 3)
                 {
                     var arrayIndex = 0;
-                    Int32.TryParse(stringSplit[arrayIndex], out priceInt);
-                    if (priceInt != 0)
+                    Int32.TryParse(stringSplit[arrayIndex], out parsed);
+                    if (parsed != 0)
                     {
-                        item.YearInt = priceInt;
+                        item.YearInt = parsed;
                         arrayIndex++;
                     }
                     item.Make = stringSplit[arrayIndex++];
