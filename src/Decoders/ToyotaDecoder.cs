@@ -103,16 +103,14 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            Item item = new Item();
 
-            item = itemIn;
+            Item item = itemIn;
             item.Site = "Toyota";
             item.FuelType = ExtractKeyword(html, itemFuel, "</td>").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
             item.Transmission = ExtractKeyword(html, itemTrans, "</td>").Replace("\n", string.Empty).Replace("<td>", string.Empty);
             item.Price = ExtractKeyword(html, itemPrice, "<").Replace("\n", string.Empty).Replace(" ", string.Empty);
             item.Comments = ExtractKeyword(html, itemComments, "<").Replace("\r   ", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty).Replace("<ol><li>", string.Empty).Replace("</li></ol>", string.Empty).Replace("\n\n",string.Empty);
             item.Description = ExtractKeyword(html, itemTitle, "<").Replace("Used ", string.Empty).Replace("-", " "); ;
-            var imageUrl = ExtractKeyword(html, itemImagesStart, "\"");
             var images = html.Split(new[] { itemImagesSeprator }, StringSplitOptions.None);
            
             if (images.Length == 0)
@@ -148,9 +146,8 @@ namespace EvvoDex
         public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             var cars = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
-            var stringSplit = new[] { "" };
             var data = "";
-            var priceInt = 0;
+            var parsed = 0;
             items.Clear();
             var spaceArray = new string[] { };
 
@@ -183,9 +180,9 @@ namespace EvvoDex
 
                             if (spaceArray.Length > 4)
                             {
-                                priceInt = 0;
-                                Int32.TryParse(spaceArray[0], out priceInt);
-                                item.YearInt = priceInt;
+                                parsed = 0;
+                                Int32.TryParse(spaceArray[0], out parsed);
+                                item.YearInt = parsed;
                                 item.Make = spaceArray[1];
                                 item.Model = spaceArray[2];
                                 item.Badge = spaceArray[3];
@@ -194,13 +191,13 @@ namespace EvvoDex
                     }
                     if (data.Contains(priceString))
                     {
-                        Int32.TryParse(CarGetItem(data, priceString).Replace(",", string.Empty), out priceInt);
-                        item.PriceInt = priceInt;
+                        Int32.TryParse(CarGetItem(data, priceString).Replace(",", string.Empty), out parsed);
+                        item.PriceInt = parsed;
                     }
                     if (data.Contains(odometerString) && data.Contains(" km"))
                     {
-                        Int32.TryParse(CarGetItem(data, odometerString).Replace(" km", string.Empty), out priceInt);
-                        item.KmInt = priceInt;
+                        Int32.TryParse(CarGetItem(data, odometerString).Replace(" km", string.Empty), out parsed);
+                        item.KmInt = parsed;
                     }
 
                     if (GetLocation(data) != null)
