@@ -24,11 +24,11 @@ namespace EvvoDex
             int kmMaxInt = 500000;
             int priceMinInt = 600;
             int priceMaxInt = 500000;
-            string tempString = "";
+            string pageStr = "";
 
             if (page > 0)
             {
-                tempString = "&page=" + page.ToString();
+                pageStr = "&page=" + page.ToString();
             }
 
             if (yearMin == "" && yearMax == "" && make == "" && model == "" && badge == "" && kmMin == "" && kmMax == "" && location == "" && category == "" && body =="" && priceMin == ""&& priceMax == "" && trans== "" && seats == "" && keyword == "")
@@ -89,7 +89,7 @@ namespace EvvoDex
                 type = "listing?";
             }
 
-            return "https://shop.mercedes-benz.com/en-au/shop/vehicle/srp/used/" + type+model+ location + "&pricefrom=" + priceMinInt.ToString() + "&priceto=" + priceMaxInt.ToString() + "&kmsfrom=" + kmMinInt.ToString() + "&kmsto=" + kmMaxInt.ToString() +  tempString + "&keywords=" + keyword + "&orderby=~Price";
+            return "https://shop.mercedes-benz.com/en-au/shop/vehicle/srp/used/" + type+model+ location + "&pricefrom=" + priceMinInt.ToString() + "&priceto=" + priceMaxInt.ToString() + "&kmsfrom=" + kmMinInt.ToString() + "&kmsto=" + kmMaxInt.ToString() +  pageStr + "&keywords=" + keyword + "&orderby=~Price";
         }
 
         string CarGetItem(string data, string keyword)
