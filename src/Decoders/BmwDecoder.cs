@@ -362,9 +362,8 @@ namespace EvvoDex
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
             string odomStr = "";
-            Item item = new Item();
 
-            item = itemIn;
+            Item item = itemIn;
             item.Site = "BMW";
 
             odomStr = ExtractKeyword(html, itemKm, " KM");
@@ -409,14 +408,14 @@ namespace EvvoDex
         public List<Item> ExtractCarsAsync(string html, string fileName,
                                                string _location, string quaryUrl, bool fast = false)
         {
-            string[] sr = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
+            string[] cars = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
             string[] stringArry = null;
             string data = "";
-            int price = 0;
+            int parsed = 0;
 
             items.Clear();
 
-            for (int i = 1; i < sr.Length; i++)
+            for (int i = 1; i < cars.Length; i++)
             {
                 Models.Item item = new Item();
 
@@ -425,19 +424,19 @@ namespace EvvoDex
                 // CATAGORY
                 item.Catagory = "Dealer";
 
-                data = sr[i];
+                data = cars[i];
 
                 // LOCATION
                 item.Location = "NSW";
 
                 //  PRICE
                 //              <span class="t-large">$12,900</span>
-                int.TryParse(ExtractKeyword(data, priceString, "</span>").Replace(",", string.Empty), out price);
-                item.PriceInt = price;
+                int.TryParse(ExtractKeyword(data, priceString, "</span>").Replace(",", string.Empty), out parsed);
+                item.PriceInt = parsed;
 
                 // KM
-                int.TryParse(ExtractKeyword(data, odometerStartString, odometerEndString).Replace(",", string.Empty).Replace("<li>", string.Empty).Replace("\n", string.Empty).Replace("\t", string.Empty), out price);
-                item.KmInt = price;
+                int.TryParse(ExtractKeyword(data, odometerStartString, odometerEndString).Replace(",", string.Empty).Replace("<li>", string.Empty).Replace("\n", string.Empty).Replace("\t", string.Empty), out parsed);
+                item.KmInt = parsed;
 
                 // URL
                 item.Url = ExtractKeyword(data, urlString, "\"");
@@ -452,11 +451,11 @@ namespace EvvoDex
                 if (stringArry.Length >= 3)
                 {
                     int index = 0;
-                    int.TryParse(stringArry[index], out price);
+                    int.TryParse(stringArry[index], out parsed);
 
-                    if (price != 0)
+                    if (parsed != 0)
                     {
-                        item.YearInt = price;
+                        item.YearInt = parsed;
                         index++;
                     }
 
