@@ -41,7 +41,7 @@ namespace EvvoDex
 
         private string ItemGetItem(string data, string keyword)
         {
-            string car = "";
+            string value = "";
             int i = 0;
             int j = 0;
 
@@ -49,24 +49,24 @@ namespace EvvoDex
             i = data.IndexOf(keyword);
             if (i > 0)
             {
-                car = data.Substring(i + keyword.Length + 1);
-                j = car.IndexOf("\"");
+                value = data.Substring(i + keyword.Length + 1);
+                j = value.IndexOf("\"");
                 if (j > 0)
                 {
-                    car = car.Substring(0, j);
+                    value = value.Substring(0, j);
                 }
             }
-            j = car.IndexOf("?");
+            j = value.IndexOf("?");
             if (j > 0)
             {
-                car = car.Substring(0, j);
+                value = value.Substring(0, j);
             }
-            return car;
+            return value;
         }
 
         private string ItemGetBadge(string data, string keyword)
         {
-            string car = "";
+            string value = "";
             int i = 0;
             int j = 0;
 
@@ -74,11 +74,11 @@ namespace EvvoDex
             i = data.IndexOf(keyword);
             if (i > 0)
             {
-                car = data.Substring(i + keyword.Length);
-                j = car.IndexOf("<");
+                value = data.Substring(i + keyword.Length);
+                j = value.IndexOf("<");
                 if (j > 0)
                 {
-                    car = car.Substring(0, j);
+                    value = value.Substring(0, j);
                 }
                 else
                 {
@@ -86,14 +86,14 @@ namespace EvvoDex
                 }
             }
 
-            string[] words = car.Split(' ');
+            string[] words = value.Split(' ');
 
             if (words.Count() > 1)
             {
-                car = words[0];
+                value = words[0];
             }
 
-            return car;
+            return value;
         }
 
         public string FirstLetterToUpper(string s)
@@ -309,7 +309,7 @@ namespace EvvoDex
         {
             int i = 0;
             int j = 0;
-            string car = "";
+            string value = "";
             int count = 0;
             // GET CAR COUNT - PAGE
 
@@ -317,16 +317,16 @@ namespace EvvoDex
             i = html.IndexOf(carCountString);
             if (i > 0)
             {
-                car = html.Substring(i + carCountString.Length);
-                i = car.IndexOf(carCountStartString);
+                value = html.Substring(i + carCountString.Length);
+                i = value.IndexOf(carCountStartString);
                 if (i > 0)
                 {
-                    car = car.Substring(i + carCountStartString.Length);
-                    j = car.IndexOf(carCountEndString);
+                    value = value.Substring(i + carCountStartString.Length);
+                    j = value.IndexOf(carCountEndString);
                     if (j > 0)
                     {
-                        car = car.Substring(0, j);
-                        Int32.TryParse(car, out count);
+                        value = value.Substring(0, j);
+                        Int32.TryParse(value, out count);
                         return count;
                     }
                 }
@@ -337,7 +337,7 @@ namespace EvvoDex
 
         private static string ExtractKeyword(string data, string keyword, string endKeyword)
         {
-            string car = "";
+            string value = "";
             int i = 0;
             int j = 0;
 
@@ -345,13 +345,13 @@ namespace EvvoDex
             i = data.IndexOf(keyword);
             if (i > 0)
             {
-                car = data.Substring(i + keyword.Length);
+                value = data.Substring(i + keyword.Length);
 
-                j = car.IndexOf(endKeyword);
+                j = value.IndexOf(endKeyword);
                 if (j > 0)
                 {
-                    car = car.Substring(0, j);
-                    return car;
+                    value = value.Substring(0, j);
+                    return value;
                 }
             }
 
