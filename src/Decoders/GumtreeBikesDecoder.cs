@@ -279,22 +279,21 @@ namespace EvvoDex
 
        static string BodyToGumTree (string body)
         {
-            string s = "";
             if (body == "" || body == null) return "";
             switch (body)
             {
                 case "Sedan":
-                    return s = "motorcyclesbodytype-sedan/";
+                    return "motorcyclesbodytype-sedan/";
                 case "Convertible":
-                    return s = "motorcyclesbodytype-conv/";
+                    return "motorcyclesbodytype-conv/";
                 case "Coupe":
-                    return s = "motorcyclesbodytype-coup/";
+                    return "motorcyclesbodytype-coup/";
                 case "Hatch":
-                    return s = "motorcyclesbodytype-htchbck/";
+                    return "motorcyclesbodytype-htchbck/";
                 case "Light Truck":
-                    return s = "motorcyclesbodytype-truk/";
+                    return "motorcyclesbodytype-truk/";
                 case "Van":
-                    return s = "motorcyclesbodytype-vanmini/";
+                    return "motorcyclesbodytype-vanmini/";
                 default:
                     return "motorcyclesbodytype-" + body + "/";
             }
