@@ -463,9 +463,9 @@ namespace EvvoDex
             string[] htmlSplit = html.Split(new[] { bikeSplit }, StringSplitOptions.None);
             string[] htmlImageSplit = html.Split(new[] {  bikeImageSplit }, StringSplitOptions.None);
          
-            string carPriceString = "";
+            string listing = "";
             
-            int carPriceInt = 0;
+            int number = 0;
             string[] headings = null;
 
 
@@ -487,29 +487,29 @@ namespace EvvoDex
                     Site = "GumTree"
                 };
 
-                carPriceString = htmlSplit[i];
-                item.Location = ExtractKeyword(carPriceString, locationStartString, "\"");
+                listing = htmlSplit[i];
+                item.Location = ExtractKeyword(listing, locationStartString, "\"");
 
-                int.TryParse(ExtractKeyword(carPriceString, priceString, "\"").Replace("*", string.Empty).Replace(",", string.Empty), out carPriceInt);
-                item.PriceInt = carPriceInt;
+                int.TryParse(ExtractKeyword(listing, priceString, "\"").Replace("*", string.Empty).Replace(",", string.Empty), out number);
+                item.PriceInt = number;
 
-                int.TryParse(ExtractKeyword(carPriceString, odometerString, " ").Replace(",", string.Empty), out carPriceInt);
-                item.KmInt = carPriceInt;
+                int.TryParse(ExtractKeyword(listing, odometerString, " ").Replace(",", string.Empty), out number);
+                item.KmInt = number;
                
-                item.Url = urlStartString + ExtractKeyword(carPriceString, urlString, "\"");
-                item.Image = ExtractKeyword(carPriceString, imageString, "\"");
+                item.Url = urlStartString + ExtractKeyword(listing, urlString, "\"");
+                item.Image = ExtractKeyword(listing, imageString, "\"");
                 item.Source = "https://blog.gumtree.co.za/wp-content/uploads/2017/04/Gumtree-Logo.png";
 
                 // get bits from title
-                headings = ExtractKeyword(carPriceString, titleStartString, "\"").Split(new[] { " " }, StringSplitOptions.None);
+                headings = ExtractKeyword(listing, titleStartString, "\"").Split(new[] { " " }, StringSplitOptions.None);
                 if (headings.Length >= 3)
                 {
                     int headingsIndex = 0;
-                    int.TryParse(headings[headingsIndex], out carPriceInt);
-                    if(carPriceInt != 0)
+                    int.TryParse(headings[headingsIndex], out number);
+                    if(number != 0)
                     {
                         headingsIndex++;
-                        item.YearInt = carPriceInt;
+                        item.YearInt = number;
                     }
                     
                     item.Make = headings[headingsIndex++];
