@@ -309,12 +309,12 @@ namespace EvvoDex
 
 			for (i = 1; i < suburbs.Length; i++)
 			{
-				string[] values2 = suburbs[i].Split(new string[] { "-" }, StringSplitOptions.None);
+				string[] suburbParts = suburbs[i].Split(new string[] { "-" }, StringSplitOptions.None);
 
-				if (values2.Length > 3)
+				if (suburbParts.Length > 3)
 				{
-					states.Add(values2[0].ToUpper());
-					foundSuburb = ExtractKeyword(values2[1], "> ", " (");
+					states.Add(suburbParts[0].ToUpper());
+					foundSuburb = ExtractKeyword(suburbParts[1], "> ", " (");
 					suburbList.Add(foundSuburb);
 				}
 			}
@@ -337,7 +337,7 @@ namespace EvvoDex
 		public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
 			string[] values = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
-			string[] values2 = null;
+			string[] titleWords = null;
 			// walk through the data adding all the cars to the list
 
 			items.Clear();
@@ -364,21 +364,21 @@ namespace EvvoDex
 					item.Url = urlStartString + ExtractKeyword(chunk, urlString, "?");
 					item.Image = ExtractKeyword(chunk, imageString, "?");
 					item.Source = "https://pbs.twimg.com/profile_images/1067568718694166529/gcUE2TJm.jpg";
-					values2 = ExtractKeyword(chunk, titleStartString, "<").Split(' ');
-					if (values2.Length >= 3)
+					titleWords = ExtractKeyword(chunk, titleStartString, "<").Split(' ');
+					if (titleWords.Length >= 3)
 					{
 						int x = 0;
-						int.TryParse(values2[x], out number);
+						int.TryParse(titleWords[x], out number);
 						if (number != 0)
 						{
 							x++;
 							item.YearInt = number;
 						}
-						item.Make = values2[x++];
-						item.Model = values2[x++];
-						if (values2.Length == 4)
+						item.Make = titleWords[x++];
+						item.Model = titleWords[x++];
+						if (titleWords.Length == 4)
 						{
-							item.Badge = values2[x++];
+							item.Badge = titleWords[x++];
 						}
 					}
 
