@@ -255,12 +255,12 @@ namespace EvvoDex
 
 			for (i = 1; i < suburbs.Length; i++)
 			{
-				string[] values2 = suburbs[i].Split(new string[] { "-" }, StringSplitOptions.None);
+				string[] suburbParts = suburbs[i].Split(new string[] { "-" }, StringSplitOptions.None);
 
-				if (values2.Length > 3)
+				if (suburbParts.Length > 3)
 				{
-					states.Add(values2[0].ToUpper());
-					foundSuburb = ExtractKeyword(values2[1], "> ", " (");
+					states.Add(suburbParts[0].ToUpper());
+					foundSuburb = ExtractKeyword(suburbParts[1], "> ", " (");
 					suburbList.Add(foundSuburb);
 				}
 			}
@@ -283,7 +283,7 @@ namespace EvvoDex
 		public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
 			string[] values = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
-			string[] values2 = null;
+			string[] titleWords = null;
 			int number = 0;
 
 			items.Clear();
@@ -307,17 +307,17 @@ namespace EvvoDex
 					item.Image = ExtractKeyword(chunk, imageString, "\"");
 					int.TryParse(ExtractKeyword(chunk, yearString, odometerStringEnd).Replace(",", string.Empty), out number);
 					item.YearInt = number;
-					values2 = ExtractKeyword(chunk, titleStartString, "<").Split(' ');
-					if (values2.Length >= 3)
+					titleWords = ExtractKeyword(chunk, titleStartString, "<").Split(' ');
+					if (titleWords.Length >= 3)
 					{
 						int x = 0;
 						
-						item.Make = values2[x++];
-						item.Model = values2[x++];
+						item.Make = titleWords[x++];
+						item.Model = titleWords[x++];
 						
-						if (values2.Length >= 4)
+						if (titleWords.Length >= 4)
 						{
-							item.Badge = values2[x++];
+							item.Badge = titleWords[x++];
 						}
 					}
 
