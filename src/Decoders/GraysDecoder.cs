@@ -112,8 +112,8 @@ namespace EvvoDex
         {
             int temp = 0;
             int priceMaxInt = 500000;
-            int priceMinInt = 1980;
-            int priceYearInt = 2020;
+            int yearMinInt = 1980;
+            int yearMaxInt = 2020;
             String makePage = "";
             String transPage = "";
             String yearPage = "";
@@ -137,13 +137,13 @@ namespace EvvoDex
             {
                 temp = 0;
                 if (int.TryParse(yearMin, out temp))
-                    priceMinInt = temp;
+                    yearMinInt = temp;
             }
             if (yearMax != "" && yearMax != null)
             {
                 temp = 0;
                 if (int.TryParse(yearMax, out temp))
-                    priceYearInt = temp;
+                    yearMaxInt = temp;
             }
             if (kmMin != "" && kmMin != null)
             {
@@ -180,8 +180,8 @@ namespace EvvoDex
 
             minMaxPage = minMaxPage + "&max-price=" + priceMaxInt.ToString();
 
-            yearPage = "&year=" + priceMinInt.ToString();
-            for (int i = priceMinInt + 1; i <= priceYearInt; i++)
+            yearPage = "&year=" + yearMinInt.ToString();
+            for (int i = yearMinInt + 1; i <= yearMaxInt; i++)
             {
                 yearPage = yearPage + "," + i.ToString();
             }
