@@ -257,12 +257,12 @@ namespace EvvoDex
         }
         public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
-            string[] html_lots_1 = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
+            string[] lotsHtml = html.Split(new[] { carsSeperatorString }, StringSplitOptions.None);
             string[] pricesHtml = html.Split(new[] { priceSeperatorString }, StringSplitOptions.None);
             
             string[] title;
-            string html_lots = "";
-            string title1 = "";
+            string lotHtml = "";
+            string text = "";
             string _locationTemp = "";
             int price = 0;
             items.Clear();
@@ -275,25 +275,25 @@ namespace EvvoDex
                 _locationTemp = ExtractKeyword(html, locationStartString, "&").ToUpper();
             }
 
-            for (int i = 1; i < html_lots_1.Length; i++)
+            for (int i = 1; i < lotsHtml.Length; i++)
             {
                 Item item = new Item();
                 item.Site = "Graysonline";
                 item.Catagory = "Auction";
 
-                html_lots = html_lots_1[i];
+                lotHtml = lotsHtml[i];
                 item.Location = _locationTemp;
-                title1 = i < pricesHtml.Length ? ExtractKeyword(pricesHtml[i], priceString, "<").Replace(",",string.Empty) : "";
+                text = i < pricesHtml.Length ? ExtractKeyword(pricesHtml[i], priceString, "<").Replace(",",string.Empty) : "";
                
-                int.TryParse(title1, out price);
+                int.TryParse(text, out price);
                 item.PriceInt = price;
 
-                item.Url = urlString + ExtractKeyword(html_lots, urlString, urlEndString) + urlEndString;
+                item.Url = urlString + ExtractKeyword(lotHtml, urlString, urlEndString) + urlEndString;
 
-                item.Image = ExtractKeyword(html_lots, imageString, "\" ").Replace("amp;",string.Empty);
+                item.Image = ExtractKeyword(lotHtml, imageString, "\" ").Replace("amp;",string.Empty);
                 item.Source = "sites/graysonline.png";
-                title1 = ExtractKeyword(html_lots, titleStartString, titleEndString);
-                title = title1.Split(new[] { " " }, StringSplitOptions.None);
+                text = ExtractKeyword(lotHtml, titleStartString, titleEndString);
+                title = text.Split(new[] { " " }, StringSplitOptions.None);
                 if(title.Length >= 3)
                 {
                     int j = 0;
@@ -310,11 +310,11 @@ namespace EvvoDex
                     if (j < title.Length)
                         item.Badge =  title[j++];
                 }
-                if(title1.Contains("Automatic") || title1.Contains("CVT"))
+                if(text.Contains("Automatic") || text.Contains("CVT"))
                 {
                     item.Transmission= "Automatic";
                 }
-                else if(title1.Contains("Manual"))
+                else if(text.Contains("Manual"))
                 {
                     item.Transmission = "Manual";
                 }
