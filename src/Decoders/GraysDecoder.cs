@@ -85,10 +85,10 @@ namespace EvvoDex
                     return "UNKNOWN";
                 }
             }
-            string[] lowers = ReturnString.Split(new char[] { ' ' });
-            if (lowers.Count() > 1)
+            string[] words = ReturnString.Split(new char[] { ' ' });
+            if (words.Count() > 1)
             {
-                ReturnString = lowers[0];
+                ReturnString = words[0];
             }
             return ReturnString;
         }
