@@ -63,14 +63,11 @@ namespace EvvoDex
 
         public static Item ExtractItem(String html, String url, Item itemIn)
         {
-            String temp = "";
-            Item item = new Item();
+            Item item = itemIn;
 
 
-            item = itemIn;
             item.Site = "Alliance";
-            temp = ExtractKeyword(html, itemKm, "<");
-            item.Km = temp;
+            item.Km = ExtractKeyword(html, itemKm, "<");
             item.FuelType= ExtractKeyword(html, itemFuel, "<").Replace("\n",string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
             item.Transmission = ExtractKeyword(html, itemTrans, "<").Replace("\n", string.Empty).Replace("<td>", string.Empty); 
             item.Comments = ExtractKeyword(html, itemComments, "<").Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty).Replace("<ol><li>", string.Empty).Replace("</li></ol>", string.Empty);
