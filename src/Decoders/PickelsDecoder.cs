@@ -455,19 +455,14 @@ namespace EvvoDex
      
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            string temp = "";
-
-           
-            Item item = new Item();
-            item = itemIn;
+            Item item = itemIn;
            
 
             item.Site = "shopforcars";
 
 
 
-            temp = ExtractKeyword(html, itemKm, "KMS<");
-            item.Km = temp;
+            item.Km = ExtractKeyword(html, itemKm, "KMS<");
 
             item.FuelType = ExtractKeyword(html, itemFuel, "<").Replace("\r", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
             item.Transmission = ExtractKeyword(html, itemTrans, "</td>").Replace("\r", string.Empty).Replace("<td>", string.Empty).Replace("  ", string.Empty);
