@@ -125,29 +125,29 @@ namespace EvvoDex
 
                 cars.Clear();
                 List<Item> tempList = new List<Item>();
-                List<Item> items = new List<Item>();
-                List<Item> items1 = new List<Item>();
-                List<Item> items2 = new List<Item>();
-                List<Item> items3 = new List<Item>();
+                List<Item> yearItems = new List<Item>();
+                List<Item> makeItems = new List<Item>();
+                List<Item> modelItems = new List<Item>();
+                List<Item> badgeItems = new List<Item>();
                 foreach (var quary in keywordList)
                 {
                     int.TryParse(quary, out year);
                     if (year != 0)
                     {
-                        items = cars_temp.Where(c => c.YearInt == year).ToList();
+                        yearItems = cars_temp.Where(c => c.YearInt == year).ToList();
                     }
                     else
                     {
-                        items = new List<Item>();
+                        yearItems = new List<Item>();
                     }
-                    items1 = cars_temp.Where(c => c.Make.ToLower() == quary.ToLower()).ToList();
-                    items2 = cars_temp.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
-                    items3 = cars_temp.Where(c => c.Badge.ToLower() == quary.ToLower()).ToList();
+                    makeItems = cars_temp.Where(c => c.Make.ToLower() == quary.ToLower()).ToList();
+                    modelItems = cars_temp.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
+                    badgeItems = cars_temp.Where(c => c.Badge.ToLower() == quary.ToLower()).ToList();
 
-                    tempList.AddRange(items);
-                    tempList.AddRange(items1);
-                    tempList.AddRange(items2);
-                    tempList.AddRange(items3);
+                    tempList.AddRange(yearItems);
+                    tempList.AddRange(makeItems);
+                    tempList.AddRange(modelItems);
+                    tempList.AddRange(badgeItems);
                 }
                 cars.Clear();
                 tempList = tempList.Distinct().ToList();
