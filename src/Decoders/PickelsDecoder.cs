@@ -85,11 +85,11 @@ namespace EvvoDex
                 string[] keywords = keyword.Split(new string[] { " " }, StringSplitOptions.None);
                 int year = 0;
                 items.Clear();
-                List<Item> t = new List<Item>();
-                List<Item> t2 = new List<Item>();
-                List<Item> t3 = new List<Item>();
-                List<Item> t4 = new List<Item>();
-                List<Item> t5 = new List<Item>();
+                List<Item> found = new List<Item>();
+                List<Item> yearItems = new List<Item>();
+                List<Item> makeItems = new List<Item>();
+                List<Item> modelItems = new List<Item>();
+                List<Item> badgeItems = new List<Item>();
 
 
                 foreach (string quary in keywords)
@@ -97,24 +97,24 @@ namespace EvvoDex
                     int.TryParse(quary, out year);
                     if (year != 0)
                     {
-                        t2 = items_temp.Where(c => c.YearInt == year).ToList();
+                        yearItems = items_temp.Where(c => c.YearInt == year).ToList();
                     }
                     else
                     {
-                        t2 = new List<Item>();
+                        yearItems = new List<Item>();
                     }
-                    t3 = items_temp.Where(c => c.Make.ToLower() == quary.ToLower()).ToList();
-                    t4 = items_temp.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
-                    t5 = items_temp.Where(c => c.Badge.ToLower() == quary.ToLower()).ToList();
+                    makeItems = items_temp.Where(c => c.Make.ToLower() == quary.ToLower()).ToList();
+                    modelItems = items_temp.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
+                    badgeItems = items_temp.Where(c => c.Badge.ToLower() == quary.ToLower()).ToList();
 
-                    t.AddRange(t2);
-                    t.AddRange(t3);
-                    t.AddRange(t4);
-                    t.AddRange(t5);
+                    found.AddRange(yearItems);
+                    found.AddRange(makeItems);
+                    found.AddRange(modelItems);
+                    found.AddRange(badgeItems);
 
                 }
 
-                items = t.Distinct().Take(MAX_CARS).ToList();
+                items = found.Distinct().Take(MAX_CARS).ToList();
             }
             else
             {
