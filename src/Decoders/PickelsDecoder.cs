@@ -484,15 +484,15 @@ namespace EvvoDex
             {
                 ImageItem img = new ImageItem();
                 img.Source =itemImageUrl+ ExtractKeyword(images[i], itemUrl, "'");
-                bool newImg = false;
+                bool found = false;
                 foreach (ImageItem imgItem in item.Images)
                 {
                     if (imgItem.Source == img.Source)
                     {
-                        newImg = true;
+                        found = true;
                     }
                 }
-                if (newImg == false)
+                if (found == false)
                 {
                     item.Images.Add(img);
                 }
