@@ -508,7 +508,7 @@ namespace EvvoDex
             string[] cars = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
             string[] segment = null;
             string temp = "";
-            string temp2 = "";
+            string value = "";
             int i = 0;
 
             _quaryUrl = quaryUrl;
@@ -524,19 +524,19 @@ namespace EvvoDex
                     item.Catagory = "Dealer";
                     temp = cars[j];
 
-                    temp2 = ExtractKeyword(temp, locationStartString, "<");
-                    item.Location =GetState(html,temp2);
+                    value = ExtractKeyword(temp, locationStartString, "<");
+                    item.Location =GetState(html,value);
 
-                    temp2 = ExtractKeyword(temp, yearString, "'");
-                    int.TryParse(temp2, out i);
+                    value = ExtractKeyword(temp, yearString, "'");
+                    int.TryParse(value, out i);
                     item.YearInt = i;
 
-                    temp2 = ExtractKeyword(temp, priceString, ".");
-                    int.TryParse(temp2, out i);
+                    value = ExtractKeyword(temp, priceString, ".");
+                    int.TryParse(value, out i);
                     item.PriceInt = i;
 
-                    temp2 = ExtractKeyword(temp, odometerString, "<").Replace(",", string.Empty);
-                    int.TryParse(temp2, out i);
+                    value = ExtractKeyword(temp, odometerString, "<").Replace(",", string.Empty);
+                    int.TryParse(value, out i);
                     item.KmInt = i;
 
 
@@ -548,9 +548,9 @@ namespace EvvoDex
 
                     item.Source = "sites/shopforcars.png";
 
-                    temp2 = ExtractKeyword(temp, titleStartString, titleEndString);
+                    value = ExtractKeyword(temp, titleStartString, titleEndString);
 
-                    segment = temp2.Split(new string[] { " " }, StringSplitOptions.None);
+                    segment = value.Split(new string[] { " " }, StringSplitOptions.None);
                     if (segment.Length > 4)
                     {
                         int k = 0;
