@@ -226,13 +226,13 @@ namespace EvvoDex
             car_count = items.Count();
 
 
-            List<Item> itemss =null;
+            List<Item> selected =null;
 
             if (keyword_ != "" && keyword_ != null)
             {
                 String[] quaries = keyword_.Split(' ');
                 temp = 0;
-                itemss = new List<Item>();
+                selected = new List<Item>();
                 List<Item> yearItems = new List<Item>();
                 List<Item> makeItems = new List<Item>();
                 List<Item> modelItems = new List<Item>();
@@ -252,48 +252,48 @@ namespace EvvoDex
                     modelItems = items.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
                     badgeItems = items.Where(c => c.Badge.ToLower().Contains(quary.ToLower())).ToList();
 
-                    itemss.AddRange(yearItems);
-                    itemss.AddRange(makeItems);
-                    itemss.AddRange(modelItems);
-                    itemss.AddRange(badgeItems);
+                    selected.AddRange(yearItems);
+                    selected.AddRange(makeItems);
+                    selected.AddRange(modelItems);
+                    selected.AddRange(badgeItems);
                 }
-                items = itemss.Distinct().Take(MAX_CARS).ToList();
+                items = selected.Distinct().Take(MAX_CARS).ToList();
             }
             else
             { 
                 if (make_ != "" && make_ != null && model_ != "" && model_ != null)
                 {
-                    itemss = items.Where(c => c.Make == make_).ToList();
-                    itemss = items.Where(c => c.Model == model_).ToList();
+                    selected = items.Where(c => c.Make == make_).ToList();
+                    selected = items.Where(c => c.Model == model_).ToList();
                 }
                 else if (make_ != "" && make_ != null)
                 {
-                    itemss = items.Where(c => c.Make == make_).ToList();
+                    selected = items.Where(c => c.Make == make_).ToList();
                 }
                 if (location_ != "" && location_ != null)
                 {
-                    itemss = items.Where(c => c.Location == location_).ToList();
+                    selected = items.Where(c => c.Location == location_).ToList();
                 }
 
-                itemss = items.Where(c => c.PriceInt >= priceMinInt).ToList();
-                itemss = items.Where(c => c.PriceInt <= priceMaxInt).ToList();
-                itemss = items.Where(c => c.KmInt >= kmMinInt).ToList();
-                itemss = items.Where(c => c.KmInt <= kmMaxInt).ToList();
-                itemss = items.Where(c => c.YearInt >= yearMinInt).ToList();
-                itemss = items.Where(c => c.YearInt <= yearMaxInt).ToList();
+                selected = items.Where(c => c.PriceInt >= priceMinInt).ToList();
+                selected = items.Where(c => c.PriceInt <= priceMaxInt).ToList();
+                selected = items.Where(c => c.KmInt >= kmMinInt).ToList();
+                selected = items.Where(c => c.KmInt <= kmMaxInt).ToList();
+                selected = items.Where(c => c.YearInt >= yearMinInt).ToList();
+                selected = items.Where(c => c.YearInt <= yearMaxInt).ToList();
                 items.Clear();
 
 
-                if (itemss.Count > MAX_CARS)
+                if (selected.Count > MAX_CARS)
                 {
                     for (int i = 0; i < MAX_CARS; i++)
                     {
-                        items.Add(itemss.ElementAt(i));
+                        items.Add(selected.ElementAt(i));
                     }
                 }
                 else
                 {
-                    items.AddRange(itemss);
+                    items.AddRange(selected);
                 }
             }
 
