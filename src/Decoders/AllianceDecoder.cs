@@ -107,7 +107,7 @@ namespace EvvoDex
         {
 
             String[] lines = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
-            String[] temps=null;
+            String[] cells=null;
             int temp = 0;
             items.Clear();
         
@@ -117,33 +117,33 @@ namespace EvvoDex
                 item.Site = "Alliance Auctions";
                 item.Catagory = "Auction";
                 item.Location = "NSW";
-                temps = lines[i].Replace("\n", string.Empty).Replace("\r", string.Empty).Replace("\t",string.Empty).Replace("</td>", string.Empty).Split(new string[] { "<td>" }, StringSplitOptions.None);
-                if (temps.Length >= 13)
+                cells = lines[i].Replace("\n", string.Empty).Replace("\r", string.Empty).Replace("\t",string.Empty).Replace("</td>", string.Empty).Split(new string[] { "<td>" }, StringSplitOptions.None);
+                if (cells.Length >= 13)
                 {
-                    if (temps[2].Length == 5)
+                    if (cells[2].Length == 5)
                     {
-                        int.TryParse("20"+temps[2].Substring(3), out temp);
+                        int.TryParse("20"+cells[2].Substring(3), out temp);
                         if (temp > 2040)
                         {
                             temp -= 100;
                         }
                         item.YearInt = temp;
                     }
-                    item.Url = GetCarUrl(temps[0]);
-                    item.Image = GetCarImageUrl(temps[0]).Replace("/thumbnails", string.Empty);
+                    item.Url = GetCarUrl(cells[0]);
+                    item.Image = GetCarImageUrl(cells[0]).Replace("/thumbnails", string.Empty);
                     item.Source = "sites/alliance.png";
-                    item.Make = temps[3];
-                    item.Model = temps[4];
-                    item.Badge = temps[5];
+                    item.Make = cells[3];
+                    item.Model = cells[4];
+                    item.Badge = cells[5];
                     item.Transmission= "Manual";
-                    if (temps[7].Contains("AUTO"))
+                    if (cells[7].Contains("AUTO"))
                     {
                         item.Transmission = "Automatic";
                     }
-                    item.Color = temps[8];
-                    item.FuelType = temps[10];
+                    item.Color = cells[8];
+                    item.FuelType = cells[10];
                     temp = 0;
-                    int.TryParse(temps[11], out temp);
+                    int.TryParse(cells[11], out temp);
                     item.KmInt = temp;
 
                     items.Add(item);
