@@ -70,24 +70,24 @@ namespace EvvoDex
         {
             string value = "";
             int index = 0;
-            int index2 = 0;
+            int endIndex = 0;
 
             index = data.IndexOf(keyword);
             if (index > 0)
             {
                 value= data.Substring(index + keyword.Length);
-                index2 = value.IndexOf("<");
-                if (index2 > 0)
+                endIndex = value.IndexOf("<");
+                if (endIndex > 0)
                 {
-                    value = value.Substring(0, index2);
+                    value = value.Substring(0, endIndex);
                     value = value.Replace(",", string.Empty);
                 }
                 else
                 {
-                    index2 = value.IndexOf("\"");
-                    if (index2 > 0)
+                    endIndex = value.IndexOf("\"");
+                    if (endIndex > 0)
                     {
-                        value = value.Substring(0, index2);
+                        value = value.Substring(0, endIndex);
                         value = value.Replace(",", string.Empty);
                     }
                 }
@@ -283,7 +283,7 @@ namespace EvvoDex
         int GetCarOdometer(string line)
         {
             int index = 0;
-            int index2 = 0;
+            int endIndex = 0;
             string value = "";
 
             index = line.IndexOf(kmEndString);
@@ -294,10 +294,10 @@ namespace EvvoDex
                 if (index > 0)
                 {
                     value = value.Substring(index + kmStartString.Length);
-                    index2 = value.IndexOf(kmEndString);
-                    if (index2 > 0)
+                    endIndex = value.IndexOf(kmEndString);
+                    if (endIndex > 0)
                     {
-                        value = value.Substring(0, index2);
+                        value = value.Substring(0, endIndex);
                         index = 0;
                         int.TryParse(value, out index);
                         return index;
