@@ -147,9 +147,9 @@ namespace EvvoDex
 
                 if (items_temp.Count > MAX_CARS)
                 {
-                    for (int n2 = 0; n2 < MAX_CARS; n2++)
+                    for (int i = 0; i < MAX_CARS; i++)
                     {
-                        items.Add(items_temp.ElementAt(n2));
+                        items.Add(items_temp.ElementAt(i));
                     }
 
                 }
