@@ -374,8 +374,7 @@ namespace EvvoDex
                 keyword = "/" + keyword + "-keyword";
             }
 
-            string title = "https://www.shopforcars.com.au/buy" + keyword + make + model + yearString + priceString + bodyString + transString + "/sortby-price-low-to-high";
-            return title;
+            return "https://www.shopforcars.com.au/buy" + keyword + make + model + yearString + priceString + bodyString + transString + "/sortby-price-low-to-high";
         }
 
         public static int GetCarFoundCount(string html)
