@@ -63,14 +63,11 @@ namespace EvvoDex
 
         public static Item ExtractItem(String html, String url, Item itemIn)
         {
-            String temp = "";
-            Item item = new Item();
+            Item item = itemIn;
 
 
-            item = itemIn;
             item.Site = "Alliance";
-            temp = ExtractKeyword(html, itemKm, "<");
-            item.Km = temp;
+            item.Km = ExtractKeyword(html, itemKm, "<");
             item.FuelType= ExtractKeyword(html, itemFuel, "<").Replace("\n",string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
             item.Transmission = ExtractKeyword(html, itemTrans, "<").Replace("\n", string.Empty).Replace("<td>", string.Empty); 
             item.Comments = ExtractKeyword(html, itemComments, "<").Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty).Replace("<ol><li>", string.Empty).Replace("</li></ol>", string.Empty);
@@ -110,7 +107,7 @@ namespace EvvoDex
         {
 
             String[] lines = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
-            String[] temps=null;
+            String[] cells=null;
             int temp = 0;
             items.Clear();
         
@@ -120,33 +117,33 @@ namespace EvvoDex
                 item.Site = "Alliance Auctions";
                 item.Catagory = "Auction";
                 item.Location = "NSW";
-                temps = lines[i].Replace("\n", string.Empty).Replace("\r", string.Empty).Replace("\t",string.Empty).Replace("</td>", string.Empty).Split(new string[] { "<td>" }, StringSplitOptions.None);
-                if (temps.Length >= 13)
+                cells = lines[i].Replace("\n", string.Empty).Replace("\r", string.Empty).Replace("\t",string.Empty).Replace("</td>", string.Empty).Split(new string[] { "<td>" }, StringSplitOptions.None);
+                if (cells.Length >= 13)
                 {
-                    if (temps[2].Length == 5)
+                    if (cells[2].Length == 5)
                     {
-                        int.TryParse("20"+temps[2].Substring(3), out temp);
+                        int.TryParse("20"+cells[2].Substring(3), out temp);
                         if (temp > 2040)
                         {
                             temp -= 100;
                         }
                         item.YearInt = temp;
                     }
-                    item.Url = GetCarUrl(temps[0]);
-                    item.Image = GetCarImageUrl(temps[0]).Replace("/thumbnails", string.Empty);
+                    item.Url = GetCarUrl(cells[0]);
+                    item.Image = GetCarImageUrl(cells[0]).Replace("/thumbnails", string.Empty);
                     item.Source = "sites/alliance.png";
-                    item.Make = temps[3];
-                    item.Model = temps[4];
-                    item.Badge = temps[5];
+                    item.Make = cells[3];
+                    item.Model = cells[4];
+                    item.Badge = cells[5];
                     item.Transmission= "Manual";
-                    if (temps[7].Contains("AUTO"))
+                    if (cells[7].Contains("AUTO"))
                     {
                         item.Transmission = "Automatic";
                     }
-                    item.Color = temps[8];
-                    item.FuelType = temps[10];
+                    item.Color = cells[8];
+                    item.FuelType = cells[10];
                     temp = 0;
-                    int.TryParse(temps[11], out temp);
+                    int.TryParse(cells[11], out temp);
                     item.KmInt = temp;
 
                     items.Add(item);
@@ -229,13 +226,13 @@ namespace EvvoDex
             car_count = items.Count();
 
 
-            List<Item> itemss =null;
+            List<Item> selected =null;
 
             if (keyword_ != "" && keyword_ != null)
             {
                 String[] quaries = keyword_.Split(' ');
                 temp = 0;
-                itemss = new List<Item>();
+                selected = new List<Item>();
                 List<Item> yearItems = new List<Item>();
                 List<Item> makeItems = new List<Item>();
                 List<Item> modelItems = new List<Item>();
@@ -255,48 +252,48 @@ namespace EvvoDex
                     modelItems = items.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
                     badgeItems = items.Where(c => c.Badge.ToLower().Contains(quary.ToLower())).ToList();
 
-                    itemss.AddRange(yearItems);
-                    itemss.AddRange(makeItems);
-                    itemss.AddRange(modelItems);
-                    itemss.AddRange(badgeItems);
+                    selected.AddRange(yearItems);
+                    selected.AddRange(makeItems);
+                    selected.AddRange(modelItems);
+                    selected.AddRange(badgeItems);
                 }
-                items = itemss.Distinct().Take(MAX_CARS).ToList();
+                items = selected.Distinct().Take(MAX_CARS).ToList();
             }
             else
             { 
                 if (make_ != "" && make_ != null && model_ != "" && model_ != null)
                 {
-                    itemss = items.Where(c => c.Make == make_).ToList();
-                    itemss = items.Where(c => c.Model == model_).ToList();
+                    selected = items.Where(c => c.Make == make_).ToList();
+                    selected = items.Where(c => c.Model == model_).ToList();
                 }
                 else if (make_ != "" && make_ != null)
                 {
-                    itemss = items.Where(c => c.Make == make_).ToList();
+                    selected = items.Where(c => c.Make == make_).ToList();
                 }
                 if (location_ != "" && location_ != null)
                 {
-                    itemss = items.Where(c => c.Location == location_).ToList();
+                    selected = items.Where(c => c.Location == location_).ToList();
                 }
 
-                itemss = items.Where(c => c.PriceInt >= priceMinInt).ToList();
-                itemss = items.Where(c => c.PriceInt <= priceMaxInt).ToList();
-                itemss = items.Where(c => c.KmInt >= kmMinInt).ToList();
-                itemss = items.Where(c => c.KmInt <= kmMaxInt).ToList();
-                itemss = items.Where(c => c.YearInt >= yearMinInt).ToList();
-                itemss = items.Where(c => c.YearInt <= yearMaxInt).ToList();
+                selected = items.Where(c => c.PriceInt >= priceMinInt).ToList();
+                selected = items.Where(c => c.PriceInt <= priceMaxInt).ToList();
+                selected = items.Where(c => c.KmInt >= kmMinInt).ToList();
+                selected = items.Where(c => c.KmInt <= kmMaxInt).ToList();
+                selected = items.Where(c => c.YearInt >= yearMinInt).ToList();
+                selected = items.Where(c => c.YearInt <= yearMaxInt).ToList();
                 items.Clear();
 
 
-                if (itemss.Count > MAX_CARS)
+                if (selected.Count > MAX_CARS)
                 {
                     for (int i = 0; i < MAX_CARS; i++)
                     {
-                        items.Add(itemss.ElementAt(i));
+                        items.Add(selected.ElementAt(i));
                     }
                 }
                 else
                 {
-                    items.AddRange(itemss);
+                    items.AddRange(selected);
                 }
             }
 

@@ -70,24 +70,24 @@ namespace EvvoDex
         {
             string value = "";
             int index = 0;
-            int index2 = 0;
+            int endIndex = 0;
 
             index = data.IndexOf(keyword);
             if (index > 0)
             {
                 value= data.Substring(index + keyword.Length);
-                index2 = value.IndexOf("<");
-                if (index2 > 0)
+                endIndex = value.IndexOf("<");
+                if (endIndex > 0)
                 {
-                    value = value.Substring(0, index2);
+                    value = value.Substring(0, endIndex);
                     value = value.Replace(",", string.Empty);
                 }
                 else
                 {
-                    index2 = value.IndexOf("\"");
-                    if (index2 > 0)
+                    endIndex = value.IndexOf("\"");
+                    if (endIndex > 0)
                     {
-                        value = value.Substring(0, index2);
+                        value = value.Substring(0, endIndex);
                         value = value.Replace(",", string.Empty);
                     }
                 }
@@ -176,14 +176,11 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            string value = "";
-            Item item = new Item();
+            Item item = itemIn;
 
-            item = itemIn;
             item.Site = "F3";
 
-            value = ExtractKeyword(html, itemKm, "<");
-            item.Km = value;
+            item.Km = ExtractKeyword(html, itemKm, "<");
             item.FuelType = ExtractKeyword(html, itemFuel, "<").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
             item.Transmission = ExtractKeyword(html, itemTrans, "<").Replace("\n", string.Empty).Replace("<td>", string.Empty);
             item.Comments = ExtractKeyword(html, itemComments, "\"").Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty)
@@ -286,7 +283,7 @@ namespace EvvoDex
         int GetCarOdometer(string line)
         {
             int index = 0;
-            int index2 = 0;
+            int endIndex = 0;
             string value = "";
 
             index = line.IndexOf(kmEndString);
@@ -297,10 +294,10 @@ namespace EvvoDex
                 if (index > 0)
                 {
                     value = value.Substring(index + kmStartString.Length);
-                    index2 = value.IndexOf(kmEndString);
-                    if (index2 > 0)
+                    endIndex = value.IndexOf(kmEndString);
+                    if (endIndex > 0)
                     {
-                        value = value.Substring(0, index2);
+                        value = value.Substring(0, endIndex);
                         index = 0;
                         int.TryParse(value, out index);
                         return index;

@@ -85,11 +85,11 @@ namespace EvvoDex
                 string[] keywords = keyword.Split(new string[] { " " }, StringSplitOptions.None);
                 int year = 0;
                 items.Clear();
-                List<Item> t = new List<Item>();
-                List<Item> t2 = new List<Item>();
-                List<Item> t3 = new List<Item>();
-                List<Item> t4 = new List<Item>();
-                List<Item> t5 = new List<Item>();
+                List<Item> found = new List<Item>();
+                List<Item> yearItems = new List<Item>();
+                List<Item> makeItems = new List<Item>();
+                List<Item> modelItems = new List<Item>();
+                List<Item> badgeItems = new List<Item>();
 
 
                 foreach (string quary in keywords)
@@ -97,24 +97,24 @@ namespace EvvoDex
                     int.TryParse(quary, out year);
                     if (year != 0)
                     {
-                        t2 = items_temp.Where(c => c.YearInt == year).ToList();
+                        yearItems = items_temp.Where(c => c.YearInt == year).ToList();
                     }
                     else
                     {
-                        t2 = new List<Item>();
+                        yearItems = new List<Item>();
                     }
-                    t3 = items_temp.Where(c => c.Make.ToLower() == quary.ToLower()).ToList();
-                    t4 = items_temp.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
-                    t5 = items_temp.Where(c => c.Badge.ToLower() == quary.ToLower()).ToList();
+                    makeItems = items_temp.Where(c => c.Make.ToLower() == quary.ToLower()).ToList();
+                    modelItems = items_temp.Where(c => c.Model.ToLower() == quary.ToLower()).ToList();
+                    badgeItems = items_temp.Where(c => c.Badge.ToLower() == quary.ToLower()).ToList();
 
-                    t.AddRange(t2);
-                    t.AddRange(t3);
-                    t.AddRange(t4);
-                    t.AddRange(t5);
+                    found.AddRange(yearItems);
+                    found.AddRange(makeItems);
+                    found.AddRange(modelItems);
+                    found.AddRange(badgeItems);
 
                 }
 
-                items = t.Distinct().Take(MAX_CARS).ToList();
+                items = found.Distinct().Take(MAX_CARS).ToList();
             }
             else
             {
@@ -374,8 +374,7 @@ namespace EvvoDex
                 keyword = "/" + keyword + "-keyword";
             }
 
-            string title = "https://www.shopforcars.com.au/buy" + keyword + make + model + yearString + priceString + bodyString + transString + "/sortby-price-low-to-high";
-            return title;
+            return "https://www.shopforcars.com.au/buy" + keyword + make + model + yearString + priceString + bodyString + transString + "/sortby-price-low-to-high";
         }
 
         public static int GetCarFoundCount(string html)
@@ -455,19 +454,14 @@ namespace EvvoDex
      
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            string temp = "";
-
-           
-            Item item = new Item();
-            item = itemIn;
+            Item item = itemIn;
            
 
             item.Site = "shopforcars";
 
 
 
-            temp = ExtractKeyword(html, itemKm, "KMS<");
-            item.Km = temp;
+            item.Km = ExtractKeyword(html, itemKm, "KMS<");
 
             item.FuelType = ExtractKeyword(html, itemFuel, "<").Replace("\r", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
             item.Transmission = ExtractKeyword(html, itemTrans, "</td>").Replace("\r", string.Empty).Replace("<td>", string.Empty).Replace("  ", string.Empty);
@@ -489,15 +483,15 @@ namespace EvvoDex
             {
                 ImageItem img = new ImageItem();
                 img.Source =itemImageUrl+ ExtractKeyword(images[i], itemUrl, "'");
-                bool newImg = false;
+                bool found = false;
                 foreach (ImageItem imgItem in item.Images)
                 {
                     if (imgItem.Source == img.Source)
                     {
-                        newImg = true;
+                        found = true;
                     }
                 }
-                if (newImg == false)
+                if (found == false)
                 {
                     item.Images.Add(img);
                 }
@@ -513,7 +507,7 @@ namespace EvvoDex
             string[] cars = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
             string[] segment = null;
             string temp = "";
-            string temp2 = "";
+            string value = "";
             int i = 0;
 
             _quaryUrl = quaryUrl;
@@ -529,19 +523,19 @@ namespace EvvoDex
                     item.Catagory = "Dealer";
                     temp = cars[j];
 
-                    temp2 = ExtractKeyword(temp, locationStartString, "<");
-                    item.Location =GetState(html,temp2);
+                    value = ExtractKeyword(temp, locationStartString, "<");
+                    item.Location =GetState(html,value);
 
-                    temp2 = ExtractKeyword(temp, yearString, "'");
-                    int.TryParse(temp2, out i);
+                    value = ExtractKeyword(temp, yearString, "'");
+                    int.TryParse(value, out i);
                     item.YearInt = i;
 
-                    temp2 = ExtractKeyword(temp, priceString, ".");
-                    int.TryParse(temp2, out i);
+                    value = ExtractKeyword(temp, priceString, ".");
+                    int.TryParse(value, out i);
                     item.PriceInt = i;
 
-                    temp2 = ExtractKeyword(temp, odometerString, "<").Replace(",", string.Empty);
-                    int.TryParse(temp2, out i);
+                    value = ExtractKeyword(temp, odometerString, "<").Replace(",", string.Empty);
+                    int.TryParse(value, out i);
                     item.KmInt = i;
 
 
@@ -553,9 +547,9 @@ namespace EvvoDex
 
                     item.Source = "sites/shopforcars.png";
 
-                    temp2 = ExtractKeyword(temp, titleStartString, titleEndString);
+                    value = ExtractKeyword(temp, titleStartString, titleEndString);
 
-                    segment = temp2.Split(new string[] { " " }, StringSplitOptions.None);
+                    segment = value.Split(new string[] { " " }, StringSplitOptions.None);
                     if (segment.Length > 4)
                     {
                         int k = 0;
