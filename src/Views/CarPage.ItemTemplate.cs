@@ -7,11 +7,11 @@ namespace EvvoDex.Views
 {
     public partial class CarPage : ContentPage
     {
-        private sealed partial class bk
+        private sealed partial class CarRowTemplate
         {
             readonly CarPage root;
 
-            internal bk(CarPage root)
+            internal CarRowTemplate(CarPage root)
             {
                 this.root = root;
             }

@@ -39,7 +39,7 @@ namespace EvvoDex.Views
         {
             InitializeComponent();
             CarsListView.ItemsSource = items;
-            CarsListView.ItemTemplate = new DataTemplate(() => new ViewCell { View = (View)new bk(this).LoadDataTemplate() });
+            CarsListView.ItemTemplate = new DataTemplate(() => new ViewCell { View = (View)new CarRowTemplate(this).LoadDataTemplate() });
         }
 
         void AddItems(Item carItem)
