@@ -45,7 +45,7 @@ namespace EvvoDex.Views
                 cachedImage.HeightRequest = new OnIdiom<double> { Tablet = 450d, Phone = 250d };
                 template_root.Children.Add(cachedImage);
 
-                var stackLayout = new StackLayout
+                var kmLayout = new StackLayout
                 {
                     Padding = new Thickness(1d),
                     HorizontalOptions = LayoutOptions.EndAndExpand,
@@ -53,9 +53,9 @@ namespace EvvoDex.Views
                     BackgroundColor = Color.Black,
                     Opacity = 0.5
                 };
-                Grid.SetRow(stackLayout, 0);
-                Grid.SetColumn(stackLayout, 0);
-                var label = new Label
+                Grid.SetRow(kmLayout, 0);
+                Grid.SetColumn(kmLayout, 0);
+                var kmLabel = new Label
                 {
                     TextColor = Color.LightBlue,
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -64,16 +64,16 @@ namespace EvvoDex.Views
                     VerticalTextAlignment = TextAlignment.Center,
                     BackgroundColor = Color.Transparent
                 };
-                label.SetBinding(Label.TextProperty, "Km");
-                label.FontSize = new OnIdiom<double>
+                kmLabel.SetBinding(Label.TextProperty, "Km");
+                kmLabel.FontSize = new OnIdiom<double>
                 {
                     Tablet = Device.GetNamedSize(NamedSize.Title, typeof(Label)),
                     Phone = Device.GetNamedSize(NamedSize.Small, typeof(Label))
                 };
-                stackLayout.Children.Add(label);
-                template_root.Children.Add(stackLayout);
+                kmLayout.Children.Add(kmLabel);
+                template_root.Children.Add(kmLayout);
 
-                var stackLayout1 = new StackLayout
+                var locationLayout = new StackLayout
                 {
                     Padding = new Thickness(1d),
                     HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -81,9 +81,9 @@ namespace EvvoDex.Views
                     BackgroundColor = Color.Black,
                     Opacity = 0.5
                 };
-                Grid.SetRow(stackLayout1, 0);
-                Grid.SetColumn(stackLayout1, 0);
-                var label1 = new Label
+                Grid.SetRow(locationLayout, 0);
+                Grid.SetColumn(locationLayout, 0);
+                var locationLabel = new Label
                 {
                     TextColor = Color.LightBlue,
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -92,25 +92,25 @@ namespace EvvoDex.Views
                     VerticalTextAlignment = TextAlignment.Center,
                     BackgroundColor = Color.Transparent
                 };
-                label1.SetBinding(Label.TextProperty, "Location");
-                label1.FontSize = new OnIdiom<double>
+                locationLabel.SetBinding(Label.TextProperty, "Location");
+                locationLabel.FontSize = new OnIdiom<double>
                 {
                     Tablet = Device.GetNamedSize(NamedSize.Title, typeof(Label)),
                     Phone = Device.GetNamedSize(NamedSize.Small, typeof(Label))
                 };
-                stackLayout1.Children.Add(label1);
-                template_root.Children.Add(stackLayout1);
+                locationLayout.Children.Add(locationLabel);
+                template_root.Children.Add(locationLayout);
 
-                var stackLayout2 = new StackLayout
+                var priceLayout = new StackLayout
                 {
                     Padding = new Thickness(1d),
                     HorizontalOptions = LayoutOptions.StartAndExpand,
                     VerticalOptions = LayoutOptions.StartAndExpand,
                     BackgroundColor = Color.Transparent
                 };
-                Grid.SetRow(stackLayout2, 0);
-                Grid.SetColumn(stackLayout2, 0);
-                var label2 = new Label
+                Grid.SetRow(priceLayout, 0);
+                Grid.SetColumn(priceLayout, 0);
+                var priceLabel = new Label
                 {
                     TextColor = Color.Yellow,
                     BackgroundColor = Color.Black,
@@ -119,35 +119,35 @@ namespace EvvoDex.Views
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalTextAlignment = TextAlignment.Center
                 };
-                label2.SetBinding(Label.TextProperty, "Price");
-                label2.FontSize = new OnIdiom<double>
+                priceLabel.SetBinding(Label.TextProperty, "Price");
+                priceLabel.FontSize = new OnIdiom<double>
                 {
                     Tablet = Device.GetNamedSize(NamedSize.Title, typeof(Label)),
                     Phone = Device.GetNamedSize(NamedSize.Small, typeof(Label))
                 };
-                stackLayout2.Children.Add(label2);
-                template_root.Children.Add(stackLayout2);
+                priceLayout.Children.Add(priceLabel);
+                template_root.Children.Add(priceLayout);
 
-                var stackLayout3 = new StackLayout
+                var descriptionLayout = new StackLayout
                 {
                     Orientation = StackOrientation.Vertical,
                     BackgroundColor = Color.Black
                 };
-                Grid.SetRow(stackLayout3, 1);
-                var label3 = new Label
+                Grid.SetRow(descriptionLayout, 1);
+                var descriptionLabel = new Label
                 {
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     BackgroundColor = Color.Black,
                     TextColor = Color.White
                 };
-                label3.SetBinding(Label.TextProperty, "Description");
-                label3.FontSize = new OnIdiom<double>
+                descriptionLabel.SetBinding(Label.TextProperty, "Description");
+                descriptionLabel.FontSize = new OnIdiom<double>
                 {
                     Tablet = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
                     Phone = Device.GetNamedSize(NamedSize.Small, typeof(Label))
                 };
-                stackLayout3.Children.Add(label3);
-                template_root.Children.Add(stackLayout3);
+                descriptionLayout.Children.Add(descriptionLabel);
+                template_root.Children.Add(descriptionLayout);
 
                 var buttonStack = new StackLayout
                 {
