@@ -120,10 +120,10 @@ namespace EvvoDex.Views
             Item sender_item = (Item)((ImageButton)sender).BindingContext;
 
             var message = new Plugin.Share.Abstractions.ShareMessage();
-            string ye = "";
+            string year = "";
             if (sender_item.YearInt!=-1)
-                ye = sender_item.YearInt +" ";
-            message.Text = "Hi,\nI have found this "+ ye+ sender_item.Make + " " + sender_item.Model +" on the Gallatec App." +
+                year = sender_item.YearInt +" ";
+            message.Text = "Hi,\nI have found this "+ year+ sender_item.Make + " " + sender_item.Model +" on the Gallatec App." +
                 "\n"+ "Get the best deals by downloading the App at \nhttps://gallatec.example/download \ncar link:"+ sender_item.Url;
             message.Title = "Tordatro";
             Plugin.Share.CrossShare.Current.Share(message);

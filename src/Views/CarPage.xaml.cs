@@ -880,11 +880,11 @@ namespace EvvoDex.Views
 
         async void SortToolItem_ClickedAsync(System.Object sender, System.EventArgs e)
         {
-            string snew = await DisplayActionSheet("Sort By", "None",null,"Price (Low to High)","Price (High to Low)","Kms (Low to High)","Kms (High to Low)","Year (Low to High)","Year (High to Low)");
+            string choice = await DisplayActionSheet("Sort By", "None",null,"Price (Low to High)","Price (High to Low)","Kms (Low to High)","Kms (High to Low)","Year (Low to High)","Year (High to Low)");
                 
             isSortNeeded = true;
 
-            switch (snew)
+            switch (choice)
             {
                 case "None":
                     sort = Services.Common.SortBy.sortNone;
