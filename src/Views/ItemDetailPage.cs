@@ -71,18 +71,18 @@ namespace EvvoDex.Views
         {
             Item item = new Item();
             item = JsonConvert.DeserializeObject<Item>(DataStore.ItemJson);
-            var x = new ShareMessage();
+            var message = new ShareMessage();
             var yearText = "";
             if(item.YearInt != -1) {
                 yearText = item.YearInt.ToString() + " ";
             }
-            x.Text = "Hi,\nI have found this " + yearText +  item.Make + " " + item.Model + " on the Gallatec App.\n" +
+            message.Text = "Hi,\nI have found this " + yearText +  item.Make + " " + item.Model + " on the Gallatec App.\n" +
                         "Get the best deals in Australia downloading the App at \n" +
                         "https://gallatec.example/download \n" +
                         "car link: " + item.Url;
-            x.Title = "Gallatec";
-            x.Url = item.Url;
-            CrossShare.Current.Share(x, null);
+            message.Title = "Gallatec";
+            message.Url = item.Url;
+            CrossShare.Current.Share(message, null);
         }
     }
 }
