@@ -265,17 +265,17 @@ namespace EvvoDex
         {
             string answer = "";
             int index = 0;
-            int test1 = 0;
+            int endIndex = 0;
 
             index = data.IndexOf(keyword);
             if (index > 0)
             {
                 answer = data.Substring(index + keyword.Length);
 
-                test1 = answer.IndexOf(endKeyword);
-                if (test1 > 0)
+                endIndex = answer.IndexOf(endKeyword);
+                if (endIndex > 0)
                 {
-                    answer = answer.Substring(0, test1);
+                    answer = answer.Substring(0, endIndex);
                     return answer;
                 }
             }
@@ -284,13 +284,10 @@ namespace EvvoDex
 
         static public Item ExtractItem(string html, string url, Item itemIn)
         {
-            string recieved = "";
-            recieved = ExtractKeyword(html, itemKm, "KM");
-
             Item item = new Item();
             item = itemIn;
             item.Site = "TradingPost";
-            item.Km = recieved;
+            item.Km = ExtractKeyword(html, itemKm, "KM");
             item.FuelType = ExtractKeyword(html, itemFuel, "<").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
             item.Comments = ExtractKeyword(html, itemComments, "<").Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty).Replace("<ol><li>", string.Empty).Replace("</li></ol>", string.Empty);
             item.Description = ExtractKeyword(html, itemTitle, "</title>").Replace("Used ","").Replace("-"," ");
@@ -334,7 +331,7 @@ namespace EvvoDex
         {
             var itemsFound = html.Split(new string[] { carsSperatorStart }, StringSplitOptions.None);
             string item = "";
-            string[] html2 = null;
+            string[] titleWords = null;
             int test = 0;
             try
             {
@@ -343,22 +340,22 @@ namespace EvvoDex
                 //first is always bad data
                 for (int x = 1; x < itemsFound.Length; x++)
                 {
-                    Item item2 = new Item();
-                    item2.Site = "TradingPost";
+                    Item car = new Item();
+                    car.Site = "TradingPost";
 
 
                     item = itemsFound[x];
-                    item2.Catagory = "Dealer";
+                    car.Catagory = "Dealer";
                     //price
                     item = itemsFound[x];
                     int.TryParse(ExtractKeyword(item, priceString, ".").Replace(",", string.Empty), out test);
                     if (test == 0)
                     {
-                        item2.PriceInt = -1;
+                        car.PriceInt = -1;
                     }
                     else
                     {
-                        item2.PriceInt = test;
+                        car.PriceInt = test;
                     }
                     //end Price
 
@@ -369,49 +366,49 @@ namespace EvvoDex
                         int.TryParse(ExtractKeyword(item.Substring(test - 10, 14), ">", odometerString), out test);
                         if (test == 0)
                         {
-                            item2.KmInt = -1;
+                            car.KmInt = -1;
                         }
                         else
                         {
-                            item2.KmInt = test;
+                            car.KmInt = test;
                         }
                     }
                     //end Kms
-                    item2.Url = carUrlString + ExtractKeyword(item, urlString, "\"");
-                    item2.Image = ExtractKeyword(item, imageString, "\"");
+                    car.Url = carUrlString + ExtractKeyword(item, urlString, "\"");
+                    car.Image = ExtractKeyword(item, imageString, "\"");
                     ImageItem imItem = new ImageItem();
-                    imItem.Source = item2.Image;
-                    item2.Images.Add(imItem);
-                    item2.Source = "sites/tradingpost.png";
-                    html2 = ExtractKeyword(item, titleStartString, "\"").Replace("  ", string.Empty).Replace("\n", string.Empty).Split(new string[] { "-" }, StringSplitOptions.None);
-                    if (html2.Length >= 3)
+                    imItem.Source = car.Image;
+                    car.Images.Add(imItem);
+                    car.Source = "sites/tradingpost.png";
+                    titleWords = ExtractKeyword(item, titleStartString, "\"").Replace("  ", string.Empty).Replace("\n", string.Empty).Split(new string[] { "-" }, StringSplitOptions.None);
+                    if (titleWords.Length >= 3)
                     {
                         int index = 0;
-                        int.TryParse(html2[index], out test);
+                        int.TryParse(titleWords[index], out test);
                         if (test != 0)
                         {
-                            item2.YearInt = test;
+                            car.YearInt = test;
                             index++;
                         }
-                        item2.Make = html2[index++];
-                        item2.Model = html2[index++];
+                        car.Make = titleWords[index++];
+                        car.Model = titleWords[index++];
                     }
                     if (item.Contains("Automatic"))
                     {
-                        item2.Transmission = "Automatic";
+                        car.Transmission = "Automatic";
                     }
                     else if (item.Contains("Manual"))
                     {
-                        item2.Transmission = "Manual";
+                        car.Transmission = "Manual";
                     }
-                    item2.Id = "-1";
-                    if ((item2.Badge.Length <= 20) && (item2.Model.Length <= 20))
+                    car.Id = "-1";
+                    if ((car.Badge.Length <= 20) && (car.Model.Length <= 20))
                     {
 
 
                         if (items.Count <= 12)
                         {
-                            items.Add(item2);
+                            items.Add(car);
                         }
                     }
 
