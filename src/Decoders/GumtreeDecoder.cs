@@ -127,10 +127,8 @@ namespace EvvoDex
 
 			for (int i = 1; i < lines.Length; i++)
 			{
-				var item = new Item();
 				var lineBits = lines[i].Replace(lineLeftTrim, string.Empty).Split(' ');
 
-				var LineLength = lines.Length;
 				for (int x = 1; x < lineBits.Length; x++)
 				{
 					found = false;
@@ -255,12 +253,10 @@ namespace EvvoDex
 
 		public static Item ExtractItem(string html, string url, Item itemIn)
 		{
-			string value = "";
 			Item item = new Item();
 			item = itemIn;
 			item.Site = "Gumtree";
-			value = ExtractKeyword(html, itemKm, "\"");
-			item.Km = value;
+			item.Km = ExtractKeyword(html, itemKm, "\"");
 			item.FuelType = ExtractKeyword(html, itemFuel, "\"").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
 			item.Transmission = ExtractKeyword(html, itemTrans, "\"").Replace("\n", string.Empty).Replace("<td>", string.Empty);
 			item.Comments = ExtractKeyword(html, itemComments, "\"").Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty).Replace("<ol><li>", string.Empty).Replace("</li></ol>", string.Empty);
@@ -298,8 +294,8 @@ namespace EvvoDex
 		public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
 		{
 			var carsSplit = html.Split(new string[] { this.carsSplit }, StringSplitOptions.None);
-			var gumTreeUrl = "";
-			var year = 0;
+			var value = "";
+			var number = 0;
 
 			items.Clear();
 			for (int i = 1; i < carsSplit.Count(); i++)
@@ -314,15 +310,15 @@ namespace EvvoDex
 
 					if (carsSplit[i].Contains(carTitleKeyword))
 					{
-						gumTreeUrl = ExtractKeyword(carsSplit[i], carTitleKeyword, ".");
-						var title = gumTreeUrl.Split(new string[] { " " }, StringSplitOptions.None);
+						value = ExtractKeyword(carsSplit[i], carTitleKeyword, ".");
+						var title = value.Split(new string[] { " " }, StringSplitOptions.None);
 						if (title.Length >= 4)
 						{
-							int.TryParse(title[0], out year);
+							int.TryParse(title[0], out number);
 							var x = 0;
-							if (year != 0)
+							if (number != 0)
 							{
-								item.YearInt = year;
+								item.YearInt = number;
 								x++;
 							}
 							item.Make = title[x++];
@@ -333,8 +329,8 @@ namespace EvvoDex
 
 					if (carsSplit[i].Contains(carUrl) && item.Url == "")
 					{
-						gumTreeUrl = ExtractKeyword(carsSplit[i], carUrl, "\"");
-						item.Url = "https://www.gumtree.com.au" + gumTreeUrl;
+						value = ExtractKeyword(carsSplit[i], carUrl, "\"");
+						item.Url = "https://www.gumtree.com.au" + value;
 						if (carsSplit[i].Contains(carIsByDealer))
 						{
 							item.Catagory = "Dealer";
@@ -351,28 +347,28 @@ namespace EvvoDex
 
 					if (carsSplit[i].Contains(carImageStart) && item.Image == "")
 					{
-						gumTreeUrl = ExtractKeyword(carsSplit[i], carImageStart, "\",");
-						item.Image = gumTreeUrl;
+						value = ExtractKeyword(carsSplit[i], carImageStart, "\",");
+						item.Image = value;
 					}
 					item.Source = "sites/gumtree.png";
 					if (carsSplit[i].Contains(carPrice) && item.PriceInt == -1)
 					{
-						gumTreeUrl = ExtractKeyword(carsSplit[i], carPrice, " ").Replace(",", string.Empty);
-						int.TryParse(gumTreeUrl, out year);
-						item.PriceInt = year;
+						value = ExtractKeyword(carsSplit[i], carPrice, " ").Replace(",", string.Empty);
+						int.TryParse(value, out number);
+						item.PriceInt = number;
 					}
 
 					if (carsSplit[i].Contains(carsKm) && item.KmInt == -1)
 					{
-						gumTreeUrl = ExtractKeyword(carsSplit[i], carsKm, carKmEndKeyword);
-						int.TryParse(gumTreeUrl, out year);
-						item.KmInt = year;
+						value = ExtractKeyword(carsSplit[i], carsKm, carKmEndKeyword);
+						int.TryParse(value, out number);
+						item.KmInt = number;
 					}
 
 					if (carsSplit[i].Contains(carTransKeyword) && item.Transmission == "")
 					{
-						gumTreeUrl = ExtractKeyword(carsSplit[i], carTransKeyword, "\"}]");
-						if (gumTreeUrl.Contains("Auto"))
+						value = ExtractKeyword(carsSplit[i], carTransKeyword, "\"}]");
+						if (value.Contains("Auto"))
 						{
 							item.Transmission = "Automatic";
 						}
@@ -394,9 +390,9 @@ namespace EvvoDex
 		{
 			string makeString = "";
 			string badgeString = "";
-			int priceMinInt = 0;
-			int priceMaxInt = 600;
-			int priceMaxMaxInt = 500000;
+			int number = 0;
+			int priceMinInt = 600;
+			int priceMaxInt = 500000;
 			int kmMinInt = 0;
 			int kmMaxInt = 500000;
 			string aux = "";
@@ -410,31 +406,31 @@ namespace EvvoDex
 			badgeSearch = badge;
 			if (priceMin != "" && priceMin != null)
 			{
-				priceMinInt = 0;
+				number = 0;
 				priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
-				int.TryParse(priceMin, out priceMinInt);
-				priceMaxInt = priceMinInt;
+				int.TryParse(priceMin, out number);
+				priceMinInt = number;
 			}
 			if (priceMax != "" && priceMax != null)
 			{
-				priceMinInt = 0;
+				number = 0;
 				priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
-				int.TryParse(priceMax, out priceMinInt);
-				priceMaxMaxInt = priceMinInt;
+				int.TryParse(priceMax, out number);
+				priceMaxInt = number;
 			}
 			if (kmMin != "" && kmMin != null)
 			{
-				priceMinInt = 0;
+				number = 0;
 				kmMin = kmMin.Replace(",", string.Empty).Replace(" km", string.Empty);
-				int.TryParse(kmMin, out priceMinInt);
-				kmMinInt = priceMinInt;
+				int.TryParse(kmMin, out number);
+				kmMinInt = number;
 			}
 			if (kmMax != "" && kmMax != null)
 			{
-				priceMinInt = 0;
+				number = 0;
 				kmMax = kmMax.Replace(",", string.Empty).Replace(" km", string.Empty);
-				int.TryParse(kmMax, out priceMinInt);
-				kmMaxInt = priceMinInt;
+				int.TryParse(kmMax, out number);
+				kmMaxInt = number;
 			}
 			if (yearMax == "" && yearMax != null) yearMax = "2020";
 			if (yearMin == "" && yearMin != null) yearMin = "0";
@@ -489,8 +485,8 @@ namespace EvvoDex
 					+ yearMin + "__" + yearMax + "/"
 					+ pageString
 					+ SateToGumtreeKey(location, aux)
-					+ "?price=" + priceMaxInt.ToString()
-					+ ".00__" + priceMaxMaxInt.ToString() + ".00&"
+					+ "?price=" + priceMinInt.ToString()
+					+ ".00__" + priceMaxInt.ToString() + ".00&"
 					+ "sort=price_asc";
 			return url;
 		}
@@ -645,9 +641,8 @@ namespace EvvoDex
 				}
 				if (lines[i].Contains(priceLine))
 				{
-					string testTemp = ExtractStringValuePrice(lines[i]);
 					iTemp = 0;
-					int.TryParse(testTemp, out iTemp);
+					int.TryParse(ExtractStringValuePrice(lines[i]), out iTemp);
 					if (item.PriceInt == -1) item.PriceInt = iTemp;
 				}
 				if (lines[i].Contains(imageLine))
