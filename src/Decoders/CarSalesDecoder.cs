@@ -297,30 +297,30 @@ namespace EvvoDex
         {
             int inx = 0;
             int endInx = 0;
-            string car = "";
+            string spec = "";
 
             inx = data.IndexOf(keyword);
             if (inx > 0)
             {
-                car = data.Substring(keyword.Length + inx);
-                endInx = car.IndexOf("data-");
+                spec = data.Substring(keyword.Length + inx);
+                endInx = spec.IndexOf("data-");
                 if (endInx > 0)
                 {
-                    car = car.Substring(0, endInx - 2);
+                    spec = spec.Substring(0, endInx - 2);
                 }
             }
-            endInx = car.IndexOf("?");
+            endInx = spec.IndexOf("?");
             if (endInx > 0)
             {
-                car = car.Substring(0, endInx - 1);
+                spec = spec.Substring(0, endInx - 1);
             }
 
-            string[] words = car.Split(' ');
+            string[] words = spec.Split(' ');
             if (words.Count() > 1)
             {
-                car = words[0];
+                spec = words[0];
             }
-            return car;
+            return spec;
         }
         private string GetCarImage(string data)
         {
@@ -426,9 +426,8 @@ namespace EvvoDex
             {
                 car.Url = urlHeaderString + car.Url;
             }
-            string token = GetCarSpec(html, priceString);
             int number = 0;
-            int.TryParse(token, out number);
+            int.TryParse(GetCarSpec(html, priceString), out number);
             if (number == 0)
             {
                 car.PriceInt = -1;
