@@ -235,7 +235,7 @@ namespace EvvoDex
         public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
             string[] tokens = html.Split(new string[] { carsSeperatorString }, StringSplitOptions.None);
-            string t = "";
+            string token = "";
             long number = 0;
             items.Clear();
             _quaryUrl = quaryUrl;
@@ -246,11 +246,10 @@ namespace EvvoDex
                 Item car = new Item();
                 car.Site = "Cars24";
 
-                t = tokens[i];
+                token = tokens[i];
                 car.Location =  _location;
-                string tempPrice = ExtractKeyword(t, priceString, "</").Replace(",", string.Empty);
                 number = 0;
-                long.TryParse(tempPrice, out number);
+                long.TryParse(ExtractKeyword(token, priceString, "</").Replace(",", string.Empty), out number);
                 if (number == 0)
                 {
                     car.PriceInt = -1;
@@ -260,34 +259,34 @@ namespace EvvoDex
                     car.PriceInt = (int)number;
                 }
 
-                long.TryParse(ExtractKeyword(t, odometerString, " km").Replace(",", string.Empty), out number);
+                long.TryParse(ExtractKeyword(token, odometerString, " km").Replace(",", string.Empty), out number);
                 car.KmInt = (int)number;
 
-                string[] words = t.Split(' ');
+                string[] words = token.Split(' ');
                 if (words.Length >= 4)
                 {
-                    int ids = 0;
-                    int id = 0;
-                    int.TryParse(words[ids], out id);
+                    int index = 0;
+                    int year = 0;
+                    int.TryParse(words[index], out year);
 
-                    if(id != 0)
+                    if(year != 0)
                     {
-                        car.YearInt = id;
-                        ids++;
+                        car.YearInt = year;
+                        index++;
                     }
-                    car.Make = words[ids++];
-                    car.Model = words[ids++];
+                    car.Make = words[index++];
+                    car.Model = words[index++];
                    
                 }
 
-                car.Image = ExtractKeyword(t, imageString, "\"");
+                car.Image = ExtractKeyword(token, imageString, "\"");
                 ImageItem newImage = new ImageItem();
                 newImage.Source = car.Image;
                 car.Images.Add(newImage);
 
                 car.Source = "sites/cars24.png";
 
-                car.Url = ExtractKeyword(t, urlString, "\"");
+                car.Url = ExtractKeyword(token, urlString, "\"");
 
                 if (car.Badge.Length <= 20 && car.Model.Length <= 20)
                 {
