@@ -58,21 +58,20 @@ namespace EvvoDex
         {
             string result = "";
             int inx = 0;
-            string keyword = carIdString;
-            inx = data.IndexOf(keyword);
+            inx = data.IndexOf(carIdString);
             if (inx > 0)
             {
                 // i think its a fixed 12 characters so we trim this down//
-                result = data.Substring(inx + keyword.Length, 12).Replace("D_", string.Empty).Replace("\\", string.Empty).Replace("/", string.Empty);
+                result = data.Substring(inx + carIdString.Length, 12).Replace("D_", string.Empty).Replace("\\", string.Empty).Replace("/", string.Empty);
             }
             return result;
         }
 
         public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
-            string any = "";
+            string locationPath = "";
             string url = "";
-            string categoryString = "";
+            string bodyString = "";
             string makeString = "";
             string modelString = "";
             string condition = "";
@@ -132,11 +131,11 @@ namespace EvvoDex
             }
             if (location != "" && location != null)
             {
-                any = location + "/all-locations";
+                locationPath = location + "/all-locations";
             }
             else
             {
-                any = "all-states/all-locations";
+                locationPath = "all-states/all-locations";
             }
 
 
@@ -162,9 +161,9 @@ namespace EvvoDex
 
             if (body != "" && body != null)
             {
-                categoryString = "/" + body;
+                bodyString = "/" + body;
             }
-            url = "https://www.carsguide.com.au/buy-a-car/all-new-and-used/" + any.ToLower() + categoryString + makeString + "/?priceFrom=" + priceMin + "&priceTo=" + priceMax + "&yearFrom=" + yearMin + "&yearTo=" + yearMax + kmsUrl + "&transmissions=" + trans;
+            url = "https://www.carsguide.com.au/buy-a-car/all-new-and-used/" + locationPath.ToLower() + bodyString + makeString + "/?priceFrom=" + priceMin + "&priceTo=" + priceMax + "&yearFrom=" + yearMin + "&yearTo=" + yearMax + kmsUrl + "&transmissions=" + trans;
             return url;
         }
 
@@ -227,63 +226,62 @@ namespace EvvoDex
             {
                 string line = tokens[i];
                 Item car = new Item();
-                string[] tokens2 = line.Split(',');
-                for (int y = 3; y < tokens2.Length; y++)
+                string[] fields = line.Split(',');
+                for (int y = 3; y < fields.Length; y++)
                 {
-                    if (tokens2[y].Contains(carMakeString))
+                    if (fields[y].Contains(carMakeString))
                     {
-                        car.Make = tokens2[y].Replace(carMakeString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
+                        car.Make = fields[y].Replace(carMakeString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
                         car.Site = "CarsGuide";
                         car.Catagory = "Dealer";
                     }
-                    if (tokens2[y].Contains(carModelString))
+                    if (fields[y].Contains(carModelString))
                     {
-                        car.Model = tokens2[y].Replace(carModelString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
+                        car.Model = fields[y].Replace(carModelString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
                     }
-                    if (tokens2[y].Contains(carTransString))
+                    if (fields[y].Contains(carTransString))
                     {
-                        car.Transmission = tokens2[y].Replace(carTransString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
+                        car.Transmission = fields[y].Replace(carTransString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
                     }
-                    if (tokens2[y].Contains(carYearString))
+                    if (fields[y].Contains(carYearString))
                     {
-                        token = tokens2[y].Replace(carYearString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
+                        token = fields[y].Replace(carYearString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
                         int number = 0;
                         int.TryParse(token, out number);
                         car.YearInt = number;
                     }
-                    if (tokens2[y].Contains(carBadgeString))
+                    if (fields[y].Contains(carBadgeString))
                     {
-                        token = tokens2[y].Replace(carBadgeString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
-                        car.Badge = token;
+                        car.Badge = fields[y].Replace(carBadgeString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
                     }
-                    if (tokens2[y].Contains(carOdometerString))
+                    if (fields[y].Contains(carOdometerString))
                     {
-                        token = tokens2[y].Replace(carOdometerString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
+                        token = fields[y].Replace(carOdometerString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
                         int number = 0;
                         int.TryParse(token, out number);
                         car.KmInt = number;
                     }
-                    if (tokens2[y].Contains(carPriceString))
+                    if (fields[y].Contains(carPriceString))
                     {
-                        token = tokens2[y+1].Replace(carPriceTrimString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
+                        token = fields[y+1].Replace(carPriceTrimString, string.Empty).Trim('\\', '\"', ':', '\\', '}');
                         double number = 0;
                         double.TryParse(token, out number);
                         car.PriceInt = (int)number;
                     }
-                    if (tokens2[y].Contains(carImageString1) && tokens2[y].Contains(carImageString2))
+                    if (fields[y].Contains(carImageString1) && fields[y].Contains(carImageString2))
                     {
                         if(car.Image =="" || car.Image == null)  // makes first picture the dfault picture
                         {
-                            car.Image = tokens2[y].Replace(carImageString1, string.Empty).Trim('\\', '\"', ':', '\\', '}').Replace("\\",string.Empty);
+                            car.Image = fields[y].Replace(carImageString1, string.Empty).Trim('\\', '\"', ':', '\\', '}').Replace("\\",string.Empty);
                         }
                        
                     }
                     car.Source = "sites/carguide.png";
-                    if (tokens2[y].Contains(carUrlString))
+                    if (fields[y].Contains(carUrlString))
                     {
-                        car.Url = tokens2[y].Replace(carUrlTrimString, string.Empty).Trim('\\', '\"', ':', '\\', '}').Replace("\\", string.Empty);
+                        car.Url = fields[y].Replace(carUrlTrimString, string.Empty).Trim('\\', '\"', ':', '\\', '}').Replace("\\", string.Empty);
                         car.Id = GetCarId(car.Url);
-                        car.Location = GetLocation(tokens2[y]);
+                        car.Location = GetLocation(fields[y]);
                     }
                 }
 
@@ -323,8 +321,6 @@ namespace EvvoDex
 
         static public Item ExtractItem(string html, string url, Item itemIn)
         {
-            string token = "";
-      
             Item newItem = new Item();
 
             newItem = itemIn;
@@ -332,15 +328,11 @@ namespace EvvoDex
             newItem.Site = "CarsGuide";
 
             newItem.Comments = ExtractKeyword(html, itemComments, "</div>").Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty).Replace("<ol><li>", string.Empty).Replace("</li></ol>", string.Empty);
-            token = ExtractKeyword(html, itemKm, " km").Replace("<td>",string.Empty).Replace("\n", string.Empty).Replace("  ", string.Empty);
-            newItem.Km = token;
-            token = ExtractKeyword(html, itemFuel, "<").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
-            newItem.FuelType = token;
-            token = ExtractKeyword(html, itemTrans, "</td>").Replace("\n", string.Empty).Replace("<td>", string.Empty).Replace(" ", string.Empty);
-            newItem.Transmission = token;
+            newItem.Km = ExtractKeyword(html, itemKm, " km").Replace("<td>",string.Empty).Replace("\n", string.Empty).Replace("  ", string.Empty);
+            newItem.FuelType = ExtractKeyword(html, itemFuel, "<").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
+            newItem.Transmission = ExtractKeyword(html, itemTrans, "</td>").Replace("\n", string.Empty).Replace("<td>", string.Empty).Replace(" ", string.Empty);
 
-            token = ExtractKeyword(html, itemTitle, "|").Replace("Used ", string.Empty).Replace("-", " ").Replace("<br>", string.Empty);
-            newItem.Description = token;
+            newItem.Description = ExtractKeyword(html, itemTitle, "|").Replace("Used ", string.Empty).Replace("-", " ").Replace("<br>", string.Empty);
 
             string[] tokens = html.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
             if (tokens.Length == 1)
