@@ -59,42 +59,40 @@ namespace EvvoDex
         }
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            string tmpstr = "";
-            Item itemIn_ = new Item();
-            itemIn_ = itemIn;
-            itemIn_.Site = "CarNet";
-            tmpstr = ExtractKeyword(html, itemKm, "}");
-            itemIn_.Km = tmpstr;
-            itemIn_.FuelType = ExtractKeyword(html, itemFuel, "<").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
-            itemIn_.Comments = ExtractKeyword(html, itemComments, "</p>").Replace("<br>", string.Empty).Replace("\t", string.Empty).Replace("<p>", string.Empty).Replace("  ", string.Empty).Replace("</li></ol>", string.Empty);
-            itemIn_.Description = ExtractKeyword(html, itemTitle, "</title>").Replace("Used ", string.Empty).Replace("-"," ");
+            Item item = new Item();
+            item = itemIn;
+            item.Site = "CarNet";
+            item.Km = ExtractKeyword(html, itemKm, "}");
+            item.FuelType = ExtractKeyword(html, itemFuel, "<").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
+            item.Comments = ExtractKeyword(html, itemComments, "</p>").Replace("<br>", string.Empty).Replace("\t", string.Empty).Replace("<p>", string.Empty).Replace("  ", string.Empty).Replace("</li></ol>", string.Empty);
+            item.Description = ExtractKeyword(html, itemTitle, "</title>").Replace("Used ", string.Empty).Replace("-"," ");
             string[] images = html.Split(new[] { itemImagesSeprator }, StringSplitOptions.None);
             if (images.Length == 0)
             {
-                ImageItem ImageObj1 = new ImageItem();
-                ImageObj1.Source = itemIn_.Image;
-                itemIn_.Images.Add(ImageObj1);
+                ImageItem imageItem = new ImageItem();
+                imageItem.Source = item.Image;
+                item.Images.Add(imageItem);
             }
             for (int n = 1; n < images.Length; n++)
             {
-                ImageItem ImageObj = new ImageItem();
-                ImageObj.Source = itemImageUrl + ExtractKeyword(images[n], itemImageUrl, "\"");
+                ImageItem imageItem = new ImageItem();
+                imageItem.Source = itemImageUrl + ExtractKeyword(images[n], itemImageUrl, "\"");
                 bool exist = false;
-                foreach (ImageItem im in itemIn_.Images)
+                foreach (ImageItem im in item.Images)
                 {
-                    if (im.Source == ImageObj.Source)
+                    if (im.Source == imageItem.Source)
                     {
                         exist = true;
                     }
                 }
                 if (!exist)
                 {
-                    itemIn_.Images.Add(ImageObj);
+                    item.Images.Add(imageItem);
                 }
                                 
             }
 
-            return itemIn_;
+            return item;
         }
         public List<Item> ExtractCarsAsync(string html, string fileName, string _location, string quaryUrl, bool fast = false)
         {
@@ -342,8 +340,8 @@ namespace EvvoDex
         public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
             int ret = 0;
-            int min_ = 600;
-            int max_ = 100000;
+            int priceMinInt = 600;
+            int priceMaxInt = 100000;
             string pageStr = "";
             string locationStr = "";
             if (priceMin != "" || priceMax != "")
@@ -378,14 +376,14 @@ namespace EvvoDex
                 ret = 0;
                 priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
                 Int32.TryParse(priceMin, out ret);
-                min_ = ret;
+                priceMinInt = ret;
             }
             if (priceMax != "" && priceMax != null)
             {
                 ret = 0;
                 priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
                 Int32.TryParse(priceMax, out ret);
-                max_ = ret;
+                priceMaxInt = ret;
             }
             if (kmMin != "" && kmMin != null)
             {
@@ -422,7 +420,7 @@ namespace EvvoDex
             {
                 model = "/" + model;
             }
-            return ("https://www.carnet.com.au/cars-for-sale/used/" + make + model + "?body=" + body + "&pricefrom=" + min_ + "&priceto=" + max_ + "&yearfrom=" + yearMin  + "&yearto=" + yearMax + locationStr + "&keywords=" + keyword + pageStr);
+            return ("https://www.carnet.com.au/cars-for-sale/used/" + make + model + "?body=" + body + "&pricefrom=" + priceMinInt + "&priceto=" + priceMaxInt + "&yearfrom=" + yearMin  + "&yearto=" + yearMax + locationStr + "&keywords=" + keyword + pageStr);
         }
 
 
