@@ -262,8 +262,8 @@ namespace EvvoDex
                                                     int page = 0)
         {
 
-            Int32 num = 600;
-            Int32 num2 = 500000;
+            Int32 priceFrom = 600;
+            Int32 priceTo = 500000;
 
             Int32 intMin = 0;
             Int32 intMax = 500000;
@@ -286,7 +286,7 @@ namespace EvvoDex
                 intValue = 0;
                 priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
                 Int32.TryParse(priceMin, out intValue);
-                num = intValue;
+                priceFrom = intValue;
             }
 
             if (priceMax != "" && priceMax != null)
@@ -294,7 +294,7 @@ namespace EvvoDex
                 intValue = 0;
                 priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
                 Int32.TryParse(priceMax, out intValue);
-                num2 = intValue;
+                priceTo = intValue;
             }
 
             if (kmMin != "" && kmMin != null)
@@ -346,7 +346,7 @@ namespace EvvoDex
             }
             else
             {
-                priceQ = "/$" + num.ToString() + "-$" + num2.ToString();
+                priceQ = "/$" + priceFrom.ToString() + "-$" + priceTo.ToString();
             }
 
             string seatsQ   = "";
