@@ -501,14 +501,12 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            string odomStr = "";
             Item item = new Item();
 
             item = itemIn;
             item.Site = "AutoTrader";
 
-            odomStr = ExtractKeyword(html, odometerString, ",");
-            item.Km = odomStr;
+            item.Km = ExtractKeyword(html, odometerString, ",");
             item.FuelType = ExtractKeyword(html, itemFuel, "\"").Replace("\n", "").Replace(" ", "").Replace("<td>", "");
             item.Comments = ExtractKeyword(html, itemComments, "\"").Replace("\n", "").Replace("\t", "").Replace("<br/>", "").Replace("<ol><li>", "").Replace("</li></ol>", "");
 
