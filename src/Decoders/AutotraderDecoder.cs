@@ -597,11 +597,11 @@ namespace EvvoDex
                 // MAKE and MODEL
                 car = ExtractKeyword(data, carMakeModel, "span");
                 car = ExtractKeyword(car, ">", " <");
-                string[] sr1 = car.Split(new string[] { " " }, StringSplitOptions.None);
-                if (sr1.Length == 2)
+                string[] makeModelParts = car.Split(new string[] { " " }, StringSplitOptions.None);
+                if (makeModelParts.Length == 2)
                 {
-                    item.Make = sr1[0];
-                    item.Model = sr1[1];
+                    item.Make = makeModelParts[0];
+                    item.Model = makeModelParts[1];
                 }
 
                 // KM - IN CASE NO JSON
