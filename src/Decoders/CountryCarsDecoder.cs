@@ -311,13 +311,10 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            string tmpStr = "";
-            string tmpStr1 = "";
             Item myCar = new Item();
             myCar.Site = "CountryCars";
 
-            tmpStr1 = ExtractKeyword(html, itemKm, "<");
-            myCar.Km = tmpStr1;
+            myCar.Km = ExtractKeyword(html, itemKm, "<");
             myCar.FuelType = ExtractKeyword(html, itemFuel, "</td>").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
             myCar.Transmission = ExtractKeyword(html, itemTrans, "</td>").Replace("\n", string.Empty).Replace("<td>", string.Empty);
             myCar.Price = ExtractKeyword(html, itemPrice, "<").Replace("\n", string.Empty).Replace(" ", string.Empty);
