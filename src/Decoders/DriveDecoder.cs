@@ -134,7 +134,7 @@ namespace EvvoDex
         public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
 
-            int strTo = 0;
+            int intValue = 0;
             int priceFrom = 600;
             int priceTo = 200000;
             int kmFrom = 0;
@@ -145,34 +145,34 @@ namespace EvvoDex
 
             if (priceMin != "" && priceMin != null)
             {
-                strTo = 0;
+                intValue = 0;
                 priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
-                int.TryParse(priceMin, out strTo);
-                priceFrom = strTo;
+                int.TryParse(priceMin, out intValue);
+                priceFrom = intValue;
             }
 
             if (priceMax != "" && priceMax != null)
             {
-                strTo = 0;
+                intValue = 0;
                 priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
-                int.TryParse(priceMax, out strTo);
-                priceTo = strTo;
+                int.TryParse(priceMax, out intValue);
+                priceTo = intValue;
             }
 
             if (kmMin != "" && kmMin != null)
             {
-                strTo = 0;
+                intValue = 0;
                 kmMin = kmMin.Replace(",", string.Empty).Replace(" km", string.Empty);
-                int.TryParse(kmMin, out strTo);
-                kmFrom = strTo;
+                int.TryParse(kmMin, out intValue);
+                kmFrom = intValue;
             }
 
             if (kmMax != "" && kmMax != null)
             {
-                strTo = 0;
+                intValue = 0;
                 kmMax = kmMax.Replace(",", string.Empty).Replace(" km", string.Empty);
-                int.TryParse(kmMax, out strTo);
-                kmTo = strTo;
+                int.TryParse(kmMax, out intValue);
+                kmTo = intValue;
             }
 
             if (yearMax == "" && yearMax != null)
