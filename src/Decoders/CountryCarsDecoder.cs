@@ -392,41 +392,41 @@ namespace EvvoDex
 
                 if (strPos > 0)
                 {
-                    string substring1 = ExtractKeyword(tmpStr.Substring(strPos-20), "<li>", odometerString).Replace(",", string.Empty);
-                    long.TryParse(substring1, out tmpLng);
+                    string kmText = ExtractKeyword(tmpStr.Substring(strPos-20), "<li>", odometerString).Replace(",", string.Empty);
+                    long.TryParse(kmText, out tmpLng);
                     myCar.KmInt = (int)tmpLng;
                 }
 
-                string[] substr2 = ExtractKeyword(tmpStr, titleStartString, "?").Split(new string[] { "/" }, StringSplitOptions.None);
+                string[] titleParts = ExtractKeyword(tmpStr, titleStartString, "?").Split(new string[] { "/" }, StringSplitOptions.None);
 
-                if (substr2.Length >= 4)
+                if (titleParts.Length >= 4)
                 {
                     int j = 0;
                     int x = 0;
-                    int.TryParse(substr2[j],out x);
+                    int.TryParse(titleParts[j],out x);
                     if (x != 0)
                     {
                         myCar.YearInt = x; 
                         j++;
                     }
-                    myCar.Make = substr2[j++];
-                    myCar.Model = substr2[j++];
+                    myCar.Make = titleParts[j++];
+                    myCar.Model = titleParts[j++];
                 }
                 myCar.Image = siteBaseUrl + ExtractKeyword(tmpStr, imageString, "\"");
 
-                string[] substr3 = tmpStr.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
+                string[] imageParts = tmpStr.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
 
-                if (substr3.Length == 0)
+                if (imageParts.Length == 0)
                 {
                     ImageItem itemImage = new ImageItem();
                     itemImage.Source = myCar.Image;
                     myCar.Images.Add(itemImage);
                 }
 
-                for (int j = 1; j < substr3.Length; j++)
+                for (int j = 1; j < imageParts.Length; j++)
                 {
                     ImageItem imageitem = new ImageItem();
-                    imageitem.Source = "https://www.countrycars.com.au/" + ExtractKeyword(substr3[j], "/", "\"");
+                    imageitem.Source = "https://www.countrycars.com.au/" + ExtractKeyword(imageParts[j], "/", "\"");
                     myCar.Images.Add(imageitem);
                 }
 
