@@ -332,9 +332,9 @@ namespace EvvoDex
                     myCar.PriceInt = (int)tmpLng;
                 }
 
-                string substring0 = ExtractKeyword(tmpStr, yearString, " ");
+                string yearText = ExtractKeyword(tmpStr, yearString, " ");
                 tmpLng = 0;
-                long.TryParse(substring0, out tmpLng);
+                long.TryParse(yearText, out tmpLng);
                 myCar.YearInt = (int)tmpLng;
 
                 int strPos = 0;
@@ -343,27 +343,27 @@ namespace EvvoDex
 
                 if (strPos > 0)
                 {
-                    string substring1 = ExtractKeyword(tmpStr.Substring(strPos-10, 10), ">", " ").Replace(",", string.Empty);
+                    string kmText = ExtractKeyword(tmpStr.Substring(strPos-10, 10), ">", " ").Replace(",", string.Empty);
                     tmpLng = 0;
-                    long.TryParse(substring1, out tmpLng);
+                    long.TryParse(kmText, out tmpLng);
                     myCar.KmInt = (int)tmpLng;
                 }
 
-                string[] substr2 = ExtractKeyword(tmpStr, titleStartString, titleEndString).Replace("  ", " ").Split(new string[] { " " }, StringSplitOptions.None);
+                string[] titleParts = ExtractKeyword(tmpStr, titleStartString, titleEndString).Replace("  ", " ").Split(new string[] { " " }, StringSplitOptions.None);
 
-                if (substr2.Length >= 4)
+                if (titleParts.Length >= 4)
                 {
                     int j = 0;
                     int x = 0;
-                    int.TryParse(substr2[j], out x);
+                    int.TryParse(titleParts[j], out x);
                     if (x != 0)
                     {
                         myCar.YearInt = x;
                         j++;
                     }
-                    myCar.Make = substr2[j++];
-                    myCar.Model = substr2[j++];
-                    myCar.Badge = substr2[j++];
+                    myCar.Make = titleParts[j++];
+                    myCar.Model = titleParts[j++];
+                    myCar.Badge = titleParts[j++];
                 }
                 myCar.Image = ExtractKeyword(tmpStr, imageString, "\"");
                 myCar.Source = "sites/drive.png";
