@@ -216,14 +216,12 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            string value = "";
             Item item = new Item();
             
             item = itemIn;
             item.Site = "ebay";
          
-            value= ExtractKeyword(html, itemKm, "\"");
-            item.Km = value;
+            item.Km = ExtractKeyword(html, itemKm, "\"");
             item.FuelType = ExtractKeyword(html, itemFuel, "\"").Replace("\n",string.Empty).Replace(" ",string.Empty).Replace("<td>", string.Empty);
             item.Transmission = ExtractKeyword(html, itemTrans, "\"").Replace("\n", string.Empty).Replace("<td>", string.Empty);
             item.Comments = ExtractKeyword(html, itemComments, "\"").Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty)
