@@ -269,20 +269,19 @@ namespace EvvoDex
                 
                 Item item = new Item();
                 item.Site = "ebay";
-                string test = carsHtmlArray[x];
-                test = carsHtmlArray[x];
+                string carHtml = carsHtmlArray[x];
                 Value = 0;
-                int.TryParse(ExtractKeyword(test, priceString, "<").Replace(",", string.Empty).Replace(".00",string.Empty),out Value);
+                int.TryParse(ExtractKeyword(carHtml, priceString, "<").Replace(",", string.Empty).Replace(".00",string.Empty),out Value);
                 if(Value == 0)
                     item.PriceInt = -1;
                 else
                     item.PriceInt = Value;
 
-                item.Url = ebay_affiliate_link + ExtractKeyword(test, urlString, "?");
+                item.Url = ebay_affiliate_link + ExtractKeyword(carHtml, urlString, "?");
           
-                item.Image = ExtractKeyword(test, imageString, " ");
+                item.Image = ExtractKeyword(carHtml, imageString, " ");
                 item.Source = "sites/ebay.png";
-                listRawData = ExtractKeyword(test, titleStartString, "<").Replace("  ",string.Empty).Replace("\n",string.Empty).Split(new string[] { " " }, StringSplitOptions.None );
+                listRawData = ExtractKeyword(carHtml, titleStartString, "<").Replace("  ",string.Empty).Replace("\n",string.Empty).Split(new string[] { " " }, StringSplitOptions.None );
                 if (listRawData.Length >= 3)
                 {
                     int index = 0;
@@ -298,9 +297,9 @@ namespace EvvoDex
                         item.Badge = listRawData[index++];
                 }
 
-                if(test.Contains("Automatic"))
+                if(carHtml.Contains("Automatic"))
                     item.Transmission = "Automatic";
-                else if (test.Contains("Manual"))
+                else if (carHtml.Contains("Manual"))
                     item.Transmission = "Manual";
 
                 item.Id = "-1";
