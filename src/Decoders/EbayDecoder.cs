@@ -158,11 +158,11 @@ namespace EvvoDex
             string value = "";
 
             start = data.IndexOf(carPriceLine);
-            string data2 = data.Substring(start);
-            start = data2.IndexOf("AU ") + 3;
-            string data3 = data2.Substring(start);
-            end = data3.IndexOf("</span>");
-            value = data3.Substring(0, end).Replace("$",string.Empty).Replace(",",string.Empty);
+            string priceHtml = data.Substring(start);
+            start = priceHtml.IndexOf("AU ") + 3;
+            string amountHtml = priceHtml.Substring(start);
+            end = amountHtml.IndexOf("</span>");
+            value = amountHtml.Substring(0, end).Replace("$",string.Empty).Replace(",",string.Empty);
             end = value.IndexOf(".");
             value = value.Substring(0, end);
             if (value.Contains(" "))
