@@ -88,10 +88,10 @@ namespace EvvoDex
                     return "UNKNOWN";
                 }
 
-                string[] temp2 = startString.Split(' ');
-                if (temp2.Count() > 1)
+                string[] badgeWords = startString.Split(' ');
+                if (badgeWords.Count() > 1)
                 {
-                    startString = temp2[0];
+                    startString = badgeWords[0];
                 }
 
             }
@@ -295,10 +295,10 @@ namespace EvvoDex
 
                     item.Model = index < itemArray.Length ? itemArray[index++] : "";
 
-                    string[] temp2 = (index < itemArray.Length ? itemArray[index++] : "").Split(new[] { "-" }, StringSplitOptions.None);
-                    if (temp2.Length > 1)
+                    string[] badgeParts = (index < itemArray.Length ? itemArray[index++] : "").Split(new[] { "-" }, StringSplitOptions.None);
+                    if (badgeParts.Length > 1)
                     {
-                        item.Badge = temp2[0];
+                        item.Badge = badgeParts[0];
                     }
                 }
 
