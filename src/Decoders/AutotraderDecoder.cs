@@ -262,8 +262,8 @@ namespace EvvoDex
                                                     int page = 0)
         {
 
-            Int32 num = 600;
-            Int32 num2 = 500000;
+            Int32 priceFrom = 600;
+            Int32 priceTo = 500000;
 
             Int32 intMin = 0;
             Int32 intMax = 500000;
@@ -286,7 +286,7 @@ namespace EvvoDex
                 intValue = 0;
                 priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
                 Int32.TryParse(priceMin, out intValue);
-                num = intValue;
+                priceFrom = intValue;
             }
 
             if (priceMax != "" && priceMax != null)
@@ -294,7 +294,7 @@ namespace EvvoDex
                 intValue = 0;
                 priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
                 Int32.TryParse(priceMax, out intValue);
-                num2 = intValue;
+                priceTo = intValue;
             }
 
             if (kmMin != "" && kmMin != null)
@@ -346,7 +346,7 @@ namespace EvvoDex
             }
             else
             {
-                priceQ = "/$" + num.ToString() + "-$" + num2.ToString();
+                priceQ = "/$" + priceFrom.ToString() + "-$" + priceTo.ToString();
             }
 
             string seatsQ   = "";
@@ -501,14 +501,12 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            string odomStr = "";
             Item item = new Item();
 
             item = itemIn;
             item.Site = "AutoTrader";
 
-            odomStr = ExtractKeyword(html, odometerString, ",");
-            item.Km = odomStr;
+            item.Km = ExtractKeyword(html, odometerString, ",");
             item.FuelType = ExtractKeyword(html, itemFuel, "\"").Replace("\n", "").Replace(" ", "").Replace("<td>", "");
             item.Comments = ExtractKeyword(html, itemComments, "\"").Replace("\n", "").Replace("\t", "").Replace("<br/>", "").Replace("<ol><li>", "").Replace("</li></ol>", "");
 
@@ -599,11 +597,11 @@ namespace EvvoDex
                 // MAKE and MODEL
                 car = ExtractKeyword(data, carMakeModel, "span");
                 car = ExtractKeyword(car, ">", " <");
-                string[] sr1 = car.Split(new string[] { " " }, StringSplitOptions.None);
-                if (sr1.Length == 2)
+                string[] makeModelParts = car.Split(new string[] { " " }, StringSplitOptions.None);
+                if (makeModelParts.Length == 2)
                 {
-                    item.Make = sr1[0];
-                    item.Model = sr1[1];
+                    item.Make = makeModelParts[0];
+                    item.Model = makeModelParts[1];
                 }
 
                 // KM - IN CASE NO JSON

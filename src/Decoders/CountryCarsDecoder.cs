@@ -177,7 +177,7 @@ namespace EvvoDex
         public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
 
-            int strTo = 0;
+            int intValue = 0;
             int priceFrom = 600;
             int priceTo = 200000;
 
@@ -192,32 +192,32 @@ namespace EvvoDex
 
             if (priceMin != "" && priceMin != null)
             {
-                strTo = 0;
+                intValue = 0;
                 priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
-                int.TryParse(priceMin, out strTo);
-                priceFrom = strTo;
+                int.TryParse(priceMin, out intValue);
+                priceFrom = intValue;
             }
 
             if (priceMax != "" && priceMax != null)
             {
-                strTo = 0;
+                intValue = 0;
                 priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
-                int.TryParse(priceMax, out strTo);
-                priceTo = strTo;
+                int.TryParse(priceMax, out intValue);
+                priceTo = intValue;
             }
 
             if (kmMin != "" && kmMin != null)
             {
-                strTo = 0;
+                intValue = 0;
                 kmMin = kmMin.Replace(",", string.Empty).Replace(" km", string.Empty);
-                int.TryParse(kmMin, out strTo);
+                int.TryParse(kmMin, out intValue);
             }
 
             if (kmMax != "" && kmMax != null)
             {
-                strTo = 0;
+                intValue = 0;
                 kmMax = kmMax.Replace(",", string.Empty).Replace(" km", string.Empty);
-                int.TryParse(kmMax, out strTo);
+                int.TryParse(kmMax, out intValue);
             }
 
             if (yearMax == "" && yearMax != null)
@@ -311,13 +311,10 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            string tmpStr = "";
-            string tmpStr1 = "";
             Item myCar = new Item();
             myCar.Site = "CountryCars";
 
-            tmpStr1 = ExtractKeyword(html, itemKm, "<");
-            myCar.Km = tmpStr1;
+            myCar.Km = ExtractKeyword(html, itemKm, "<");
             myCar.FuelType = ExtractKeyword(html, itemFuel, "</td>").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
             myCar.Transmission = ExtractKeyword(html, itemTrans, "</td>").Replace("\n", string.Empty).Replace("<td>", string.Empty);
             myCar.Price = ExtractKeyword(html, itemPrice, "<").Replace("\n", string.Empty).Replace(" ", string.Empty);
@@ -395,41 +392,41 @@ namespace EvvoDex
 
                 if (strPos > 0)
                 {
-                    string substring1 = ExtractKeyword(tmpStr.Substring(strPos-20), "<li>", odometerString).Replace(",", string.Empty);
-                    long.TryParse(substring1, out tmpLng);
+                    string kmText = ExtractKeyword(tmpStr.Substring(strPos-20), "<li>", odometerString).Replace(",", string.Empty);
+                    long.TryParse(kmText, out tmpLng);
                     myCar.KmInt = (int)tmpLng;
                 }
 
-                string[] substr2 = ExtractKeyword(tmpStr, titleStartString, "?").Split(new string[] { "/" }, StringSplitOptions.None);
+                string[] titleParts = ExtractKeyword(tmpStr, titleStartString, "?").Split(new string[] { "/" }, StringSplitOptions.None);
 
-                if (substr2.Length >= 4)
+                if (titleParts.Length >= 4)
                 {
                     int j = 0;
                     int x = 0;
-                    int.TryParse(substr2[j],out x);
+                    int.TryParse(titleParts[j],out x);
                     if (x != 0)
                     {
                         myCar.YearInt = x; 
                         j++;
                     }
-                    myCar.Make = substr2[j++];
-                    myCar.Model = substr2[j++];
+                    myCar.Make = titleParts[j++];
+                    myCar.Model = titleParts[j++];
                 }
                 myCar.Image = siteBaseUrl + ExtractKeyword(tmpStr, imageString, "\"");
 
-                string[] substr3 = tmpStr.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
+                string[] imageParts = tmpStr.Split(new string[] { itemImagesSeprator }, StringSplitOptions.None);
 
-                if (substr3.Length == 0)
+                if (imageParts.Length == 0)
                 {
                     ImageItem itemImage = new ImageItem();
                     itemImage.Source = myCar.Image;
                     myCar.Images.Add(itemImage);
                 }
 
-                for (int j = 1; j < substr3.Length; j++)
+                for (int j = 1; j < imageParts.Length; j++)
                 {
                     ImageItem imageitem = new ImageItem();
-                    imageitem.Source = "https://www.countrycars.com.au/" + ExtractKeyword(substr3[j], "/", "\"");
+                    imageitem.Source = "https://www.countrycars.com.au/" + ExtractKeyword(imageParts[j], "/", "\"");
                     myCar.Images.Add(imageitem);
                 }
 

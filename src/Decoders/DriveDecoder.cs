@@ -134,7 +134,7 @@ namespace EvvoDex
         public static string GetCarUrlFromSearch(string yearMin, string yearMax, string make, string model, string badge, string kmMin, string kmMax, string location, string category, string body, string priceMin, string priceMax, string trans, string seats, string keyword, int page = 0)
         {
 
-            int strTo = 0;
+            int intValue = 0;
             int priceFrom = 600;
             int priceTo = 200000;
             int kmFrom = 0;
@@ -145,34 +145,34 @@ namespace EvvoDex
 
             if (priceMin != "" && priceMin != null)
             {
-                strTo = 0;
+                intValue = 0;
                 priceMin = priceMin.Replace("$", string.Empty).Replace(",", string.Empty);
-                int.TryParse(priceMin, out strTo);
-                priceFrom = strTo;
+                int.TryParse(priceMin, out intValue);
+                priceFrom = intValue;
             }
 
             if (priceMax != "" && priceMax != null)
             {
-                strTo = 0;
+                intValue = 0;
                 priceMax = priceMax.Replace("$", string.Empty).Replace(",", string.Empty);
-                int.TryParse(priceMax, out strTo);
-                priceTo = strTo;
+                int.TryParse(priceMax, out intValue);
+                priceTo = intValue;
             }
 
             if (kmMin != "" && kmMin != null)
             {
-                strTo = 0;
+                intValue = 0;
                 kmMin = kmMin.Replace(",", string.Empty).Replace(" km", string.Empty);
-                int.TryParse(kmMin, out strTo);
-                kmFrom = strTo;
+                int.TryParse(kmMin, out intValue);
+                kmFrom = intValue;
             }
 
             if (kmMax != "" && kmMax != null)
             {
-                strTo = 0;
+                intValue = 0;
                 kmMax = kmMax.Replace(",", string.Empty).Replace(" km", string.Empty);
-                int.TryParse(kmMax, out strTo);
-                kmTo = strTo;
+                int.TryParse(kmMax, out intValue);
+                kmTo = intValue;
             }
 
             if (yearMax == "" && yearMax != null)
@@ -332,9 +332,9 @@ namespace EvvoDex
                     myCar.PriceInt = (int)tmpLng;
                 }
 
-                string substring0 = ExtractKeyword(tmpStr, yearString, " ");
+                string yearText = ExtractKeyword(tmpStr, yearString, " ");
                 tmpLng = 0;
-                long.TryParse(substring0, out tmpLng);
+                long.TryParse(yearText, out tmpLng);
                 myCar.YearInt = (int)tmpLng;
 
                 int strPos = 0;
@@ -343,27 +343,27 @@ namespace EvvoDex
 
                 if (strPos > 0)
                 {
-                    string substring1 = ExtractKeyword(tmpStr.Substring(strPos-10, 10), ">", " ").Replace(",", string.Empty);
+                    string kmText = ExtractKeyword(tmpStr.Substring(strPos-10, 10), ">", " ").Replace(",", string.Empty);
                     tmpLng = 0;
-                    long.TryParse(substring1, out tmpLng);
+                    long.TryParse(kmText, out tmpLng);
                     myCar.KmInt = (int)tmpLng;
                 }
 
-                string[] substr2 = ExtractKeyword(tmpStr, titleStartString, titleEndString).Replace("  ", " ").Split(new string[] { " " }, StringSplitOptions.None);
+                string[] titleParts = ExtractKeyword(tmpStr, titleStartString, titleEndString).Replace("  ", " ").Split(new string[] { " " }, StringSplitOptions.None);
 
-                if (substr2.Length >= 4)
+                if (titleParts.Length >= 4)
                 {
                     int j = 0;
                     int x = 0;
-                    int.TryParse(substr2[j], out x);
+                    int.TryParse(titleParts[j], out x);
                     if (x != 0)
                     {
                         myCar.YearInt = x;
                         j++;
                     }
-                    myCar.Make = substr2[j++];
-                    myCar.Model = substr2[j++];
-                    myCar.Badge = substr2[j++];
+                    myCar.Make = titleParts[j++];
+                    myCar.Model = titleParts[j++];
+                    myCar.Badge = titleParts[j++];
                 }
                 myCar.Image = ExtractKeyword(tmpStr, imageString, "\"");
                 myCar.Source = "sites/drive.png";

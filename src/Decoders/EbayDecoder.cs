@@ -158,11 +158,11 @@ namespace EvvoDex
             string value = "";
 
             start = data.IndexOf(carPriceLine);
-            string data2 = data.Substring(start);
-            start = data2.IndexOf("AU ") + 3;
-            string data3 = data2.Substring(start);
-            end = data3.IndexOf("</span>");
-            value = data3.Substring(0, end).Replace("$",string.Empty).Replace(",",string.Empty);
+            string priceHtml = data.Substring(start);
+            start = priceHtml.IndexOf("AU ") + 3;
+            string amountHtml = priceHtml.Substring(start);
+            end = amountHtml.IndexOf("</span>");
+            value = amountHtml.Substring(0, end).Replace("$",string.Empty).Replace(",",string.Empty);
             end = value.IndexOf(".");
             value = value.Substring(0, end);
             if (value.Contains(" "))
@@ -216,14 +216,12 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            string value = "";
             Item item = new Item();
             
             item = itemIn;
             item.Site = "ebay";
          
-            value= ExtractKeyword(html, itemKm, "\"");
-            item.Km = value;
+            item.Km = ExtractKeyword(html, itemKm, "\"");
             item.FuelType = ExtractKeyword(html, itemFuel, "\"").Replace("\n",string.Empty).Replace(" ",string.Empty).Replace("<td>", string.Empty);
             item.Transmission = ExtractKeyword(html, itemTrans, "\"").Replace("\n", string.Empty).Replace("<td>", string.Empty);
             item.Comments = ExtractKeyword(html, itemComments, "\"").Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("<br/>", string.Empty)
@@ -271,20 +269,19 @@ namespace EvvoDex
                 
                 Item item = new Item();
                 item.Site = "ebay";
-                string test = carsHtmlArray[x];
-                test = carsHtmlArray[x];
+                string carHtml = carsHtmlArray[x];
                 Value = 0;
-                int.TryParse(ExtractKeyword(test, priceString, "<").Replace(",", string.Empty).Replace(".00",string.Empty),out Value);
+                int.TryParse(ExtractKeyword(carHtml, priceString, "<").Replace(",", string.Empty).Replace(".00",string.Empty),out Value);
                 if(Value == 0)
                     item.PriceInt = -1;
                 else
                     item.PriceInt = Value;
 
-                item.Url = ebay_affiliate_link + ExtractKeyword(test, urlString, "?");
+                item.Url = ebay_affiliate_link + ExtractKeyword(carHtml, urlString, "?");
           
-                item.Image = ExtractKeyword(test, imageString, " ");
+                item.Image = ExtractKeyword(carHtml, imageString, " ");
                 item.Source = "sites/ebay.png";
-                listRawData = ExtractKeyword(test, titleStartString, "<").Replace("  ",string.Empty).Replace("\n",string.Empty).Split(new string[] { " " }, StringSplitOptions.None );
+                listRawData = ExtractKeyword(carHtml, titleStartString, "<").Replace("  ",string.Empty).Replace("\n",string.Empty).Split(new string[] { " " }, StringSplitOptions.None );
                 if (listRawData.Length >= 3)
                 {
                     int index = 0;
@@ -300,9 +297,9 @@ namespace EvvoDex
                         item.Badge = listRawData[index++];
                 }
 
-                if(test.Contains("Automatic"))
+                if(carHtml.Contains("Automatic"))
                     item.Transmission = "Automatic";
-                else if (test.Contains("Manual"))
+                else if (carHtml.Contains("Manual"))
                     item.Transmission = "Manual";
 
                 item.Id = "-1";
