@@ -501,9 +501,7 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            Item item = new Item();
-
-            item = itemIn;
+            Item item = itemIn;
             item.Site = "AutoTrader";
 
             item.Km = ExtractKeyword(html, odometerString, ",");

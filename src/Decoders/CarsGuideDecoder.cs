@@ -321,9 +321,7 @@ namespace EvvoDex
 
         static public Item ExtractItem(string html, string url, Item itemIn)
         {
-            Item newItem = new Item();
-
-            newItem = itemIn;
+            Item newItem = itemIn;
 
             newItem.Site = "CarsGuide";
 

@@ -259,8 +259,7 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            Item myCar = new Item();
-            myCar = itemIn;
+            Item myCar = itemIn;
             myCar.Site = "drive";
 
             myCar.FuelType = ExtractKeyword(html, itemFuel, "\"").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);

@@ -216,9 +216,7 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            Item item = new Item();
-            
-            item = itemIn;
+            Item item = itemIn;
             item.Site = "ebay";
          
             item.Km = ExtractKeyword(html, itemKm, "\"");

@@ -253,8 +253,7 @@ namespace EvvoDex
 
 		public static Item ExtractItem(string html, string url, Item itemIn)
 		{
-			Item item = new Item();
-			item = itemIn;
+			Item item = itemIn;
 			item.Site = "Gumtree";
 			item.Km = ExtractKeyword(html, itemKm, "\"");
 			item.FuelType = ExtractKeyword(html, itemFuel, "\"").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);

@@ -225,9 +225,7 @@ namespace EvvoDex
 
         public static Item ExtractItem(string html, string url, Item itemIn)
         {
-            Item item = new Item();
-
-            item = itemIn;
+            Item item = itemIn;
             item.Site = "MotorFind";
             item.FuelType = ExtractKeyword(html, itemFuel, "<").Replace("\n",string.Empty).Replace(" ",string.Empty).Replace("<td>",string.Empty);
             item.Comments = ExtractKeyword(html, itemComments, "\"").Replace("\n", string.Empty).Replace("\t",string.Empty).Replace("<br/>",string.Empty).Replace("<ol><li>",string.Empty).Replace("</li></ol>",string.Empty);

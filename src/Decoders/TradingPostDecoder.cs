@@ -284,8 +284,7 @@ namespace EvvoDex
 
         static public Item ExtractItem(string html, string url, Item itemIn)
         {
-            Item item = new Item();
-            item = itemIn;
+            Item item = itemIn;
             item.Site = "TradingPost";
             item.Km = ExtractKeyword(html, itemKm, "KM");
             item.FuelType = ExtractKeyword(html, itemFuel, "<").Replace("\n", string.Empty).Replace(" ", string.Empty).Replace("<td>", string.Empty);
