@@ -15,7 +15,7 @@ namespace EvvoDex
             Resources.Add("DarkPrimaryColor", Color.Black);
             Resources.Add("InputDividerColorFocused", Color.FromHex("#3949AB"));
             Resources.Add("InputDividerColorDark", Color.FromHex("#212121"));
-            Resources.Add("milnora", Color.FromHex("#1E1E1E"));
+            Resources.Add("DarkHeaderColor", Color.FromHex("#1E1E1E"));
             Style labelStyle = new Style(typeof(Label));
             labelStyle.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.Black });
             Resources.Add("LabelStyle", labelStyle);
