@@ -54,7 +54,7 @@ namespace EvvoDex.Tests
             }
         }
 
-        static List<string> Titles(SearchViewModel2 vm)
+        static List<string> Titles(BikeSearchViewModel vm)
         {
             List<string> titles = new List<string>();
             foreach (Bike bike in vm.cars)
@@ -70,7 +70,7 @@ namespace EvvoDex.Tests
             CrossSettings.Current.AddOrUpdateValue("GuidePageLastPromptTime", DateTime.Now.ToString("o"));
             BikePage page = (BikePage)AppTests.MenuPages(new App()).Find(p => p is BikePage);
             page.SendAppearing();
-            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            BikeSearchViewModel vm = (BikeSearchViewModel)page.BindingContext;
             WaitFor(() => vm.Kilometers.Count > 0);
             return page;
         }
@@ -118,7 +118,7 @@ namespace EvvoDex.Tests
 
         static void PickMake(BikePage page, int index)
         {
-            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            BikeSearchViewModel vm = (BikeSearchViewModel)page.BindingContext;
             Field<Picker>(page, "MakePicker").SelectedIndex = index;
             WaitFor(() => vm.SelectedMake != null);
         }
@@ -128,7 +128,7 @@ namespace EvvoDex.Tests
         {
             CrossSettings.Current.Remove("GuidePageLastPromptTime");
             BikePage page = (BikePage)AppTests.MenuPages(new App()).Find(p => p is BikePage);
-            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            BikeSearchViewModel vm = (BikeSearchViewModel)page.BindingContext;
             Picker makes = Field<Picker>(page, "MakePicker");
 
             page.SendAppearing();
@@ -218,7 +218,7 @@ namespace EvvoDex.Tests
             MainThread main = new MainThread();
             BikePage page = null;
             main.Run(() => page = (BikePage)AppTests.MenuPages(new App()).Find(p => p is BikePage));
-            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            BikeSearchViewModel vm = (BikeSearchViewModel)page.BindingContext;
             ActivityIndicator busy = Field<ActivityIndicator>(page, "BikeBusyIndicator");
             Picker models = Field<Picker>(page, "ModelPicker");
             bool offMain = false;
@@ -248,7 +248,7 @@ namespace EvvoDex.Tests
         public void SearchKeepsOnlyBikesOfThePickedYearKmPriceAndLocation()
         {
             BikePage page = OpenPage();
-            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            BikeSearchViewModel vm = (BikeSearchViewModel)page.BindingContext;
             PickMake(page, 0);
             Field<Picker>(page, "LocationPicker").SelectedIndex = 0;
             WaitFor(() => vm.SelectedLocation == "NSW");
@@ -271,7 +271,7 @@ namespace EvvoDex.Tests
         public void SearchKeepsOnlyThePickedModel()
         {
             BikePage page = OpenPage();
-            SearchViewModel2 vm = (SearchViewModel2)page.BindingContext;
+            BikeSearchViewModel vm = (BikeSearchViewModel)page.BindingContext;
             Field<Picker>(page, "ModelPicker").SelectedIndex = 1;
             WaitFor(() => vm.SelectedModel == "Monster");
             Assert.Equal(6, vm.cars.Count);

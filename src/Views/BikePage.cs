@@ -20,7 +20,7 @@ namespace EvvoDex.Views
         public BikePage()
         {
             InitializeComponent();
-            base.BindingContext = this.viewModel = new SearchViewModel2(FormFactor.Page);
+            base.BindingContext = this.viewModel = new BikeSearchViewModel(FormFactor.Page);
             AdBanner.LoadAd();
             listView.ItemTemplate = CreateBikeTemplate();
 
@@ -888,7 +888,7 @@ namespace EvvoDex.Views
         #endregion
 
         #region - Members -
-        SearchViewModel2 viewModel;
+        BikeSearchViewModel viewModel;
         MintPlayer mintPlayer;
         SelectionMode selectionMode = SelectionMode.None;
         PopAd.eSortType selectedSortType = PopAd.eSortType.Yearasc;// Default for start..

@@ -11,7 +11,7 @@ using Plugin.Settings;
 namespace EvvoDex.ViewModels
 {
     // the bike page's state: pick lists from the stock server, ads from the bike sites
-    public class SearchViewModel2
+    public class BikeSearchViewModel
     {
         const string server_url = "https://stock-server.example/BikeModels/";
 
@@ -19,7 +19,7 @@ namespace EvvoDex.ViewModels
         List<VehicleAdId> bikesSearch = new List<VehicleAdId>();
         PopAd.eSortType sortType = PopAd.eSortType.Yearasc;
 
-        public SearchViewModel2(FormFactor formFactor)
+        public BikeSearchViewModel(FormFactor formFactor)
         {
         }
 
