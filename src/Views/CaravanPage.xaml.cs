@@ -22,7 +22,7 @@ namespace EvvoDex.Views {
 				}
 			}
 			CaravanListView.ItemsSource = data.Items;
-			CaravanListView.ItemTemplate = new DataTemplate(new av { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
+			CaravanListView.ItemTemplate = new DataTemplate(new ItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
 		}
 
 		void ShareBtn_Clicked(object sender, EventArgs e)
@@ -51,15 +51,15 @@ namespace EvvoDex.Views {
 			imgBtn.SetBinding(ImageButton.SourceProperty, "FavSource");
 		}
 
-		private sealed partial class av
+		private sealed partial class ItemTemplate
 		{
 			internal CaravanPage root;
 			internal object[] parentValues;
 		}
 
-		private sealed partial class av {
+		private sealed partial class ItemTemplate {
 			internal object LoadDataTemplate() {
-				var __property__ = new global::Xamarin.Forms.ViewCell ();
+				var cell = new global::Xamarin.Forms.ViewCell ();
 
 				var imageSource = new global::Xamarin.Forms.UriImageSource () {CacheValidity = new global::System.TimeSpan (14, 0, 0, 0, 0), CachingEnabled = false, };
 				imageSource.SetBinding (global::Xamarin.Forms.UriImageSource.UriProperty, "Image");
@@ -131,7 +131,7 @@ namespace EvvoDex.Views {
 					BackgroundColor = global::Xamarin.Forms.Color.LightGray, };
 				global::Xamarin.Forms.Grid.SetRow (separator, 1);
 
-				__property__.View = new global::Xamarin.Forms.StackLayout () {Children = {new global::Xamarin.Forms.Grid () {
+				cell.View = new global::Xamarin.Forms.StackLayout () {Children = {new global::Xamarin.Forms.Grid () {
 						Children = {new global::Xamarin.Forms.Image () {
 								HorizontalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand,
 								Aspect = global::Xamarin.Forms.Aspect.AspectFit,
@@ -146,7 +146,7 @@ namespace EvvoDex.Views {
 								Children = {sourceImage, shareButton, favouriteButton, }, }, }, }, descriptionLabel, new global::Xamarin.Forms.StackLayout () {
 						Orientation = global::Xamarin.Forms.StackOrientation.Horizontal,
 						Children = {kmLabel, locationLabel, categoryLabel, }, }, separator, }, Margin = new global::Xamarin.Forms.Thickness (1d), Padding = new global::Xamarin.Forms.Thickness (0d), };
-				return __property__;
+				return cell;
 			}
 
 			global::Xamarin.Forms.Style FindStyle (string key) {
