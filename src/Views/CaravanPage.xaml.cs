@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using EvvoDex.Helpers;
+using EvvoDex.Helper;
 using EvvoDex.Models;
 using EvvoDex.Views;
 using Plugin.Share;
@@ -162,9 +162,4 @@ namespace EvvoDex.Views {
 			}
 		}
 	}
-}
-
-// the page's first lines use this namespace; nothing in it is called
-namespace EvvoDex.Helpers
-{
 }
