@@ -217,8 +217,6 @@ namespace EvvoDex.Views
             (BindingContext as Bike).IsFavourite = !(BindingContext as Bike).IsFavourite;
             CrossSettings.Current.AddOrUpdateValue((BindingContext as Bike).FormattedAdId, (BindingContext as Bike).IsFavourite);
             FavPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
-            FavPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
-            FavPage.UpdateFav((BindingContext as Bike).IsFavourite, (BindingContext as Bike));
             var fav = (BindingContext as Bike).IsFavourite ? "favorite.png" : "fav.png";
             FavSource = fav;
             (sender as ImageButton).SetBinding(ImageButton.SourceProperty, "FavSource");
