@@ -22,7 +22,7 @@ namespace EvvoDex.Views {
 				}
 			}
 			CaravanListView.ItemsSource = data.Items;
-			CaravanListView.ItemTemplate = new DataTemplate(new ItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
+			CaravanListView.ItemTemplate = new DataTemplate(new CaravanRowTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
 		}
 
 		void ShareBtn_Clicked(object sender, EventArgs e)
@@ -51,13 +51,13 @@ namespace EvvoDex.Views {
 			imgBtn.SetBinding(ImageButton.SourceProperty, "FavSource");
 		}
 
-		private sealed partial class ItemTemplate
+		private sealed partial class CaravanRowTemplate
 		{
 			internal CaravanPage root;
 			internal object[] parentValues;
 		}
 
-		private sealed partial class ItemTemplate {
+		private sealed partial class CaravanRowTemplate {
 			internal object LoadDataTemplate() {
 				var cell = new global::Xamarin.Forms.ViewCell ();
 
