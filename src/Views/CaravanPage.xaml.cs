@@ -9,7 +9,7 @@ using EvvoDex.Services;
 using EvvoDex.ViewModels;
 
 namespace EvvoDex.Views {
-	public partial class CaravanPage : global::Xamarin.Forms.ContentPage {
+	public partial class CaravanPage : ContentPage {
 		public CaravanPage(Data data)
 		{
 			InitializeComponent();
@@ -59,105 +59,105 @@ namespace EvvoDex.Views {
 
 		private sealed partial class CaravanRowTemplate {
 			internal object LoadDataTemplate() {
-				var cell = new global::Xamarin.Forms.ViewCell ();
+				var cell = new ViewCell ();
 
-				var imageSource = new global::Xamarin.Forms.UriImageSource () {CacheValidity = new global::System.TimeSpan (14, 0, 0, 0, 0), CachingEnabled = false, };
-				imageSource.SetBinding (global::Xamarin.Forms.UriImageSource.UriProperty, "Image");
+				var imageSource = new UriImageSource () {CacheValidity = new TimeSpan (14, 0, 0, 0, 0), CachingEnabled = false, };
+				imageSource.SetBinding (UriImageSource.UriProperty, "Image");
 
-				var priceLabel = new global::Xamarin.Forms.Label () {
-					TextColor = global::Xamarin.Forms.Color.LightGreen,
-					FontSize = (double)new global::Xamarin.Forms.FontSizeConverter().ConvertFromInvariantString("Large"),
-					FontAttributes = global::Xamarin.Forms.FontAttributes.Bold,
-					HorizontalTextAlignment = global::Xamarin.Forms.TextAlignment.Center,
-					VerticalTextAlignment = global::Xamarin.Forms.TextAlignment.Center,
-					BackgroundColor = global::Xamarin.Forms.Color.Transparent, };
-				priceLabel.SetBinding (global::Xamarin.Forms.Label.TextProperty, "Price");
+				var priceLabel = new Label () {
+					TextColor = Color.LightGreen,
+					FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Large"),
+					FontAttributes = FontAttributes.Bold,
+					HorizontalTextAlignment = TextAlignment.Center,
+					VerticalTextAlignment = TextAlignment.Center,
+					BackgroundColor = Color.Transparent, };
+				priceLabel.SetBinding (Label.TextProperty, "Price");
 
-				var sourceImage = new global::Xamarin.Forms.Image () {
-					HorizontalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand,
+				var sourceImage = new Image () {
+					HorizontalOptions = LayoutOptions.FillAndExpand,
 					HeightRequest = 25, };
-				sourceImage.SetBinding (global::Xamarin.Forms.Image.SourceProperty, "Source");
+				sourceImage.SetBinding (Image.SourceProperty, "Source");
 
-				var shareButton = new global::Xamarin.Forms.ImageButton () {
-					Margin = new global::Xamarin.Forms.Thickness (10, 10, 10, 10),
-					Padding = new global::Xamarin.Forms.Thickness (5, 5, 5, 5),
-					Source = (global::Xamarin.Forms.ImageSource)new global::Xamarin.Forms.ImageSourceConverter().ConvertFromInvariantString("share.png"),
-					BackgroundColor = global::Xamarin.Forms.Color.Transparent,
-					HorizontalOptions = global::Xamarin.Forms.LayoutOptions.Center,
+				var shareButton = new ImageButton () {
+					Margin = new Thickness (10, 10, 10, 10),
+					Padding = new Thickness (5, 5, 5, 5),
+					Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("share.png"),
+					BackgroundColor = Color.Transparent,
+					HorizontalOptions = LayoutOptions.Center,
 					HeightRequest = 40,
 					WidthRequest = 40, };
 				shareButton.Clicked += root.ShareBtn_Clicked;
 
-				var favouriteButton = new global::Xamarin.Forms.ImageButton () {
-					Margin = new global::Xamarin.Forms.Thickness (10, 10, 10, 10),
-					Padding = new global::Xamarin.Forms.Thickness (5, 5, 5, 5),
-					BackgroundColor = global::Xamarin.Forms.Color.Transparent,
-					HorizontalOptions = global::Xamarin.Forms.LayoutOptions.EndAndExpand,
+				var favouriteButton = new ImageButton () {
+					Margin = new Thickness (10, 10, 10, 10),
+					Padding = new Thickness (5, 5, 5, 5),
+					BackgroundColor = Color.Transparent,
+					HorizontalOptions = LayoutOptions.EndAndExpand,
 					HeightRequest = 40,
 					WidthRequest = 40, };
-				favouriteButton.SetBinding (global::Xamarin.Forms.ImageButton.SourceProperty, "FavSource");
+				favouriteButton.SetBinding (ImageButton.SourceProperty, "FavSource");
 				favouriteButton.Clicked += root.FavouriteBtn_Clicked;
 
-				var descriptionLabel = new global::Xamarin.Forms.Label () {
+				var descriptionLabel = new Label () {
 					Style = FindStyle ("LabelStyle"),
-					LineBreakMode = global::Xamarin.Forms.LineBreakMode.NoWrap,
-					FontSize = (double)new global::Xamarin.Forms.FontSizeConverter().ConvertFromInvariantString("Large"), };
-				descriptionLabel.SetBinding (global::Xamarin.Forms.Label.TextProperty, "Description");
+					LineBreakMode = LineBreakMode.NoWrap,
+					FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Large"), };
+				descriptionLabel.SetBinding (Label.TextProperty, "Description");
 
-				var kmLabel = new global::Xamarin.Forms.Label () {
-					Style = FindStyle ("LabelStyle"),
-					WidthRequest = 100,
-					LineBreakMode = global::Xamarin.Forms.LineBreakMode.NoWrap,
-					FontSize = (double)new global::Xamarin.Forms.FontSizeConverter().ConvertFromInvariantString("Small"), };
-				kmLabel.SetBinding (global::Xamarin.Forms.Label.TextProperty, "Km");
-
-				var locationLabel = new global::Xamarin.Forms.Label () {
+				var kmLabel = new Label () {
 					Style = FindStyle ("LabelStyle"),
 					WidthRequest = 100,
-					HorizontalOptions = global::Xamarin.Forms.LayoutOptions.CenterAndExpand,
-					LineBreakMode = global::Xamarin.Forms.LineBreakMode.NoWrap,
-					FontSize = (double)new global::Xamarin.Forms.FontSizeConverter().ConvertFromInvariantString("Small"), };
-				locationLabel.SetBinding (global::Xamarin.Forms.Label.TextProperty, "Location");
+					LineBreakMode = LineBreakMode.NoWrap,
+					FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Small"), };
+				kmLabel.SetBinding (Label.TextProperty, "Km");
 
-				var categoryLabel = new global::Xamarin.Forms.Label () {
+				var locationLabel = new Label () {
 					Style = FindStyle ("LabelStyle"),
 					WidthRequest = 100,
-					LineBreakMode = global::Xamarin.Forms.LineBreakMode.NoWrap,
-					FontSize = (double)new global::Xamarin.Forms.FontSizeConverter().ConvertFromInvariantString("Small"), };
-				categoryLabel.SetBinding (global::Xamarin.Forms.Label.TextProperty, "Catagory");
+					HorizontalOptions = LayoutOptions.CenterAndExpand,
+					LineBreakMode = LineBreakMode.NoWrap,
+					FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Small"), };
+				locationLabel.SetBinding (Label.TextProperty, "Location");
 
-				var separator = new global::Xamarin.Forms.BoxView () {
+				var categoryLabel = new Label () {
+					Style = FindStyle ("LabelStyle"),
+					WidthRequest = 100,
+					LineBreakMode = LineBreakMode.NoWrap,
+					FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Small"), };
+				categoryLabel.SetBinding (Label.TextProperty, "Catagory");
+
+				var separator = new BoxView () {
 					HeightRequest = 1,
-					BackgroundColor = global::Xamarin.Forms.Color.LightGray, };
-				global::Xamarin.Forms.Grid.SetRow (separator, 1);
+					BackgroundColor = Color.LightGray, };
+				Grid.SetRow (separator, 1);
 
-				cell.View = new global::Xamarin.Forms.StackLayout () {Children = {new global::Xamarin.Forms.Grid () {
-						Children = {new global::Xamarin.Forms.Image () {
-								HorizontalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand,
-								Aspect = global::Xamarin.Forms.Aspect.AspectFit,
+				cell.View = new StackLayout () {Children = {new Grid () {
+						Children = {new Image () {
+								HorizontalOptions = LayoutOptions.FillAndExpand,
+								Aspect = Aspect.AspectFit,
 								HeightRequest = 180,
-								BackgroundColor = global::Xamarin.Forms.Color.Black,
-								Source = imageSource, }, new global::Xamarin.Forms.StackLayout () {
-								Padding = new global::Xamarin.Forms.Thickness (1, 1, 1, 1),
-								Children = {priceLabel}, BackgroundColor = global::Xamarin.Forms.Color.Black, HorizontalOptions = global::Xamarin.Forms.LayoutOptions.StartAndExpand, VerticalOptions = global::Xamarin.Forms.LayoutOptions.StartAndExpand, Opacity = 0.5, }, new global::Xamarin.Forms.StackLayout () {
-								Padding = new global::Xamarin.Forms.Thickness (0, 0, 0, 0),
-								HorizontalOptions = global::Xamarin.Forms.LayoutOptions.End,
-								VerticalOptions = global::Xamarin.Forms.LayoutOptions.CenterAndExpand,
-								Children = {sourceImage, shareButton, favouriteButton, }, }, }, }, descriptionLabel, new global::Xamarin.Forms.StackLayout () {
-						Orientation = global::Xamarin.Forms.StackOrientation.Horizontal,
-						Children = {kmLabel, locationLabel, categoryLabel, }, }, separator, }, Margin = new global::Xamarin.Forms.Thickness (1d), Padding = new global::Xamarin.Forms.Thickness (0d), };
+								BackgroundColor = Color.Black,
+								Source = imageSource, }, new StackLayout () {
+								Padding = new Thickness (1, 1, 1, 1),
+								Children = {priceLabel}, BackgroundColor = Color.Black, HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.StartAndExpand, Opacity = 0.5, }, new StackLayout () {
+								Padding = new Thickness (0, 0, 0, 0),
+								HorizontalOptions = LayoutOptions.End,
+								VerticalOptions = LayoutOptions.CenterAndExpand,
+								Children = {sourceImage, shareButton, favouriteButton, }, }, }, }, descriptionLabel, new StackLayout () {
+						Orientation = StackOrientation.Horizontal,
+						Children = {kmLabel, locationLabel, categoryLabel, }, }, separator, }, Margin = new Thickness (1d), Padding = new Thickness (0d), };
 				return cell;
 			}
 
-			global::Xamarin.Forms.Style FindStyle (string key) {
+			Style FindStyle (string key) {
 				object value;
 				foreach (var parent in parentValues) {
-					var element = parent as global::Xamarin.Forms.VisualElement;
+					var element = parent as VisualElement;
 					if (element != null && element.Resources != null && element.Resources.TryGetValue (key, out value))
-						return value as global::Xamarin.Forms.Style;
+						return value as Style;
 				}
-				if (global::Xamarin.Forms.Application.Current != null && global::Xamarin.Forms.Application.Current.Resources != null && global::Xamarin.Forms.Application.Current.Resources.TryGetValue (key, out value))
-					return value as global::Xamarin.Forms.Style;
+				if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue (key, out value))
+					return value as Style;
 				return null;
 			}
 		}

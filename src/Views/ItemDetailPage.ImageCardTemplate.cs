@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace EvvoDex.Views
 {
-    public partial class ItemDetailPage : global::Xamarin.Forms.ContentPage
+    public partial class ItemDetailPage : ContentPage
     {
         private static DataTemplate CreateImageCardTemplate()
         {
